@@ -1,0 +1,32 @@
+using System.Security.Cryptography;
+
+using DORDANOR.Utils.Security.Cryptography;
+using DORDANOR.Model.Databases.Entities;
+using DORDANOR.Utils.Security.Cryptography;
+using DORDANOR.Utils.Converters;
+
+using DORDANOR.Controller;
+
+namespace DORDANOR.Controllers.Course
+{
+    public class OnlineDataController : Controller
+    {
+        public          OnlineLearnedCoursesDataController  LearnedCourses  { get; private set; }
+        public          OnlineCoursesAccessDataController   CoursesAccess   { get; private set; }
+
+        public OnlineDataController(MainController ctrl) 
+            : base(ctrl) 
+        {
+            LearnedCourses = new OnlineLearnedCoursesDataController(ctrl);
+            CoursesAccess  = new OnlineCoursesAccessDataController(ctrl);
+        }
+
+        public override void SwitchUser(int userId)
+        {
+            this.userId = userId;
+
+            LearnedCourses.SwitchUser(userId);
+            CoursesAccess.SwitchUser(userId);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using DORDANOR.Model.Databases.Entities;
+using DORDANOR.Utils.File;
+
+namespace DORDANOR.Controllers.Course
+{
+    /// <summary>
+    /// Adds nothing to the base units controller.
+    /// </summary>
+    public class PrivateCourseUnitsController : CourseUnitsController
+    {
+        public PrivateCourseUnitsController(MainController ctrl) : base(ctrl)
+        {
+        }
+    }
+}

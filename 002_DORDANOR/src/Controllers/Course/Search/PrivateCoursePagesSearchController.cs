@@ -1,0 +1,117 @@
+using System;
+using System.Data;
+using System.Collections.Generic;
+using System.Text;
+
+using DORDANOR.Model.Databases;
+
+using stringExt = DORDANOR.Utils.ExtensionMethods.StringExtensions;
+
+namespace DORDANOR.Controllers.Course.Search
+{
+    public class PrivateCoursePagesSearchController : PagesSearchController
+    {
+        public PrivateCoursePagesSearchController(MainController ctrl) : base(ctrl) { }
+
+		public override void SwitchUser(int userId)
+		{
+			base.SwitchUser(userId);
+		}
+
+		/// <summary>
+		/// Like the knowledge-base search, but each page also carries its LT and RT values from the
+		/// user's chosen tree.
+		/// </summary>
+		public override JPagesSearch Search(int userId, int courseId, string phrase, int limit, int offset, string lang, bool matchcase, bool wholewords)
+        {
+            JPagesSearch result = new JPagesSearch();
+            if (string.IsNullOrEmpty(phrase))
+                return result;
+            if (limit < 0)
+                limit = 0;
+            if (offset < 0)
+                offset = 0;
+
+            List<string> words = new List<string>() { phrase };
+            IStemmer stemmer = stemmerCtrl.GetStemmer(lang);
+            if (stemmer != null)
+            {
+                foreach (string word in stemmer.Process(phrase))
+                    if (!words.Contains(word))
+                        words.Add(word);
+            }
+
+            IDatabaseProvider db = Database.GetProvider();
+            // The TreeNodes join limits results to pages placed in the tree selected by
+            // LearnedCourses.TreeNumber; pages missing from that tree are never found.
+            db.PrepareQuery(
+				"SELECT P.Number, PC.Question, PC.Answer, IFNULL(N.Content, ''), TN.LT, TN.RT "
+			+ "FROM   LearnedCourses LC, Pages P, PagesContent PC, TreeNodes TN "
+			+ "  LEFT  JOIN Notes N ON N.UserId = LC.UserId AND N.CourseId = LC.CourseId AND N.PageNumber = P.Number "
+			+ "WHERE  LC.UserId = $UserId "
+			+ "   AND LC.CourseId = $CourseId "
+			+ "   AND P.CourseId = LC.CourseId "
+			+ "   AND NOT P.Disabled "
+			+ "   AND PC.CourseId = P.CourseId "
+			+ "   AND PC.PageNumber = P.Number "
+			+ "   AND TN.CourseId = PC.CourseId "
+			+ "   AND TN.PageNumber = PC.PageNumber "
+			+ "   AND TN.TreeNumber = LC.TreeNumber "
+            );
+            db.AddParam("UserId", userId, DbType.Int32);
+            db.AddParam("CourseId", courseId, DbType.Int32);
+
+            Dictionary<string, List<JPageSearch>> results = new Dictionary<string, List<JPageSearch>>();
+            foreach (string word in words)
+                results[word] = new List<JPageSearch>();
+
+            HashSet<int> pages = new HashSet<int>();
+            using (IDataReader dr = db.ExecuteReader())
+            {
+                while (dr.Read())
+                {
+                    int pageNo = dr.GetInt32(0);
+                    string question = dr.GetString(1);
+                    string answer = dr.GetString(2);
+                    string notes = dr.GetString(3);
+
+                    foreach (string word in words)
+                    {
+                        bool qmatch = searchInJsonContent(question, word, matchcase, wholewords);
+                        bool amatch = searchInJsonContent(answer, word, matchcase, wholewords);
+						bool nmatch = searchInNoteContent(notes, word, matchcase, wholewords);
+
+						if (qmatch || amatch || nmatch)
+                        {
+                            if (!pages.Contains(pageNo))
+                            {
+                                // Example: with offset 0 and limit 20, only the first 20 distinct
+                                // matching pages are built, while count keeps rising past 20.
+                                if (limit == 0 || (pages.Count >= offset && pages.Count < offset + limit))
+                                {
+                                    JPageSearch p = new JPageSearch();
+                                    p.number = pageNo;
+                                    p.keywords = string.Empty;
+                                    // LT and RT are read from the current row, so they must be
+                                    // taken before dr.Read advances.
+                                    p.lt = dr.GetInt32(4);
+                                    p.rt = dr.GetInt32(5);
+                                    results[word].Add(p);
+                                }
+                                pages.Add(pageNo);
+                            }
+                        }
+                    }
+                }
+            }
+            db.Close();
+
+            result.count = pages.Count;
+            result.stemmedWords = words;
+            foreach (var r in results)
+                result.pages.AddRange(r.Value);
+
+            return result;
+        }
+    }
+}

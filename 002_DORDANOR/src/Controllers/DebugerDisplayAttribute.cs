@@ -1,0 +1,12 @@
+using System;
+
+namespace DORDANOR.Controllers
+{
+    class DebugerDisplayAttribute : Attribute
+    {
+        public DebugerDisplayAttribute()
+        {
+
+        }
+    }
+}

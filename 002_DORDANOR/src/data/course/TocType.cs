@@ -1,0 +1,37 @@
+namespace DORDANOR.data.course
+{
+    public static class TocType
+    {
+        public static string ToString(TOC_TYPE type)
+        {
+            switch (type)
+            {
+                case TOC_TYPE.GRAMMAR:              return "grammar";
+                case TOC_TYPE.VOCABULARY:           return "vocabulary";
+                case TOC_TYPE.MOVIES:               return "movies";
+                case TOC_TYPE.CATEGORY_ORDER:       return "category-order";
+                case TOC_TYPE.FREQUENCY_ORDER:      return "frequency-order";
+                case TOC_TYPE.ALPHABETIC_ORDER:     return @"alphabetic-order";
+                default:                            return @"regular";
+            }
+        }
+
+
+        public static TOC_TYPE FromString(string type)
+        {
+            if (string.IsNullOrEmpty(type))
+                return TOC_TYPE.REGULAR;
+
+            switch (type.Trim().ToLower())
+            {
+                case "grammar":             return TOC_TYPE.GRAMMAR;
+                case "vocabulary":          return TOC_TYPE.VOCABULARY;
+                case "movies":              return TOC_TYPE.MOVIES;
+                case "category-order":      return TOC_TYPE.CATEGORY_ORDER;
+                case "frequency-order":     return TOC_TYPE.FREQUENCY_ORDER;
+                case "alphabetic-order":    return TOC_TYPE.ALPHABETIC_ORDER;
+            }
+            return TOC_TYPE.REGULAR;
+        }
+    }
+}

@@ -1,4 +1,3 @@
-using DORDANOR.Model.Security;
 
 namespace DORDANOR.Controllers {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 
 using DORDANOR.Global;
-using DORDANOR.Utils.Extensions;
 
 namespace DORDANOR.Controllers
 {

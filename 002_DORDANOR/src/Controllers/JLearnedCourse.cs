@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 
-using DORDANOR.Utils.Extensions;
 
 namespace DORDANOR.Controllers
 {

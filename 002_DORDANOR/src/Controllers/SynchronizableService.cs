@@ -4,8 +4,6 @@ using System.Net;
 using System.Text;
 using DORDANOR.Controllers.Course.Synchronization;
 using DORDANOR.Global;
-using DORDANOR.SMApplication.Utils;
-using DORDANOR.Log.Produce;
 using DORDANOR.data.course;
 using DORDANOR.Utils.Converters;
 

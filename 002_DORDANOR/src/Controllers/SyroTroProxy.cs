@@ -4,8 +4,6 @@ using System.IO.Compression;
 using System.Net;
 using System.Text;
 using DORDANOR.Controllers.Course.Synchronization;
-using DORDANOR.Log.Produce;
-using DORDANOR.SMApplication.Utils;
 using DORDANOR.Utils.Converters;
 using DORDANOR.Global;
 

@@ -3,7 +3,6 @@ using System.Net;
 using System.Runtime.Serialization;
 using System.Text;
 using DORDANOR.Global;
-using DORDANOR.Log.Produce;
 
 namespace DORDANOR.Controllers {
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using DORDANOR.Utils.Converters;
 
 using DORDANOR.Model.Databases.Entities;
-using DORDANOR.Controller;
 
 namespace DORDANOR.Controllers
 {

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Sm.Xml;
 using DORDANOR.data.course;
 using DORDANOR.data.course.items;
 using DORDANOR.Model.Databases;
 using DORDANOR.Model.Databases.Entities;
 using DORDANOR.Utils.Converters;
-using DORDANOR.Utils.File;
 
 namespace DORDANOR.Controllers.Course
 {

@@ -66,7 +66,7 @@ namespace DORDANOR.Controllers.Course
             {
                 CourseRepetitionsPlan plan = new CourseRepetitionsPlan();
 
-                if (row.Status == DORDANOR.data.course.COURSE_STATUS.ACTIVE)
+                if (row.Status == COURSE_STATUS.ACTIVE)
                     plan.Load(row.UserId, row.CourseId, today, dateTo, isLimited);
 
                 repetitionPlans.Add(plan);

@@ -2,7 +2,6 @@ using DORDANOR.Model.Databases;
 using DORDANOR.Utils.Converters;
 using DORDANOR.Utils.Tools;
 using System.Collections.Generic;
-using DORDANOR.Model.Security;
 
 namespace DORDANOR.Controllers.Course {
     /// <summary>

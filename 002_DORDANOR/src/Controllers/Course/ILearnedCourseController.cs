@@ -1,15 +1,11 @@
 using DORDANOR.Utils.Tools;
 using DORDANOR.Utils.Converters;
-using DORDANOR.Utils.Security;
 
 using DORDANOR.Model.Databases;
 
 using DORDANOR.Utils.Network;
-using DORDANOR.Model.Security;
-using DORDANOR.Utils.Network.Rest;
 
 using DORDANOR.View;
-using DORDANOR.Model.Zones;
 using DORDANOR.Controllers.Course.Synchronization;
 
 namespace DORDANOR.Controllers.Course {

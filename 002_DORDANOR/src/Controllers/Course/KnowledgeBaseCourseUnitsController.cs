@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using DORDANOR.Model.Databases;
-using DORDANOR.Model.Entities;
 using DORDANOR.Utils.Converters;
 
 namespace DORDANOR.Controllers.Course

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using DORDANOR.Controllers.StorageDownload;
 using DORDANOR.Global;
 using DORDANOR.Model.Databases.Entities;
 using DORDANOR.Utils.Files;

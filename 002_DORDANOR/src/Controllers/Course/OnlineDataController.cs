@@ -5,7 +5,6 @@ using DORDANOR.Model.Databases.Entities;
 using DORDANOR.Utils.Security.Cryptography;
 using DORDANOR.Utils.Converters;
 
-using DORDANOR.Controller;
 
 namespace DORDANOR.Controllers.Course
 {

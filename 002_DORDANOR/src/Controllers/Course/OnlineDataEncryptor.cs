@@ -10,7 +10,6 @@ using DORDANOR.Model.Databases.Entities;
 using DORDANOR.Utils.Security.Cryptography;
 using DORDANOR.Utils.Converters;
 
-using DORDANOR.Controller;
 using DORDANOR.data;
 
 namespace DORDANOR.Controllers.Course

@@ -1,5 +1,4 @@
 using DORDANOR.Model.Databases.Entities;
-using DORDANOR.Utils.File;
 
 namespace DORDANOR.Controllers.Course
 {

@@ -1,4 +1,3 @@
-using DORDANOR.Api.Handlers;
 using DORDANOR.Controllers.Course.Search;
 using DORDANOR.data;
 using DORDANOR.Global;
@@ -7,7 +6,6 @@ using DORDANOR.Model.Databases.Entities;
 using DORDANOR.Utils;
 using DORDANOR.Utils.Converters;
 using DORDANOR.Utils.Files;
-using DORDANOR.Utils.Html;
 
 namespace DORDANOR.Controllers.Course
 {

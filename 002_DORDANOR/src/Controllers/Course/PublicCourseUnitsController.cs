@@ -5,7 +5,6 @@ using DORDANOR.Utils;
 using DORDANOR.Utils.Files;
 using DORDANOR.Utils.Converters;
 using System.Windows.Forms;
-using DORDANOR.Utils.AppResources;
 
 namespace DORDANOR.Controllers.Course
 {

@@ -1,11 +1,7 @@
 using DORDANOR.Model.Databases;
-using DORDANOR.Model.Security;
 using DORDANOR.Utils.Converters;
 using DORDANOR.Utils.Network;
-using DORDANOR.Utils.Network.Rest;
-using DORDANOR.Utils.Security;
 using DORDANOR.Utils.Tools;
-using DORDANOR.Model.Zones;
 using DORDANOR.View.Gui.Forms;
 using DORDANOR.data.course.items;
 

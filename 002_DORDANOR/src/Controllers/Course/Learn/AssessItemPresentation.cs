@@ -5,7 +5,6 @@ using DORDANOR.Utils.Converters;
 using DORDANOR.data;
 using DORDANOR.Model.Databases;
 using DORDANOR.Model.Databases.Entities;
-using DORDANOR.Model.HtmlParsers;
 
 namespace DORDANOR.Controllers.Course.Learn
 {

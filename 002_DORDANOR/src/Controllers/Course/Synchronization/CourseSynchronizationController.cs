@@ -1,8 +1,6 @@
 using DORDANOR.data.course;
-using DORDANOR.Rest;
 using DORDANOR.Model.Core;
 using DORDANOR.Model.Databases;
-using DORDANOR.Model.Logs;
 
 namespace DORDANOR.Controllers.Course.Synchronization {
     /// <summary>

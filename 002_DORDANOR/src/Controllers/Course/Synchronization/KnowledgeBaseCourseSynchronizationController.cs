@@ -3,11 +3,7 @@ using System.Data;
 
 using DORDANOR.data.course;
 using DORDANOR.data.course.items;
-using DORDANOR.Net;
-using DORDANOR.Rest;
 using DORDANOR.Model.Databases;
-using DORDANOR.Model.Logs;
-using DORDANOR.Model.RestApi.DTO;
 using DORDANOR.Utils;
 
 namespace DORDANOR.Controllers.Course.Synchronization {

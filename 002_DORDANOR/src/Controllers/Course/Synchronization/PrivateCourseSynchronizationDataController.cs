@@ -1,7 +1,5 @@
 using DORDANOR.data;
 using DORDANOR.data.course;
-using DORDANOR.data.tree;
-using DORDANOR.Enums;
 using DORDANOR.Model.Databases;
 using DORDANOR.Utils.Converters;
 using DORDANOR.Utils.Files;

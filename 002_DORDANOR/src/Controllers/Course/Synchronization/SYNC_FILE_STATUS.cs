@@ -1,8 +1,6 @@
-using DORDANOR.Utils.Security;
 using System.Net.Http;
 using DORDANOR.Model.Databases;
 using DORDANOR.Utils.Converters;
-using DORDANOR.Model.Zones;
 
 namespace DORDANOR.Controllers.Course.Synchronization {
     /// <summary>

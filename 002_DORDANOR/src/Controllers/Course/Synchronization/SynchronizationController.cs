@@ -1,5 +1,4 @@
 using DORDANOR.Utils.Converters;
-using DORDANOR.Utils.Security;
 using System.Net.Http;
 
 namespace DORDANOR.Controllers.Course.Synchronization {

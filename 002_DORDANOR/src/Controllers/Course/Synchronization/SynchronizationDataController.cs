@@ -1,11 +1,5 @@
-using DORDANOR.Controller;
 using DORDANOR.data;
 using DORDANOR.data.course;
-using DORDANOR.data.parent;
-using DORDANOR.data.tree;
-using DORDANOR.data.user;
-using DORDANOR.data.user.calendar;
-using DORDANOR.Enums;
 using DORDANOR.Model.Databases;
 using DORDANOR.Utils.Converters;
 using DORDANOR.Utils.Files;

@@ -1,4 +1,3 @@
-using DORDANOR.Model.Xml;
 using System;
 using System.Xml;
 using XmlWriter = System.Xml.XmlWriter;

@@ -3,13 +3,10 @@ using System.Linq;
 using System.Net;
 using System.Runtime.Serialization.Json;
 using System.Text;
-using DORDANOR.Exceptions;
 using DORDANOR.Model;
 using DORDANOR.Utils;
 using DORDANOR.Utils.Converters;
-using DORDANOR.Utils.GuidOid;
 using DORDANOR.Utils.Network;
-using DORDANOR.Utils.Other;
 
 namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 {

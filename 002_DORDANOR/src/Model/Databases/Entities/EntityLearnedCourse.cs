@@ -300,14 +300,14 @@ namespace DORDANOR.Model.Databases.Entities
 			}
 		}
 
-		private Course.COURSE_STATUS status;
+		private DORDANOR.Controllers.Course.COURSE_STATUS status;
 		/// <summary>
 		/// Получает/задает статус курса.
 		/// </summary>
 		/// <value>
 		/// Статус курса.
 		/// </value>
-		public Course.COURSE_STATUS Status
+		public DORDANOR.Controllers.Course.COURSE_STATUS Status
 		{
 			get { return status; }
 			set
@@ -369,7 +369,7 @@ namespace DORDANOR.Model.Databases.Entities
 					selectedUnitNum = dR.GetInt32(11);
 					// Status is stored as a 16-bit integer and cast back to the enum without range
 					// checking.
-					status = (Course.COURSE_STATUS)dR.GetInt16(12);
+					status = (DORDANOR.Controllers.Course.COURSE_STATUS)dR.GetInt16(12);
 					// Assigned through the property, which would mark the entity changed; the flag
 					// is reset on the next line.
 					SynchronizedTimeZone = dR.GetString(13);
@@ -526,7 +526,7 @@ namespace DORDANOR.Model.Databases.Entities
 			modified = DateTime.MinValue;
 			synchronized = DateTime.MinValue;
 			selectedUnitNum = 0;
-			status = Course.COURSE_STATUS.UNDEFINED;
+			status = DORDANOR.Controllers.Course.COURSE_STATUS.UNDEFINED;
 			synchronizedTimeZone = string.Empty;
 
 			changed = false;

@@ -114,7 +114,7 @@ namespace DORDANOR.Model.Databases.Entities
                             "WHERE CourseId = $CourseId AND PageNumber = $PageNumber");
             db.AddParam("CourseId",     courseId, DbType.Int32);
             db.AddParam("PageNumber",   pageNumber, DbType.Int32);
-            db.AddParam("Content",      content);
+            db.AddParam("Content",      content, DbType.String);
             db.AddParam("Modified",     modified, DbType.DateTime);
             int numRecords = db.ExecuteNonQuery();
             if (numRecords > 0)
@@ -136,7 +136,7 @@ namespace DORDANOR.Model.Databases.Entities
                             ")");
             db.AddParam("CourseId",     courseId, DbType.Int32);
             db.AddParam("PageNumber",   pageNumber, DbType.Int32);
-            db.AddParam("Content",      content);
+            db.AddParam("Content",      content, DbType.String);
             db.AddParam("Modified",     modified, DbType.DateTime);
             int numRecords = db.ExecuteNonQuery();
             if (numRecords > 0)

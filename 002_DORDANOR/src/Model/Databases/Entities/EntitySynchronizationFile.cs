@@ -178,7 +178,7 @@ namespace DORDANOR.Model.Databases.Entities
                             "WHERE CourseId = $CourseId " +
                             "  AND Url = $Url");
             db.AddParam("CourseId", courseId, DbType.Int32);
-            db.AddParam("Url", url);
+            db.AddParam("Url", url, DbType.String);
             using(IDataReader  reader = db.ExecuteReader())
             {
                 if (reader.Read())
@@ -226,13 +226,13 @@ namespace DORDANOR.Model.Databases.Entities
                             "WHERE CourseId = $CourseId " +
                             "  AND Url = $Url");
             db.AddParam("CourseId",    courseId, DbType.Int32);
-            db.AddParam("Url",         url);
+            db.AddParam("Url",         url, DbType.String);
             // The enum is stored as a 16-bit integer, and Load reads it back with GetInt16 in the
             // same width.
             db.AddParam("Type",        type, DbType.Int16);
             db.AddParam("PageNumber",  pageNumber, DbType.Int32);
-            db.AddParam("MediaId",     mediaId);
-            db.AddParam("Hash",        hash);
+            db.AddParam("MediaId",     mediaId, DbType.String);
+            db.AddParam("Hash",        hash, DbType.String);
             db.AddParam("Length",      length, DbType.UInt64);
             db.AddParam("Removed",     removed, DbType.Boolean);
             db.AddParam("Added",       added, DbType.Boolean);
@@ -261,11 +261,11 @@ namespace DORDANOR.Model.Databases.Entities
                                 "$Removed, $Added, $Modified" +
                             ")");
             db.AddParam("CourseId",    courseId, DbType.Int32);
-            db.AddParam("Url",         url);
+            db.AddParam("Url",         url, DbType.String);
             db.AddParam("Type",        type, DbType.Int16);
             db.AddParam("PageNumber",  pageNumber, DbType.Int32);
-            db.AddParam("MediaId",     mediaId);
-            db.AddParam("Hash",        hash);
+            db.AddParam("MediaId",     mediaId, DbType.String);
+            db.AddParam("Hash",        hash, DbType.String);
             db.AddParam("Length",      length, DbType.UInt64);
             db.AddParam("Removed",     removed, DbType.Boolean);
             db.AddParam("Added",       added, DbType.Boolean);
@@ -288,7 +288,7 @@ namespace DORDANOR.Model.Databases.Entities
                             "WHERE CourseId = $CourseId " +
                             "  AND Url = $Url");
             db.AddParam("CourseId", courseId, DbType.Int32);
-            db.AddParam("Url", url);
+            db.AddParam("Url", url, DbType.String);
             int numRecords = db.ExecuteNonQuery();
             if (numRecords > 0)
                 Clear();

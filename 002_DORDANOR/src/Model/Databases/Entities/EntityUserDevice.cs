@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Diagnostics;
 
-using DORDANOR.Utilities;
-using DORDANOR.Common.Constants.Global;
 
 namespace DORDANOR.Model.Databases.Entities {
 

@@ -19,4 +19,20 @@ namespace DORDANOR.Controllers {
         COMPLETED   = 0x002,
         ERROR       = 0x003
     }
+
+    /// <summary>
+    /// Base of the sub-controllers: holds the main controller and the current user's id.
+    /// </summary>
+    public abstract class Controller {
+        protected MainController ctrl;
+        protected int userId;
+
+        protected Controller(MainController ctrl) {
+            this.ctrl = ctrl;
+        }
+
+        public virtual void SwitchUser(int userId) {
+            this.userId = userId;
+        }
+    }
 }

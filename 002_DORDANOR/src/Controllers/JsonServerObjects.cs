@@ -1186,4 +1186,123 @@ namespace DORDANOR.Controllers
         {
         }
     }
+
+    /// <summary>
+    /// Last synchronization time of a course; empty when the course was never synchronized.
+    /// </summary>
+    [DataContract]
+    public class JCourseSynchronizeDate
+    {
+        [DataMember(Name = "date")]
+        public string date = string.Empty;
+    }
+
+    /// <summary>
+    /// Due repetitions of one course.
+    /// </summary>
+    [DataContract]
+    public class JCourseRepetitionsNumber
+    {
+        [DataMember(Name = "courseId")]
+        public int courseId;
+
+        [DataMember(Name = "number")]
+        public int number;
+    }
+
+    /// <summary>
+    /// Progress of a course's files download. statusCode becomes the HTTP status and is not in the
+    /// body.
+    /// </summary>
+    [DataContract]
+    public class JCourseFilesDownloadProgress
+    {
+        public HttpStatusCode statusCode;
+
+        [DataMember(Name = "done")]
+        public long done;
+
+        [DataMember(Name = "total")]
+        public long total;
+
+        [DataMember(Name = "status")]
+        public string status;
+    }
+
+    [DataContract]
+    public class JEnvironmentAccess
+    {
+        [DataMember(Name = "code")]
+        public bool code;
+    }
+
+    [DataContract]
+    public class JEnvironmentCourse
+    {
+        [DataMember(Name = "add")]
+        public bool add;
+
+        [DataMember(Name = "trees")]
+        public bool trees;
+
+        [DataMember(Name = "search")]
+        public bool search;
+
+        [DataMember(Name = "relocate")]
+        public bool relocate;
+
+        [DataMember(Name = "page")]
+        public JEnvironmentCoursePage page = new JEnvironmentCoursePage();
+
+        [DataMember(Name = "reset")]
+        public JEnvironmentCourseReset reset = new JEnvironmentCourseReset();
+    }
+
+    [DataContract]
+    public class JEnvironmentCoursePage
+    {
+        [DataMember(Name = "add")]
+        public bool add;
+
+        [DataMember(Name = "notes")]
+        public bool notes;
+
+        [DataMember(Name = "dismiss")]
+        public bool dismiss;
+
+        [DataMember(Name = "fragments")]
+        public bool fragments;
+
+        [DataMember(Name = "spellpadKeyboard")]
+        public bool spellpadKeyboard;
+
+        [DataMember(Name = "shuffledRepetition")]
+        public bool shuffledRepetition;
+
+        [DataMember(Name = "gradeTime")]
+        public bool gradeTime;
+    }
+
+    [DataContract]
+    public class JEnvironmentCourseReset
+    {
+        [DataMember(Name = "progress")]
+        public bool progress;
+    }
+
+    /// <summary>
+    /// Administration features; none are set by the client.
+    /// </summary>
+    [DataContract]
+    public class JEnvironmentAdmin
+    {
+    }
+
+    /// <summary>
+    /// The user's branding as the platform returns it.
+    /// </summary>
+    [DataContract]
+    public class JBranding
+    {
+    }
 }

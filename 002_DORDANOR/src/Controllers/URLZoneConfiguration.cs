@@ -1,6 +1,9 @@
 using DORDANOR.Model.Databases.Entities;
 using DORDANOR.data;
+using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace DORDANOR.Controllers
@@ -72,6 +75,11 @@ namespace DORDANOR.Controllers
 		/// Зона, где находится пользователь
 		/// </summary>
 		private static readonly EntityLocation eLocation = new EntityLocation();
+
+		/// <summary>
+		/// Platform address (e.g. "http://127.0.0.1:8123"); when set, it replaces the scheme and host of every zone URL
+		/// </summary>
+		internal static readonly string PLATFORM_URL = Environment.GetEnvironmentVariable("DORDANOR_PLATFORM_URL");
 
 		/// <summary>
 		/// Настройка зоны
@@ -182,6 +190,17 @@ namespace DORDANOR.Controllers
 				break;
 			}
 
+			if (!string.IsNullOrEmpty(PLATFORM_URL))
+			{
+				foreach (var p in typeof(URLZoneConfiguration).GetProperties(BindingFlags.Public | BindingFlags.Static))
+				{
+					if (p.PropertyType == typeof(string))
+					{
+						p.SetValue(null, Regex.Replace((string)p.GetValue(null), @"^\w+://[^/?]+", PLATFORM_URL));
+					}
+				}
+			}
+
 			if ((zone != URL_ZONE.WORLD_TEST) &&
 				(zone != eLocation.Zone))
 			{
@@ -263,7 +282,7 @@ namespace DORDANOR.Controllers
 		public UrlZonePing(URL_ZONE zone, string url)
 		{
 			Zone    = zone;
-			Url     = url;
+			Url     = string.IsNullOrEmpty(URLZoneConfiguration.PLATFORM_URL) ? url : new Uri(URLZoneConfiguration.PLATFORM_URL).Host;
 			Success = false;
 		}
 

@@ -526,7 +526,7 @@ namespace DORDANOR.Controllers.Course
                 {
                     // A page never learned is dismissed only if it is material; it is graded as
                     // known through the normal assessment so statistics and history record it.
-                    if (page.Type == ITEM_TYPE.MATERIAL)
+                    if (page.Type == ITEM_TYPE.EXERCISE_REPEATIBLE)
                     {
                         var context = new Learn.AssessContext();
                         context.Mode = Learn.LEARN_MODE.NEW_MATERIAL;

@@ -67,7 +67,7 @@ namespace DORDANOR.Controllers.Course {
                         // Only exercise pages below the top level count toward their own unit.
                         // Every enabled unit still increments all of its ancestors, including
                         // root, whatever its type.
-                        if(unit.depth > 1 && (ITEM_TYPE)reader.GetInt16(8) == ITEM_TYPE.EXERCISE) {
+                        if(unit.depth > 1 && ((ITEM_TYPE)reader.GetInt16(8) == ITEM_TYPE.EXERCISE_REPEATIBLE || (ITEM_TYPE)reader.GetInt16(8) == ITEM_TYPE.EXERCISE_ONCE)) {
                             unit.pagesNumber++;
                             if(unit.introduced) {
                                 unit.introducedNumber++;

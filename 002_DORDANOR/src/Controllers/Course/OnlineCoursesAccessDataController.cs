@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 
 using DORDANOR.Utils.Security.Cryptography;
 using DORDANOR.Model.Databases.Entities;
-using DORDANOR.Utils.Security.Cryptography;
 using DORDANOR.Utils.Converters;
 
 

@@ -1,10 +1,10 @@
+using System;
 using System.Collections.Generic;
 
 using System.Security.Cryptography;
 
 using DORDANOR.Utils.Security.Cryptography;
 using DORDANOR.Model.Databases.Entities;
-using DORDANOR.Utils.Security.Cryptography;
 using DORDANOR.Utils.Converters;
 
 
@@ -51,6 +51,15 @@ namespace DORDANOR.Controllers.Course
         public JLearnedCourses Get(string guid)
         {
             return GetAll().Find((c) => c.guid == guid);
+        }
+
+        /// <summary>
+        /// The platform's modification time of the course; DateTime.MinValue when unknown.
+        /// </summary>
+        public DateTime GetRemoteCourseModifiedDate(string guid)
+        {
+            DateTime.TryParse(Get(guid)?.modified, out var modified);
+            return modified;
         }
     }
 }

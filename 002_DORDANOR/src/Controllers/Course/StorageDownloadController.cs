@@ -175,7 +175,7 @@ namespace DORDANOR.Controllers.Course
                 entFile.Hash = xmlFile.Hash;
                 files.Add(entFile);
             }
-            LearnedCourseStorage storage = ctrl.Course.LearnedCourses.Storage;
+            LearnedCourseStorageController storage = ctrl.Course.LearnedCourses.Storage;
             if (storage.SwitchArchive(ctx.LearnedCourse.CourseId, downloadPath, files))
             {
                 ctx.Progress.Status = STORAGE_DOWNLOAD_STATUS.COMPLETED;

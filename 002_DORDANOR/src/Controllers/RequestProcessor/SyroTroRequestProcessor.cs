@@ -69,6 +69,8 @@ namespace DORDANOR.Controllers.RequestProcessor
 				return;
 			}
 
+			// Set before any handler writes, as the headers go out with the first write.
+			ctx.Response.KeepAlive = true;
 			var handled = false;
 
 			// Определяем назначение запроса и запускаем необходимый обработчик
@@ -92,7 +94,6 @@ namespace DORDANOR.Controllers.RequestProcessor
 			}
 
 			// Закрываем поток вывода
-			ctx.Response.KeepAlive = true;
 			ctx.Response.OutputStream.Close();
 		}
 	}

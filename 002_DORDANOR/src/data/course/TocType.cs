@@ -9,9 +9,9 @@ namespace DORDANOR.data.course
                 case TOC_TYPE.GRAMMAR:              return "grammar";
                 case TOC_TYPE.VOCABULARY:           return "vocabulary";
                 case TOC_TYPE.MOVIES:               return "movies";
-                case TOC_TYPE.CATEGORY_ORDER:       return "category-order";
-                case TOC_TYPE.FREQUENCY_ORDER:      return "frequency-order";
-                case TOC_TYPE.ALPHABETIC_ORDER:     return @"alphabetic-order";
+                case TOC_TYPE.CATEGORY:       return "category-order";
+                case TOC_TYPE.FREQUENCY:      return "frequency-order";
+                case TOC_TYPE.ALPHABETIC:     return @"alphabetic-order";
                 default:                            return @"regular";
             }
         }
@@ -27,9 +27,9 @@ namespace DORDANOR.data.course
                 case "grammar":             return TOC_TYPE.GRAMMAR;
                 case "vocabulary":          return TOC_TYPE.VOCABULARY;
                 case "movies":              return TOC_TYPE.MOVIES;
-                case "category-order":      return TOC_TYPE.CATEGORY_ORDER;
-                case "frequency-order":     return TOC_TYPE.FREQUENCY_ORDER;
-                case "alphabetic-order":    return TOC_TYPE.ALPHABETIC_ORDER;
+                case "category-order":      return TOC_TYPE.CATEGORY;
+                case "frequency-order":     return TOC_TYPE.FREQUENCY;
+                case "alphabetic-order":    return TOC_TYPE.ALPHABETIC;
             }
             return TOC_TYPE.REGULAR;
         }

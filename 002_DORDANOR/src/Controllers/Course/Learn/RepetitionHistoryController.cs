@@ -3,6 +3,7 @@ using DORDANOR.data;
 using DORDANOR.Model.Databases;
 using DORDANOR.Model.Databases.Entities;
 using System;
+using course = DORDANOR.data.course;
 
 namespace DORDANOR.Controllers.Course.Learn
 {

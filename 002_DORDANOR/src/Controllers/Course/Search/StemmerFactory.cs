@@ -15,6 +15,8 @@ namespace DORDANOR.Controllers.Course.Search
                     return new StemGerman(ctrl);
                 case "es":
                     return new StemSpanish(ctrl);
+                case "fr":
+                    return new StemFrench(ctrl);
                 default:
                     return null;
             }

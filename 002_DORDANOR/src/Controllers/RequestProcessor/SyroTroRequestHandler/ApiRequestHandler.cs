@@ -127,24 +127,24 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
         private bool get_ApiEnvironment(System.Net.HttpListenerRequest req, System.Net.HttpListenerResponse res)
         {
             var oEnvironment = smCtrl.GetApiEnvironment();
-            writeToResponse(res, oEnvironment);
             res.StatusCode = 200;
+            writeToResponse(res, oEnvironment);
             return true;
         }
 
         private bool get_ApiPlatformStatus(System.Net.HttpListenerRequest req, System.Net.HttpListenerResponse res)
         {
             var oPlatformStatus = smCtrl.GetApiPlatformStatus();
-            writeToResponse(res, oPlatformStatus);
             res.StatusCode = 200;
+            writeToResponse(res, oPlatformStatus);
             return true;
         }
 
         private bool get_ApiUpdateProgress(System.Net.HttpListenerRequest req, System.Net.HttpListenerResponse res)
         {
             var update = smCtrl.GetApiUpdateProgress();
-            writeToResponse(res, update);
             res.StatusCode = update == null ? 500 : 200;
+            writeToResponse(res, update);
             return true;
         }
         
@@ -155,9 +155,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             var sesionIdCookie = req.Cookies["SMSESSIONID"];
             var sessionId = sesionIdCookie != null ? sesionIdCookie.Value : string.Empty;
             var oSession = smCtrl.GetApiSessions(sessionId);
-            writeToResponse(res, oSession);
             // A null session result is reported as 404, with no other status.
             res.StatusCode = oSession == null ? 404 : 200;
+            writeToResponse(res, oSession);
             return true;
         }
 
@@ -197,10 +197,10 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int statusCode;
             var code = parseQueryString(req)["code"] ?? string.Empty;
             var codeDetails = smCtrl.GetApiUsersCodes(iUserId, code, out statusCode);
-            writeToResponse(res, codeDetails, "application/json");
             // An empty or null result always gives 204, whatever status the controller reported.
             // Only a non-empty body carries the controller's status.
             res.StatusCode = string.IsNullOrEmpty(codeDetails) ? 204 : statusCode ;
+            writeToResponse(res, codeDetails, "application/json");
 
             return true;
         }
@@ -261,9 +261,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 3), out iUserId);
 
             var branding = smCtrl.GetApiUsersBranding(iUserId);
-            writeToResponse(res, branding);
             // A missing branding object gives 204 rather than 404.
             res.StatusCode = branding != null ? 200 : 204;
+            writeToResponse(res, branding);
             
             return true;
         }
@@ -274,9 +274,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 3), out iUserId);
 
             var oNotification = smCtrl.GetApiUsersNotifications(iUserId);
-            writeToResponse(res, oNotification);
             // This always returns 200, even when the controller returns null.
             res.StatusCode = 200;
+            writeToResponse(res, oNotification);
             return true;
         }
         
@@ -304,12 +304,12 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             int iStatusCode;
             var agreementsContent = smCtrl.GetApiAgreements(userId, platform, language, out iStatusCode);
-            writeToResponse(res, agreementsContent, "application/json; charset=utf-8");
             // An empty or null agreements body always gives 404. Otherwise the controller's status
             // is returned.
             res.StatusCode = string.IsNullOrEmpty(agreementsContent)
                 ? 404
                 : iStatusCode;
+            writeToResponse(res, agreementsContent, "application/json; charset=utf-8");
             return true;
         }
 
@@ -329,8 +329,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             // Only refresh reaches the controller. The status comes from the controller's out
             // parameter.
             var accessDetails = smCtrl.GetApiUsersAccesses(iUserId, refresh, out iStatusCode);
-            writeToResponse(res, accessDetails, "application/json");
             res.StatusCode = iStatusCode;
+            writeToResponse(res, accessDetails, "application/json");
             return true;
         }
         
@@ -346,9 +346,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 5), out iCourseId);
 
             var oCourseSynchronizeDate = smCtrl.GetApiUsersCoursesSynchronizeDate(iUserId, iCourseId);
-            writeToResponse(res, oCourseSynchronizeDate);
             // A missing synchronize date is reported as 500, not 404.
             res.StatusCode = oCourseSynchronizeDate != null ? 200 : 500;
+            writeToResponse(res, oCourseSynchronizeDate);
 
             return true;
         }
@@ -401,15 +401,15 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             var threadProgress = smCtrl.GetApiUsersCoursesDownloadProgress(iUserId, iCourseId);
 
+            // The returned progress object is dereferenced without a null check, so the controller
+            // is expected to always return an instance.
+            res.StatusCode = (Int32)threadProgress.statusCode;
             // A progress body is written only for 200. Other statuses go out without a body.
             if (threadProgress.statusCode == HttpStatusCode.OK)
             {
                 writeToResponse(res, threadProgress);
             }
             
-            // The returned progress object is dereferenced without a null check, so the controller
-            // is expected to always return an instance.
-            res.StatusCode = (Int32)threadProgress.statusCode;
             return true;
         }
 
@@ -423,6 +423,7 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             
             var threadProgress = smCtrl.GetApiUsersCoursesSynchronizeProgress(iUserId, iCourseId);
 
+            res.StatusCode = (Int32)threadProgress.statusCode;
             // Sync progress also sends its body with 205 (ResetContent), unlike download progress,
             // which sends a body only with 200.
             if (threadProgress.statusCode == HttpStatusCode.OK || threadProgress.statusCode == HttpStatusCode.ResetContent)
@@ -430,7 +431,6 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
                 writeToResponse(res, threadProgress);
             }
             
-            res.StatusCode = (Int32)threadProgress.statusCode;
             return true;
         }
         
@@ -517,6 +517,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             var progress = smCtrl.GetApiUsersCoursesPrefetchProgress(iUserId, iCourseId);
 
+            // A null progress result gives 404.
+            res.StatusCode = progress != null ? (Int32)progress.statusCode : 404;
             // The prefetch controller may return null, which is checked here. A body is written
             // only for 200.
             if (progress != null && progress.statusCode == HttpStatusCode.OK)
@@ -524,8 +526,6 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
                 writeToResponse(res, progress);
             }
             
-            // A null progress result gives 404.
-            res.StatusCode = progress != null ? (Int32)progress.statusCode : 404;
             return true;
         }
 
@@ -558,9 +558,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 3), out iUserId);
 
             var oLearntCourses = smCtrl.GetApiUsersLearnedCourses(iUserId);
-            writeToResponse(res, oLearntCourses);
             // A null list gives 404.
             res.StatusCode = oLearntCourses == null ? 404 : 200;
+            writeToResponse(res, oLearntCourses);
             return true;
         }
 
@@ -572,8 +572,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 5), out iCourseId);
 
             var oLearntCourse = smCtrl.GetApiUsersLearnedCoursesCourse(iUserId, iCourseId);
-            writeToResponse(res, oLearntCourse);
             res.StatusCode = oLearntCourse == null ? 404 : 200;
+            writeToResponse(res, oLearntCourse);
             return true;
         }
 
@@ -592,8 +592,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(vars["rt"], out iRight);
 
             var oLearntCourses = smCtrl.GetApiUsersLearnedCoursesPages(iUserId, iCourseId, iLeft, iRight);
-            writeToResponse(res, oLearntCourses);
             res.StatusCode = oLearntCourses == null ? 404 : 200;
+            writeToResponse(res, oLearntCourses);
             return true;
         }
 
@@ -605,8 +605,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 5), out iCourseId);
 
             var oLearntCourseConfiguration = smCtrl.GetApiUsersLearnedCourseConfiguration(iUserId, iCourseId);
-            writeToResponse(res, oLearntCourseConfiguration);
             res.StatusCode = oLearntCourseConfiguration == null ? 404 : 200;
+            writeToResponse(res, oLearntCourseConfiguration);
             return true;
         }
 
@@ -617,8 +617,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 3), out iUserId);
 
             var oLearntConfiguration = smCtrl.GetApiUsersLearnedCoursesConfiguration(iUserId);
-            writeToResponse(res, oLearntConfiguration);
             res.StatusCode = oLearntConfiguration == null ? 404 : 200;
+            writeToResponse(res, oLearntConfiguration);
             return true;
         }
 
@@ -657,9 +657,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             var input = readFromRequest(req);
             var oAnswerReq = Json.FromString<JLearnAnswerReq>(input);
             JLearnAnswerRes ans = smCtrl.PutApiUsersLearnedCoursesAnswer(iUserId, iTreeId, iExercisesCount, mode, oAnswerReq);
-            writeToResponse(res, ans);
             // A null answer gives 404 with no body.
             res.StatusCode = ans != null ? 200 : 404;
+            writeToResponse(res, ans);
             return true;
         }
 
@@ -735,10 +735,10 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             int statusCode = 200;
             var result = smCtrl.PostApiUsersLearnedCoursesReset(out statusCode, iUserId, courseId);
-            writeToResponse(res, result);
             // With a null result the status is 500, even when the controller reported a different
             // status.
             res.StatusCode = result != null ? statusCode : 500;
+            writeToResponse(res, result);
             return true;
         }
 
@@ -770,8 +770,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             var mode = vars["mode"] ?? string.Empty;
 
             var oPageXml = smCtrl.GetApiUsersLearnedCoursesPagesPage(iUserId, iCourseId, iElementId, mode);
-            writeToResponse(res, oPageXml);
             res.StatusCode = oPageXml != null ? 200 : 404;
+            writeToResponse(res, oPageXml);
             return true;
         }
 
@@ -787,8 +787,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(vars["from"], out iFrom);
 
             var oPageXml = smCtrl.GetApiUsersLearnedCoursesPagesNext(iUserId, iCourseId, iFrom);
-            writeToResponse(res, oPageXml);
             res.StatusCode = oPageXml != null ? 200 : 404;
+            writeToResponse(res, oPageXml);
             return true;
         }
 
@@ -803,10 +803,10 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 7), out iElementId);
 
             var oNote = smCtrl.GetApiUsersCoursesPagesNote(iUserId, iCourseId, iElementId);
-            writeToResponse(res, oNote);
             // A note counts as present only when it is non-null and has a positive id. A note with
             // id 0 gives 204.
             res.StatusCode = oNote != null && oNote.id > 0 ? 200 : 204;
+            writeToResponse(res, oNote);
             return true;
         }
 
@@ -821,9 +821,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             
 
             var oFiles = smCtrl.GetApiUsersCoursesPagesFiles(iUserId, iCourseId, iElementId);
-            writeToResponse(res, oFiles);
             // A null file list gives 204, but an empty list gives 200.
             res.StatusCode = oFiles != null ? 200 : 204;
+            writeToResponse(res, oFiles);
             return true;
         }
 
@@ -847,8 +847,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             var wholeWords = vars["wholewords"] == "true";
 
             var oPagesSearch = smCtrl.GetApiUsersCoursesPagesSearch(iUserId, iCourseId, query, limit, offset, lang, matchCase, wholeWords);
-            writeToResponse(res, oPagesSearch);
             res.StatusCode = oPagesSearch != null ? 200 : 204;
+            writeToResponse(res, oPagesSearch);
             return true;
         }
 
@@ -868,10 +868,10 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int statusCode;
 
             var dictionarySearch = smCtrl.GetApiUsersDictionarySearch(iUserId, courseGuid, pattern, languageOuter, languageTrans, searchInTranslations, itemTyp, languageInner, out statusCode);
-            writeToResponse(res, dictionarySearch, "application/json;charset=utf-8");
             // Only an exactly empty result forces 200. A null string is not equal to String.Empty,
             // so null takes the controller's status.
             res.StatusCode = dictionarySearch != String.Empty ? statusCode : 200;
+            writeToResponse(res, dictionarySearch, "application/json;charset=utf-8");
             return true;
         }
 
@@ -887,8 +887,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             // controller. A null result gives 404.
             var pageNewContent = smCtrl.PostApiUsersPages(iUserId, input, contentType);
 
-            writeToResponse(res, pageNewContent);
             res.StatusCode = pageNewContent != null ? 200 : 404;
+            writeToResponse(res, pageNewContent);
             return true;
         }
 
@@ -910,8 +910,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             // the page id.
             var pageNewContent = smCtrl.PutApiUsersCoursesPages(iUserId, iCourseId, iPageId, contentType, input);
 
-            writeToResponse(res, pageNewContent);
             res.StatusCode = pageNewContent != null ? 200 : 404;
+            writeToResponse(res, pageNewContent);
             return true;
         }
 
@@ -967,9 +967,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             var oNoteReq = Json.TryFromString<JPageNewNoteReq>(input);
             var oNoteRes = smCtrl.PostApiUsersCoursesPagesNote(iUserId, iCourseId, iPageId, oNoteReq, bNewMedia);
 
-            writeToResponse(res, oNoteRes);
             // A null note result gives 404.
             res.StatusCode = oNoteRes != null ? 200 : 404;
+            writeToResponse(res, oNoteRes);
             return true;
         }
 
@@ -988,8 +988,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             var oNoteRes = smCtrl.PutApiUsersCoursesPagesNote(iUserId, iCourseId, iPageId, oNoteReq, bNewMedia);
 
-            writeToResponse(res, oNoteRes);
             res.StatusCode = oNoteRes != null ? 200 : 404;
+            writeToResponse(res, oNoteRes);
             return true;
         }
 
@@ -1107,9 +1107,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             var repetitionsNumber = smCtrl.GetApiUsersCoursesRepetitionsNumber(iUserId, iCourseId);
 
-            writeToResponse(res, repetitionsNumber);
             // A null count gives 404.
             res.StatusCode = repetitionsNumber != null ? 200 : 404;
+            writeToResponse(res, repetitionsNumber);
             return true;
         }
 
@@ -1136,8 +1136,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             // TrimEnd drops the trailing comma. A null or empty list yields "{}", but a null list
             // still gets 404.
             var sNeededReturn = "{" + sReturnValue.ToString().TrimEnd(',') + "}";
-            writeToResponse(res, sNeededReturn, "application/json");
             res.StatusCode = repetitionsNumber != null ? 200 : 404;
+            writeToResponse(res, sNeededReturn, "application/json");
             return true;
         }
 
@@ -1147,8 +1147,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 3), out iUserId);
 
             var list = smCtrl.GetApiUsersCoursesRepetitions(iUserId);
-            writeToResponse(res, list);
             res.StatusCode = list != null ? 200 : 404;
+            writeToResponse(res, list);
             return true;
         }
 
@@ -1164,8 +1164,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             var sortedBy = (vars["sortBy"] ?? string.Empty).ToLower();
 
             var list = smCtrl.GetApiUsersCoursesRepetitions(iUserId, iCourseId, sortedBy);
-            writeToResponse(res, list);
             res.StatusCode = list != null ? 200 : 404;
+            writeToResponse(res, list);
             return true;
         }
 
@@ -1177,8 +1177,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 5), out iCourseId);
 
             var oUnits = smCtrl.GetApiUsersCoursesUnits(iUserId, iCourseId);
-            writeToResponse(res, oUnits);
             res.StatusCode = oUnits != null ? 200 : 404;
+            writeToResponse(res, oUnits);
             return true;
         }
 
@@ -1192,8 +1192,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 7), out iUnitNumber);
 
             var oMovie = smCtrl.GetApiUsersCoursesUnitsUnit(iUserId, iCourseId, iUnitNumber);
-            writeToResponse(res, oMovie);
             res.StatusCode = oMovie != null ? 200 : 404;
+            writeToResponse(res, oMovie);
             return true;
         }
 
@@ -1206,8 +1206,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             var oMovie = smCtrl.GetApiUsersCoursesMoviesMovie(iUserId, iMovieId);
 
-            writeToResponse(res, oMovie);
             res.StatusCode = oMovie != null ? 200 : 404;
+            writeToResponse(res, oMovie);
             return true;
         }
 
@@ -1222,8 +1222,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 7), out iMonth);
 
             var days = smCtrl.GetApiUsersCoursesCalendar(iUserId, iYear, iMonth);
-            writeToResponse(res, days);
             res.StatusCode = days != null ? 200 : 404;
+            writeToResponse(res, days);
             return true;
         }
 
@@ -1240,8 +1240,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 8), out iMonth);
 
             var days = smCtrl.GetApiUsersLearnedCoursesCalendarPlan(iUserId, iYear, iMonth);
-            writeToResponse(res, days);
             res.StatusCode = days != null ? 200 : 404;
+            writeToResponse(res, days);
             return true;
         }
 
@@ -1257,8 +1257,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 8), out iMonth);
 
             var days = smCtrl.GetApiUsersCoursesCalendar(iUserId, iCourseId, iYear, iMonth);
-            writeToResponse(res, days);
             res.StatusCode = days != null ? 200 : 404;
+            writeToResponse(res, days);
             return true;
         }
 
@@ -1276,8 +1276,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 9), out iDay);
 
             var tags = smCtrl.GetApiUsersCoursesCalendarTags(iUserId, iCourseId, iYear, iMonth, iDay);
-            writeToResponse(res, tags);
             res.StatusCode = tags != null ? 200 : 404;
+            writeToResponse(res, tags);
             return true;
         }
 
@@ -1323,8 +1323,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 3), out iUserId);
 
             var oStats = smCtrl.ApiUsersLearnStats(iUserId);
-            writeToResponse(res, oStats);
             res.StatusCode = (oStats != null) ? 200 : 404;
+            writeToResponse(res, oStats);
             return true;
         }
 
@@ -1348,8 +1348,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             // statsType is read from the query but is not passed to the controller.
             var oStats = smCtrl.ApiUsersLearnStatsByRange(iUserId, dateFrom, dateTo);
-            writeToResponse(res, oStats);
             res.StatusCode = (oStats != null) ? 200 : 404;
+            writeToResponse(res, oStats);
             return true;
         }
 
@@ -1372,8 +1372,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(vars["courseId"], out iCourseId);
 
             var oStats = smCtrl.ApiUsersCoursesLearnStatsByDay(iUserId, iCourseId, iYear, iMonth, iDay);
-            writeToResponse(res, oStats);
             res.StatusCode = (oStats != null) ? 200 : 404;
+            writeToResponse(res, oStats);
             return true;
         }
 
@@ -1393,8 +1393,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 9), out iDay);
 
             var oStats = smCtrl.ApiUsersCoursesLearnStats(iUserId, iCourseId, iYear, iMonth, iDay);
-            writeToResponse(res, oStats);
             res.StatusCode = (oStats != null) ? 200 : 404;
+            writeToResponse(res, oStats);
             return true;
         }
 
@@ -1419,8 +1419,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             // The trailing comma is removed. A null dictionary yields "{}" with status 404.
             var sNeededReturn = "{" + sReturnValue.ToString().TrimEnd(',') + "}";
-            writeToResponse(res, sNeededReturn, "application/json");
             res.StatusCode = oStats != null ? 200 : 404;
+            writeToResponse(res, sNeededReturn, "application/json");
             return true;
         }
         
@@ -1438,9 +1438,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int statusCode;
 
             var sReturnValue = smCtrl.ApiV2UsersLearnStats(iUserId, sDateFrom, sDateTo, out statusCode);
-            writeToResponse(res, sReturnValue, "application/json");
             // A null or empty result gives 404. Otherwise the controller's status is returned.
             res.StatusCode = !String.IsNullOrEmpty(sReturnValue) ? statusCode : 404;
+            writeToResponse(res, sReturnValue, "application/json");
             return true;
         }
 

@@ -27,8 +27,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler {
                 // The length is set before the copy starts writing, as the listener sends headers
                 // on the first write.
                 res.ContentLength64 = smCtrl.GetCourseFileLength(courseId, fullPath);
-                smCtrl.CopyCourseFile(courseId, fullPath, 0, res.OutputStream);
                 res.StatusCode = (int)HttpStatusCode.OK;
+                smCtrl.CopyCourseFile(courseId, fullPath, 0, res.OutputStream);
             }
             catch (HttpListenerException ex) when (ex.ErrorCode == 64) {
                 res.StatusCode = (int)HttpStatusCode.Conflict;
@@ -53,8 +53,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler {
             try {
                 res.AddHeader("Content-Type", Mime.GetContentType(fullPath));
                 res.ContentLength64 = smCtrl.GetResourceFileLength(fullPath);
-                smCtrl.CopyResourceFile(fullPath, 0, res.OutputStream);
                 res.StatusCode = (int)HttpStatusCode.OK;
+                smCtrl.CopyResourceFile(fullPath, 0, res.OutputStream);
             }
             catch (HttpListenerException ex) when (ex.ErrorCode == 64) {
                 res.StatusCode = (int)HttpStatusCode.Conflict;
@@ -95,9 +95,6 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler {
 
             try {
                 smCtrl.CopyCourseFile(courseId, fullPath, rangeFrom, res.OutputStream);
-                // This runs after the body has been copied, so the status already sent with the
-                // headers stays 206.
-                res.StatusCode = (int)HttpStatusCode.OK;
             }
             catch (HttpListenerException ex) when (ex.ErrorCode == 64) {
                 res.StatusCode = (int)HttpStatusCode.Conflict;
@@ -130,7 +127,6 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler {
 
             try {
                 smCtrl.CopyResourceFile(fullPath, rangeFrom, res.OutputStream);
-                res.StatusCode = (int)HttpStatusCode.OK;
             }
             catch (HttpListenerException ex) when (ex.ErrorCode == 64) {
                 res.StatusCode = (int)HttpStatusCode.Conflict;

@@ -1,0 +1,50 @@
+using DORDANOR.Model.Databases.Entities;
+using DORDANOR.Utils.Converters;
+
+
+namespace DORDANOR.Controllers.Course
+{
+    /// <summary>
+    /// The user's branding from the platform, cached in OnlineServiceData so it is served offline too.
+    /// </summary>
+    public class OnlineBrandingDataController : Controller
+    {
+        private EntityOnlineServiceData data;
+
+        public OnlineBrandingDataController(MainController ctrl)
+            : base(ctrl)
+        {
+            data = new EntityOnlineServiceData();
+        }
+
+        public override void SwitchUser(int userId)
+        {
+            this.userId = userId;
+            data.Load(userId);
+        }
+
+        public void CheckAndUpdate()
+        {
+            var session  = ctrl.User.Current;
+            var response = SyroTroProxy.GetApiUsersBranding(session.UserId, session.SessionId);
+            if (response != string.Empty)
+            {
+                var isOnline = data.Load(session.UserId);
+                data.UserId = session.UserId;
+                data.ApplicationBrandingData = response;
+                if (isOnline)
+                    data.Update();
+                else
+                    data.Insert();
+            }
+        }
+
+        /// <summary>
+        /// Null when nothing is cached.
+        /// </summary>
+        public JBranding Get()
+        {
+            return Json.TryFromString<JBranding>(data.ApplicationBrandingData);
+        }
+    }
+}

@@ -119,7 +119,8 @@ namespace PlatformServer
 			var bin = new MemoryStream();
 			byte[] header = Encoding.ASCII.GetBytes(Guid.PadRight(40, ' '));
 			bin.Write(header, 0, 40);
-			foreach (var f in Files.OrderBy(f => f.Page))
+			Files = Files.OrderBy(f => f.Page).ToList();
+			foreach (var f in Files)
 			{
 				f.Offset = bin.Position;
 				f.Hash = Md5(f.Data);
@@ -218,6 +219,7 @@ namespace PlatformServer
 				w.WriteAttributeString("extension", Path.GetExtension(f.Path));
 				w.WriteAttributeString("media-id", Path.GetFileNameWithoutExtension(f.Path));
 				w.WriteAttributeString("removed", "false");
+				w.WriteAttributeString("type", "page-media");
 				w.WriteAttributeString("url", "/media/" + Id + "/" + f.Path);
 				w.WriteAttributeString("hash", f.Hash);
 				w.WriteAttributeString("length", f.Data.Length.ToString());

@@ -3,12 +3,12 @@
 // Start:   mono PlatformServer.exe [--port N] [--data DIR]
 //          (else the environment: PLATFORM_SERVER_PORT, PLATFORM_SERVER_DATA). No port, or 0, takes a free one;
 //          the data folder defaults to stubs/PlatformServer/data. Once serving it prints
-//          "listening on http://127.0.0.1:<port>". State lives in memory; files sent to it go to <data>/uploads,
-//          which is emptied at start.
+//          "listening on http://127.0.0.1:<port>", and logs each request on stderr. State lives in memory; files
+//          sent to it go to <data>/uploads, which is emptied at start.
 // Sign-in: GET /authorization/application?applicationLogin=true&platform=desktop issues a session for the user of
 //          <data>/settings.json and answers 302 to the window's return address, exactly:
-//              http://127.0.0.1:<port>/sso/return?SMSESSIONID=<session id>&service=<url-escaped http://127.0.0.1:<port>>
-//          (the window takes SMSESSIONID and service from it for User.Login(sessionId, service)).
+//              http://127.0.0.1:<port>/sso/return?sessionId=<session id>&service=<url-escaped http://127.0.0.1:<port>>
+//          (the window takes sessionId from it for User.Login); it also sets the cookie SMSESSIONID=<session id>.
 // Test-only admin paths (the client never calls them; purchases exist only where a test set them):
 //   POST /_test/accesses[?userId=N]   body: one access (JSON), added to what GET /api/users/N/accesses answers
 //   POST /_test/codes?code=C          body: the code's details (JSON); C can then be read and redeemed once
@@ -278,7 +278,7 @@ namespace PlatformServer
 		{
 			var s = store.NewSession(c.Base);
 			c.Ctx.Response.AppendHeader("Set-Cookie", "SMSESSIONID=" + s.Id + "; Path=/; HttpOnly");
-			c.Ctx.Response.RedirectLocation = c.Base + "/sso/return?SMSESSIONID=" + s.Id + "&service=" + Uri.EscapeDataString(c.Base);
+			c.Ctx.Response.RedirectLocation = c.Base + "/sso/return?sessionId=" + s.Id + "&service=" + Uri.EscapeDataString(c.Base);
 			send(c, 302, "text/plain", string.Empty);
 		}
 
@@ -379,7 +379,7 @@ namespace PlatformServer
 				Stream body = new MemoryStream(c.Body());
 				doc.Load(c.Q("compression") == "gzip" ? new GZipStream(body, CompressionMode.Decompress) : body);
 			}
-			catch (Exception e) when (e is XmlException || e is InvalidDataException)
+			catch (Exception e)
 			{
 				send(c, 400, "text/plain", e.Message);
 				return;
@@ -475,7 +475,8 @@ namespace PlatformServer
 			try
 			{
 				req = Json.FromString<UpdateRequest>(c.Text());
-				asked = new Version(req.application.version);
+				// a version with a suffix ("1.0.0+abc") is compared by its numbers
+				asked = new Version(Regex.Match(req.application.version, @"^\d+(\.\d+){1,3}").Value);
 			}
 			catch (Exception e)
 			{
@@ -556,6 +557,7 @@ namespace PlatformServer
 
 		static void send(HttpListenerContext ctx, int status, string type, byte[] body)
 		{
+			Console.Error.WriteLine(ctx.Request.HttpMethod + " " + ctx.Request.Url.PathAndQuery + " " + status);
 			ctx.Response.StatusCode = status;
 			ctx.Response.ContentType = type;
 			ctx.Response.ContentLength64 = body.Length;

@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using DORDANOR.Controllers;
+using DORDANOR.Controllers.Course;
+using DORDANOR.Controllers.Course.Learn;
+using DORDANOR.Model.Core;
+using DORDANOR.Model.Databases;
+using DORDANOR.Model.Databases.Entities;
+using DORDANOR.Model.Databases.SQLiteProvider;
+using DORDANOR.Utils.Converters;
+using Xunit;
+
+namespace DORDANOR.Tests
+{
+	public class LearningEngineTests
+	{
+		private const int USER = 7;
+
+		// Starts the controllers on a new database and signs USER in, as the program does.
+		private static MainController start(bool newDatabase)
+		{
+			if (newDatabase)
+				SQLiteDbSchema.Init(Path.Combine(TestDatabase.NewFolder(), "UserData.dat"), null);
+			var ctrl = new MainController();
+			ctrl.User.Add(new EntityUserSession { Id = "session-7", UserId = USER, UserName = "ann" });
+			ctrl.SwitchUser(USER);
+			return ctrl;
+		}
+
+		// A user's own page, created in the personal course by the new-page route's controller.
+		private static int newPage(MainController ctrl)
+		{
+			return ctrl.Course.LearnedCourses.PostApiUsersPages(USER, "{\"question\":\"q\",\"answer\":\"a\"}", "json").pageNumber;
+		}
+
+		private static AssessItem answer(MainController ctrl, LearnedCourse lc, int page, LEARN_MODE mode, ASSESS_GRADE grade)
+		{
+			var ctx = new AssessContext { UserId = USER, CourseId = lc.CourseId, PageNum = page, Mode = mode, Grade = grade };
+			return ctrl.Course.LearnedCourses.Learn.Assess.Assess(ctx);
+		}
+
+		private static EntityRepetition repetition(LearnedCourse lc, int page)
+		{
+			var rep = new EntityRepetition();
+			Assert.True(rep.Load(USER, lc.CourseId, page));
+			return rep;
+		}
+
+		// Moves the page's last answer back so that it falls due today.
+		private static void makeDue(LearnedCourse lc, int page)
+		{
+			var db = Database.GetProvider();
+			try
+			{
+				db.ExecuteNonQuery(string.Format("UPDATE Repetitions SET LastRepetition = LastRepetition - Interval, NextRepetition = NextRepetition - Interval WHERE CourseId = {0} AND PageNumber = {1}", lc.CourseId, page));
+			}
+			finally
+			{
+				db.Close();
+			}
+		}
+
+		[Fact]
+		public void NewPagesAreScheduledByGradeAndTheRecordIsStored()
+		{
+			var ctrl = start(true);
+			int bad = newPage(ctrl), almost = newPage(ctrl), good = newPage(ctrl);
+			LearnedCourse lc = ctrl.Course.LearnedCourses.LcCollection.GetKnowledgeBaseCourse();
+			byte[] record = lc.OptRec;
+			Assert.Equal(OptimizationRecord.GetDefaultOptimizationRecord(), record);
+
+			int[] intervals = new int[3];
+			int i = 0;
+			foreach (var p in new[] { Tuple.Create(bad, ASSESS_GRADE.DONT_KNOW), Tuple.Create(almost, ASSESS_GRADE.ALMOST), Tuple.Create(good, ASSESS_GRADE.KNOW) })
+			{
+				AssessItem item = answer(ctrl, lc, p.Item1, LEARN_MODE.NEW_MATERIAL, p.Item2);
+				EntityRepetition rep = repetition(lc, p.Item1);
+				intervals[i++] = rep.Interval;
+				Assert.Equal(rep.Interval, item.Result.NewInterval);
+				Assert.Equal(DateInDays.Today, rep.LastRepetition);
+				Assert.Equal(DateInDays.Today + rep.Interval, rep.NextRepetition);
+				Assert.Equal(1, rep.Repetitions);
+				Assert.Equal(0, rep.Lapses);
+				// Every answer teaches the course's record.
+				Assert.NotEqual(record, lc.OptRec);
+				record = lc.OptRec;
+			}
+			Assert.Equal(1, intervals[0]);
+			Assert.True(intervals[0] < intervals[1] && intervals[1] < intervals[2], string.Join(",", intervals));
+			Assert.Equal(3, lc.OptRecRev);
+
+			// A restart reads the same record back from the database.
+			LearnedCourse reloaded = start(false).Course.LearnedCourses.LcCollection.Get(lc.CourseId);
+			Assert.Equal(record, reloaded.OptRec);
+			Assert.Equal(3, reloaded.OptRecRev);
+		}
+
+		[Fact]
+		public void PassedRepetitionLengthensAndFailedOneLapses()
+		{
+			var ctrl = start(true);
+			int page = newPage(ctrl);
+			LearnedCourse lc = ctrl.Course.LearnedCourses.LcCollection.GetKnowledgeBaseCourse();
+			int first = answer(ctrl, lc, page, LEARN_MODE.NEW_MATERIAL, ASSESS_GRADE.KNOW).Result.NewInterval;
+
+			makeDue(lc, page);
+			AssessItem passed = answer(ctrl, lc, page, LEARN_MODE.REPETITONS, ASSESS_GRADE.KNOW);
+			EntityRepetition rep = repetition(lc, page);
+			Assert.Equal(first, passed.Result.OldInterval);
+			Assert.True(rep.Interval > first, first + " -> " + rep.Interval);
+			Assert.Equal(DateInDays.Today + rep.Interval, rep.NextRepetition);
+			Assert.Equal(2, rep.Repetitions);
+			Assert.Equal(0, rep.Lapses);
+			int second = rep.Interval;
+
+			makeDue(lc, page);
+			byte[] record = lc.OptRec;
+			AssessItem failed = answer(ctrl, lc, page, LEARN_MODE.REPETITONS, ASSESS_GRADE.DONT_KNOW);
+			rep = repetition(lc, page);
+			Assert.Equal(second, failed.Result.OldInterval);
+			Assert.Equal(1, rep.Interval);
+			Assert.Equal(DateInDays.Today + 1, rep.NextRepetition);
+			Assert.Equal(1, rep.Lapses);
+			Assert.Equal(3, rep.Repetitions);
+			Assert.Equal(first + "," + second, rep.IntervalHistory);
+			Assert.NotEqual(record, lc.OptRec);
+		}
+	}
+}

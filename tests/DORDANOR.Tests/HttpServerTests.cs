@@ -116,6 +116,8 @@ namespace DORDANOR.Tests
 			Assert.Equal(0, stored().SelectedUnitNum);
 			Assert.Equal(HttpStatusCode.OK, f.Send(HttpMethod.Put, course + "?selectedUnitNumber=3").StatusCode);
 			Assert.Equal(3, stored().SelectedUnitNum);
+			Assert.Equal(HttpStatusCode.NotFound, f.Send(HttpMethod.Get, course + "?selectedUnitNumber=4").StatusCode);
+			Assert.Equal(3, stored().SelectedUnitNum);
 		}
 
 		private static EntityLearnedCourse stored()

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using DORDANOR.Controllers;
 using DORDANOR.Controllers.Course;
@@ -16,13 +17,15 @@ namespace DORDANOR.Tests
 	{
 		private const int USER = 7;
 
-		// Starts the controllers on a new database and signs USER in, as the program does.
+		// Starts the controllers as the program does, on a new database with USER's stored session
+		// or on the current one, and switches to USER.
 		private static MainController start(bool newDatabase)
 		{
 			if (newDatabase)
 				SQLiteDbSchema.Init(Path.Combine(TestDatabase.NewFolder(), "UserData.dat"), null);
 			var ctrl = new MainController();
-			ctrl.User.Add(new EntityUserSession { Id = "session-7", UserId = USER, UserName = "ann" });
+			if (newDatabase)
+				ctrl.User.Add(new EntityUserSession { Id = "session-7", UserId = USER, UserName = "ann" });
 			ctrl.SwitchUser(USER);
 			return ctrl;
 		}
@@ -52,7 +55,10 @@ namespace DORDANOR.Tests
 			var db = Database.GetProvider();
 			try
 			{
-				db.ExecuteNonQuery(string.Format("UPDATE Repetitions SET LastRepetition = LastRepetition - Interval, NextRepetition = NextRepetition - Interval WHERE CourseId = {0} AND PageNumber = {1}", lc.CourseId, page));
+				db.PrepareQuery("UPDATE Repetitions SET LastRepetition = LastRepetition - Interval, NextRepetition = NextRepetition - Interval WHERE CourseId = $CourseId AND PageNumber = $Page");
+				db.AddParam("CourseId", lc.CourseId, DbType.Int32);
+				db.AddParam("Page", page, DbType.Int32);
+				db.ExecuteNonQuery();
 			}
 			finally
 			{
@@ -64,18 +70,19 @@ namespace DORDANOR.Tests
 		public void NewPagesAreScheduledByGradeAndTheRecordIsStored()
 		{
 			var ctrl = start(true);
-			int bad = newPage(ctrl), almost = newPage(ctrl), good = newPage(ctrl);
+			var grades = new[] { ASSESS_GRADE.DONT_KNOW, ASSESS_GRADE.ALMOST, ASSESS_GRADE.KNOW };
+			int[] pages = { newPage(ctrl), newPage(ctrl), newPage(ctrl) };
+			// The first new page creates the user's own course with the default record.
 			LearnedCourse lc = ctrl.Course.LearnedCourses.LcCollection.GetKnowledgeBaseCourse();
 			byte[] record = lc.OptRec;
 			Assert.Equal(OptimizationRecord.GetDefaultOptimizationRecord(), record);
 
-			int[] intervals = new int[3];
-			int i = 0;
-			foreach (var p in new[] { Tuple.Create(bad, ASSESS_GRADE.DONT_KNOW), Tuple.Create(almost, ASSESS_GRADE.ALMOST), Tuple.Create(good, ASSESS_GRADE.KNOW) })
+			int[] intervals = new int[grades.Length];
+			for (int i = 0; i < grades.Length; i++)
 			{
-				AssessItem item = answer(ctrl, lc, p.Item1, LEARN_MODE.NEW_MATERIAL, p.Item2);
-				EntityRepetition rep = repetition(lc, p.Item1);
-				intervals[i++] = rep.Interval;
+				AssessItem item = answer(ctrl, lc, pages[i], LEARN_MODE.NEW_MATERIAL, grades[i]);
+				EntityRepetition rep = repetition(lc, pages[i]);
+				intervals[i] = rep.Interval;
 				Assert.Equal(rep.Interval, item.Result.NewInterval);
 				Assert.Equal(DateInDays.Today, rep.LastRepetition);
 				Assert.Equal(DateInDays.Today + rep.Interval, rep.NextRepetition);

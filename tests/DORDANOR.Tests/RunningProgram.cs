@@ -66,6 +66,8 @@ namespace DORDANOR.Tests
 				}
 			}
 			Assert.NotNull(SessionId);
+			// the page's first call: it makes the signed-in user the current one
+			Get("api/v2/sessions");
 		}
 
 		/// <summary>The first row of a query on the client's database, or null.</summary>

@@ -1297,12 +1297,4 @@ namespace DORDANOR.Controllers
     public class JEnvironmentAdmin
     {
     }
-
-    /// <summary>
-    /// The user's branding as the platform returns it.
-    /// </summary>
-    [DataContract]
-    public class JBranding
-    {
-    }
 }

@@ -219,7 +219,7 @@ namespace DORDANOR.Controllers {
 			}
 			return String.Empty;
 		}
-		public JBranding GetApiUsersBranding(Int32 userId) {
+		public String GetApiUsersBranding(Int32 userId) {
 			if(userId<=0||userId!=ctrl.User.Current.UserId)
 				throw new ArgumentException("Incorrect current user Id");
 			// Failures while refreshing are only logged, and the cached branding is still

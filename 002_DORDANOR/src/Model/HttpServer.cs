@@ -58,8 +58,14 @@ namespace DORDANOR.Model {
                 processor.Process( ctx );
             }
             catch ( Exception ex ) {
-                // An exception here would end the program; the reply is dropped instead.
+                // An exception here would end the program; the reply is dropped instead (Mono's Abort still
+                // answers, so it answers 500 where the reply has not started).
                 Txt.logException( ex );
+                try {
+                    ctx.Response.StatusCode = 500;
+                }
+                catch ( InvalidOperationException ) {
+                }
                 ctx.Response.Abort();
             }
         }

@@ -1,5 +1,4 @@
 using DORDANOR.Model.Databases.Entities;
-using DORDANOR.Utils.Converters;
 
 
 namespace DORDANOR.Controllers.Course
@@ -40,11 +39,11 @@ namespace DORDANOR.Controllers.Course
         }
 
         /// <summary>
-        /// Null when nothing is cached.
+        /// The platform's JSON as it came (the page reads it), empty when nothing is cached.
         /// </summary>
-        public JBranding Get()
+        public string Get()
         {
-            return Json.TryFromString<JBranding>(data.ApplicationBrandingData);
+            return data.ApplicationBrandingData;
         }
     }
 }

@@ -262,8 +262,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             var branding = smCtrl.GetApiUsersBranding(iUserId);
             // A missing branding object gives 204 rather than 404.
-            res.StatusCode = branding != null ? 200 : 204;
-            writeToResponse(res, branding);
+            res.StatusCode = !String.IsNullOrEmpty(branding) ? 200 : 204;
+            writeToResponse(res, branding, "application/json");
             
             return true;
         }

@@ -43,11 +43,13 @@ namespace DORDANOR.View.Gui.Forms
 		}
 
 		/// <summary>
-		/// Catches the sign-in service's return address and signs the user in
+		/// Catches the sign-in service's return address (e.g. "https://<sign-in host>/sso/return?sessionId=..&service=..")
+		/// and signs the user in
 		/// </summary>
 		private void onNavigating(object sender, GeckoNavigatingEventArgs e)
 		{
-			var sessionId = HttpUtility.ParseQueryString(e.Uri.Query)["sessionId"];
+			var query = HttpUtility.ParseQueryString(e.Uri.Query);
+			var sessionId = query["sessionId"];
 			if (string.IsNullOrEmpty(sessionId) || e.Uri.AbsoluteUri.StartsWith(HttpServer.ADRESS))
 			{
 				return;
@@ -56,7 +58,7 @@ namespace DORDANOR.View.Gui.Forms
 			try
 			{
 				URLZoneConfiguration.SetZoneBySSOHost(e.Uri.Host);
-				ctrl.User.Login(sessionId, StartPage);
+				ctrl.User.Login(sessionId, query["service"]);
 				browser.Navigate(StartPage);
 			}
 			catch (Exception exc)

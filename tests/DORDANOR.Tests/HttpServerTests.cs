@@ -12,6 +12,8 @@ using DORDANOR.Model;
 using DORDANOR.Model.Databases.Entities;
 using DORDANOR.Model.Databases.SQLiteProvider;
 using DORDANOR.Utils.Converters;
+using DORDANOR.View.Gui.Forms;
+using System.Windows.Forms;
 using Xunit;
 
 namespace DORDANOR.Tests
@@ -174,6 +176,32 @@ namespace DORDANOR.Tests
 			Assert.Equal("bytes 40-99/100", part.Content.Headers.GetValues("Content-Range").Single());
 			Assert.Equal("audio/mpeg", part.Content.Headers.ContentType.MediaType);
 			Assert.Equal(mp3.Skip(40).ToArray(), bytes(part));
+		}
+
+		[Fact]
+		public void FullScreenAndExitActOnTheWindow()
+		{
+			MainForm window = null;
+			var shown = new System.Threading.ManualResetEvent(false);
+			var ui = new System.Threading.Thread(() =>
+			{
+				window = new MainForm(f.Ctrl);
+				window.Shown += (s, e) => shown.Set();
+				f.Ctrl.View = window;
+				Application.Run(window);
+			});
+			ui.SetApartmentState(System.Threading.ApartmentState.STA);
+			ui.Start();
+			Assert.True(shown.WaitOne(30000));
+			Func<FormBorderStyle> border = () => (FormBorderStyle)window.Invoke(new Func<FormBorderStyle>(() => window.FormBorderStyle));
+
+			Assert.Equal(HttpStatusCode.OK, f.Send(HttpMethod.Post, "/api/fullscreen", new ByteArrayContent(new byte[0])).StatusCode);
+			Assert.Equal(FormBorderStyle.None, border());
+			f.Send(HttpMethod.Post, "/api/fullscreen", new ByteArrayContent(new byte[0]));
+			Assert.Equal(FormBorderStyle.Sizable, border());
+
+			Assert.Equal(HttpStatusCode.OK, f.Send(HttpMethod.Post, "/api/exit", new ByteArrayContent(new byte[0])).StatusCode);
+			Assert.True(ui.Join(30000));
 		}
 	}
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using DORDANOR.Controllers;
 using DORDANOR.Global;
@@ -14,14 +15,16 @@ using Xunit;
 
 namespace DORDANOR.Tests
 {
-	public class OnlineDataTests
+	public class OnlineDataTests : IDisposable
 	{
 		private const string ACCESSES = "{\"courses\":[{\"guid\":\"course-guid-42\",\"access\":\"full\"}]}";
 		private const string NOTIFICATIONS = "[{\"id\":5,\"disabled\":false,\"validFrom\":\"2024-05-01T10:00:00+02:00\",\"validTo\":\"2030-01-01T00:00:00+00:00\",\"type\":\"info\",\"platform\":\"PC\",\"content\":[{\"language\":\"en\",\"title\":\"Hello\",\"shortMessage\":\"s\",\"message\":\"m\"}]},"
 			+ "{\"id\":6,\"disabled\":false,\"validFrom\":\"2024-05-01T10:00:00+00:00\",\"validTo\":\"2030-01-01T00:00:00+00:00\",\"type\":\"promo\",\"platform\":\"PC\",\"content\":[]}]";
 
-		// The zone URLs point at this machine; the port is free, so nothing answers unless a test listens on it.
-		static OnlineDataTests()
+		// The platform address: a free port on this machine, set before the client first reads it (at load of
+		// this assembly), so nothing answers unless a test listens on it.
+		[ModuleInitializer]
+		internal static void pointPlatformHere()
 		{
 			if (Environment.GetEnvironmentVariable("DORDANOR_PLATFORM_URL") == null)
 			{
@@ -78,9 +81,8 @@ namespace DORDANOR.Tests
 		{
 			string path = Path.Combine(TestDatabase.NewFolder(), "UserData.dat");
 			SQLiteDbSchema.Init(path, null);
+			Assert.StartsWith("http://127.0.0.1:", URLZoneConfiguration.PLATFORM_URL);
 			URLZoneConfiguration.SetZone(URL_ZONE.WORLD);
-			Assert.StartsWith("http://127.0.0.1:", URLZoneConfiguration.STATUS_CHECK_URL);
-			Assert.StartsWith("http://127.0.0.1:", URLZoneConfiguration.SSO_SERVICE_URL);
 			Assert.True(new EntityUserSession { Id = "sess-7", UserId = 7, UserName = "ann" }.Insert());
 			return path;
 		}
@@ -91,6 +93,12 @@ namespace DORDANOR.Tests
 			Assert.Equal(7, syro.GetApiSessions("sess-7").userId);
 			Assert.Equal(7, ctrl.User.Current.UserId);
 			return syro;
+		}
+
+		// Later tests find no zone set, as in a new profile.
+		public void Dispose()
+		{
+			URLZoneConfiguration.SetZone(URL_ZONE.UNDEFINED);
 		}
 
 		[Fact]
@@ -157,5 +165,14 @@ namespace DORDANOR.Tests
 				Assert.True(list[0].disabled);
 			}
 		}
+	}
+}
+
+namespace System.Runtime.CompilerServices
+{
+	// Lets the compiler emit a module initializer on .NET Framework.
+	[AttributeUsage(AttributeTargets.Method, Inherited = false)]
+	internal sealed class ModuleInitializerAttribute : Attribute
+	{
 	}
 }

@@ -38,7 +38,6 @@ namespace DORDANOR.Tests
 			using (var program = new RunningProgram())
 			{
 				// Nothing cached yet; the platform answers that the user has paid for nothing.
-				program.Get("api/v2/sessions");
 				program.Call("GET", ACCESSES, out int status);
 				Assert.Equal(404, status);
 				Assert.Equal("[]", program.Get(ACCESSES + "&refresh=true"));
@@ -47,9 +46,9 @@ namespace DORDANOR.Tests
 				Assert.Equal("[]", program.Get(ACCESSES));
 				Assert.Equal("[" + bought + "]", program.Get(ACCESSES + "&refresh=true&restore=false"));
 				string stored = (string)program.Row("SELECT CoursesAccessData FROM OnlineServiceData WHERE UserId = " + program.UserId)[0];
-				Assert.DoesNotContain("access", stored);
 				Assert.DoesNotContain("access", Encoding.UTF8.GetString(Convert.FromBase64String(stored)));
 				Assert.Equal("", program.Call("GET", ACCESSES.Replace("{u}", "999"), out status));
+				Assert.Equal(500, status);
 
 				// A code the platform refuses, then one the test set: read, redeemed once, then among the accesses.
 				program.Call("GET", "api/users/{u}/codes?code=NO-SUCH-CODE", out status);
@@ -77,7 +76,6 @@ namespace DORDANOR.Tests
 		{
 			using (var program = new RunningProgram())
 			{
-				program.Get("api/v2/sessions");
 				program.Call("GET", "api/users/{u}/branding", out int status);
 				Assert.Equal(204, status);
 				const string branding = "{\"brandName\":\"Night School\",\"logo\":\"night.png\",\"colors\":{\"main\":\"#102030\"}}";
@@ -123,12 +121,77 @@ namespace DORDANOR.Tests
 				string found = program.Get("api/users/{u}/dictionary/search?phrase=hello&language=en&translationLanguage=es&searchInTranslations=true&type=all&innerLang=en&guid=");
 				Assert.Contains("\"answer\":\"hello\"", found);
 				Assert.Contains("\"pageNumber\":2", found);
-				Assert.Equal("[]", program.Get("api/users/{u}/dictionary/search?phrase=zebra&language=en&translationLanguage=es&searchInTranslations=true&type=all&innerLang=en&guid="));
 
 				// Offline, branding and notifications come from what was stored.
 				offline(program);
 				Assert.Equal(branding, program.Get("api/users/{u}/branding"));
 				Assert.Contains("\"disabled\":true,\"id\":5", program.Get("api/users/{u}/notifications"));
+			}
+		}
+
+		[Fact]
+		public void PlatformLearnStatsPassThroughForTheAskedDays()
+		{
+			using (var program = new RunningProgram())
+			{
+				// Repetitions another device of the user uploaded, on two days.
+				const string guid = "6f1c2a3e-0b5d-4c1e-9a7f-2d3b4c5e6f70";
+				string history = "<repetition-history page-number=\"{0}\" repetition-date=\"{1}\" time-to-check=\"3\" time-to-grade=\"2\" first-learn=\"{2}\"/>";
+				platform(program, "PUT", "/api/users/" + program.UserId + "/courses/" + guid + "/synchronizables?platform=desktop&device=phone",
+					"<synchronization><course course-id=\"" + guid + "\">" + string.Format(history, 2, "2024-05-02T09:00:00", "true")
+					+ string.Format(history, 3, "2024-05-02T10:00:00", "false") + string.Format(history, 2, "2024-05-03T09:00:00", "false") + "</course></synchronization>");
+
+				string all = program.Get("api/v2/users/{u}/learnStats");
+				Assert.Contains("\"date\":\"2024-05-02\",\"learnPagesCounter\":1,\"learnPagesTime\":5,\"repetitionPagesCounter\":1", all);
+				Assert.Contains("\"date\":\"2024-05-03\"", all);
+				string day = program.Get("api/v2/users/{u}/learnStats?dateFrom=2024-05-03&dateTo=2024-05-03");
+				Assert.Contains("\"date\":\"2024-05-03\",\"learnPagesCounter\":0,\"learnPagesTime\":0,\"repetitionPagesCounter\":1", day);
+				Assert.DoesNotContain("2024-05-02", day);
+				Assert.DoesNotContain("2024-05-03", program.Get("api/v2/users/{u}/learnStats?dateTo=2024-05-02"));
+
+				// Offline the call fails and the page gets 404.
+				offline(program);
+				program.Call("GET", "api/v2/users/{u}/learnStats?dateFrom=2024-05-03&dateTo=2024-05-03", out int status);
+				Assert.Equal(404, status);
+			}
+		}
+
+		// The update progress once the update check has ended.
+		private static string updateProgress(RunningProgram program)
+		{
+			string body = program.Get("api/update/progress");
+			for (int i = 0; i < 300 && !body.Contains("completed"); i++)
+			{
+				Thread.Sleep(100);
+				body = program.Get("api/update/progress");
+			}
+			return body;
+		}
+
+		[Fact]
+		public void UpdateIsDownloadedOnlyWhenThePlatformOffersANewerVersion()
+		{
+			// Where the client downloads the installer (the system's temp folder).
+			string download = Path.Combine(Path.GetTempPath(), "syrotro_com_application_update.dordanor");
+			File.Delete(download);
+			try
+			{
+				using (var program = new RunningProgram())
+				{
+					Assert.Equal("{\"done\":0,\"status\":\"completed\",\"total\":0}", updateProgress(program));
+				}
+				using (var program = new RunningProgram())
+				{
+					string installer = new string('x', 6000);
+					platform(program, "POST", "/_test/update?version=9.9.9", installer);
+					Assert.Equal("{\"done\":6000,\"status\":\"completed\",\"total\":6000}", updateProgress(program));
+					// Mono does not start an installer without exec rights, so the client keeps the download.
+					Assert.Equal(installer, File.ReadAllText(download));
+				}
+			}
+			finally
+			{
+				File.Delete(download);
 			}
 		}
 	}

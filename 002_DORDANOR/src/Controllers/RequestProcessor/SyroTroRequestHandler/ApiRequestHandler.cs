@@ -49,6 +49,7 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             // The only mode value this pattern accepts is mixed-repetitions. The page handler
             // reads it from the query string and passes an empty mode when it is absent.
             handlers.Add("GET", @"api/users/\d+/courses/\d+/pages/\d+(\?mode=(mixed-repetitions))?", get_ApiUsersCoursesPagesPage);
+            handlers.Add("GET", @"api/users/\d+/courses/\d+/pages/next(\?from=\d+)?", get_ApiUsersCoursesPagesNext);
             handlers.Add("GET", @"api/users/\d+/courses/\d+/pages/\d+/notes", get_ApiUsersCoursesPagesNotes);
             handlers.Add("GET", @"api/users/\d+/courses/\d+/pages/\d+/files", get_ApiUsersCoursesPagesFiles);
             // q must be non-empty. Any limit, offset, lang and matchcase parameters that follow

@@ -43,7 +43,7 @@ namespace DORDANOR.View.Gui.Forms
 		}
 
 		/// <summary>
-		/// Catches the sign-in service's return address (e.g. "https://<sign-in host>/sso/return?sessionId=..&service=..")
+		/// Catches the sign-in service's return address (e.g. "https://{sign-in host}/sso/return?sessionId=..&service=..")
 		/// and signs the user in
 		/// </summary>
 		private void onNavigating(object sender, GeckoNavigatingEventArgs e)

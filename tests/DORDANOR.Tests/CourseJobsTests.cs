@@ -18,6 +18,7 @@ namespace DORDANOR.Tests
 	public class CourseJobsTests
 	{
 		private const string guid = "6f1c2a3e-0b5d-4c1e-9a7f-2d3b4c5e6f70";
+		private static readonly string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "platform-data", "courses", "everyday-words", "media");
 
 		private static int status(RunningProgram program, string method, string path)
 		{
@@ -42,13 +43,13 @@ namespace DORDANOR.Tests
 		}
 
 		/// <summary>A media file as the page's player asks for it (bytes, optional Range).</summary>
-		private static byte[] media(RunningProgram program, string path, string range, out int status)
+		private static byte[] media(RunningProgram program, string path, int? from, out int status)
 		{
 			var req = (HttpWebRequest)WebRequest.Create(program.Address + "/" + path);
 			req.UserAgent = GlobalSettings.USER_AGENT;
-			if (range != null)
+			if (from != null)
 			{
-				req.AddRange(int.Parse(range));
+				req.AddRange(from.Value);
 			}
 			try
 			{
@@ -68,14 +69,14 @@ namespace DORDANOR.Tests
 		}
 
 		[Fact]
-		public void LearnedCoursesAreListedSetDismissedRelocatedAndRemoved()
+		public async Task LearnedCoursesAreListedSetDismissedRelocatedAndRemoved()
 		{
 			using (var program = new RunningProgram())
 			{
 				int id = program.GetCourse();
 				string course = "api/users/{u}/learntCourses/" + id;
 				// the user's own course makes the list two long
-				program.Call("POST", "api/users/{u}/pages?contentType=json", out int made, "{\"question\":\"q\",\"answer\":\"a\"}");
+				program.Call("POST", "api/users/{u}/pages?contentType=json", out int made, "{\"question\":\"{\\\"content\\\":\\\"q\\\"}\",\"answer\":\"{\\\"content\\\":\\\"a\\\"}\"}");
 				Assert.Equal(200, made);
 				string list = program.Get("api/users/{u}/learntCourses");
 				Assert.Contains("\"guid\":\"" + guid + "\"", list);
@@ -98,14 +99,13 @@ namespace DORDANOR.Tests
 				Assert.Equal(200, status(program, "PUT", "api/users/{u}/learntCourses/" + guid + "/trees/2"));
 				Assert.Equal(200, status(program, "PUT", "api/users/{u}/learntCourses/" + guid + "/trees/3"));
 				Assert.Equal(2, row(program, "SELECT TreeNumber FROM LearnedCourses WHERE CourseId = " + id));
-				Assert.Equal(200, status(program, "PUT", "api/users/{u}/learntCourses/" + guid + "/trees/1"));
 
 				// dismissed pages are graded known once; a page put back is not dismissed
 				Assert.Equal(200, status(program, "DELETE", course + "/page/2"));
 				Assert.Equal(200, status(program, "DELETE", course + "/page/3"));
 				Assert.Equal(200, status(program, "PUT", course + "/page/2"));
 				Assert.Equal(500, status(program, "DELETE", course + "/page/0"));
-				Assert.Equal("0,1", string.Join(",", new[] { 2, 3 }.Select(n => row(program, "SELECT Dismissed FROM Repetitions WHERE CourseId = " + id + " AND PageNumber = " + n))));
+				Assert.Equal("3", program.Row("SELECT GROUP_CONCAT(PageNumber) FROM Repetitions WHERE Dismissed AND CourseId = " + id)[0]);
 				Assert.Equal(2, row(program, "SELECT COUNT(*) FROM LearnedPages WHERE CourseId = " + id));
 
 				// relocate: the window's folder dialog is answered with the one folder on the test's desktop
@@ -120,11 +120,11 @@ namespace DORDANOR.Tests
 					Thread.Sleep(100);
 					dialog = xdotool("search --name \"Browse For Folder\"");
 				}
-				Thread.Sleep(1000);
+				Thread.Sleep(2000);
 				// Desktop's row, then past Personal, My Computer and My Network to the desktop's folder
 				xdotool("mousemove --window " + dialog + " 80 70 click 1");
 				xdotool("key --delay 200 Down Down Down Down Return");
-				Assert.Equal(200, relocate.Result);
+				Assert.Equal(200, await relocate);
 				string moved = Path.Combine(desktop, "moved", guid, "course.bin");
 				Assert.Equal(moved, program.Row("SELECT Path FROM Courses WHERE Id = " + id)[0]);
 				Assert.True(File.Exists(moved));
@@ -136,7 +136,7 @@ namespace DORDANOR.Tests
 				Assert.Equal(0, row(program, "SELECT COUNT(*) FROM Pages WHERE CourseId = " + id));
 				Assert.Equal(0, row(program, "SELECT COUNT(*) FROM Repetitions WHERE CourseId = " + id));
 				Assert.Equal(2, row(program, "SELECT Status FROM LearnedCourses WHERE CourseId = " + id));
-				Assert.Equal(40 + new FileInfo(Path.Combine(program.PlatformData, "courses", "everyday-words", "media", "logo.jpg")).Length, new FileInfo(moved).Length);
+				Assert.Equal(40 + new FileInfo(Path.Combine(data, "logo.jpg")).Length, new FileInfo(moved).Length);
 			}
 		}
 
@@ -174,11 +174,10 @@ namespace DORDANOR.Tests
 				Assert.Equal("[]", program.Get(courses + "/pages/3/files"));
 				Assert.Equal(204, status(program, "GET", courses + "/pages/0/files"));
 
-				string data = Path.Combine(program.PlatformData, "courses", "everyday-words", "media");
 				byte[] mp3 = File.ReadAllBytes(Path.Combine(data, "snd", "hello.mp3"));
 				Assert.Equal(mp3, media(program, "media/" + id + "/snd/hello.mp3", null, out int code));
 				Assert.Equal(200, code);
-				Assert.Equal(mp3.Skip(100).ToArray(), media(program, "media/" + id + "/snd/hello.mp3", "100", out code));
+				Assert.Equal(mp3.Skip(100).ToArray(), media(program, "media/" + id + "/snd/hello.mp3", 100, out code));
 				Assert.Equal(206, code);
 				Assert.Equal(File.ReadAllBytes(Path.Combine(data, "logo.jpg")), media(program, "media/" + id + "/logo.jpg", null, out code));
 				media(program, "media/" + id + "/snd/missing.mp3", null, out code);

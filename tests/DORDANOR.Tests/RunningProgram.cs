@@ -149,6 +149,34 @@ namespace DORDANOR.Tests
 			return body;
 		}
 
+		/// <summary>
+		/// Gets the stand-in's course as the page does (session, bootstrap, prefetch, synchronize, each waited for);
+		/// returns its local course id, then ACTIVE.
+		/// </summary>
+		public int GetCourse()
+		{
+			Get("api/v2/sessions");
+			Get("api/bootstrap");
+			object[] course = Row("SELECT Id FROM Courses WHERE Guid = '6f1c2a3e-0b5d-4c1e-9a7f-2d3b4c5e6f70'");
+			Assert.NotNull(course);
+			string path = "api/users/{u}/courses/" + course[0];
+			foreach (string job in new[] { "/prefetch", "/synchronize?mode=normal&async=true" })
+			{
+				Call("POST", path + job, out int status);
+				Assert.Equal(200, status);
+				string progress = null;
+				for (int i = 0; i < 600 && !(progress ?? "").Contains("\"completed\""); i++)
+				{
+					Thread.Sleep(i == 0 ? 0 : 100);
+					progress = Call("GET", path + job.Split('?')[0] + "/progress", out status);
+					Assert.DoesNotMatch("\"(error|stopped|oversized)\"", progress);
+				}
+				Assert.Contains("\"completed\"", progress);
+			}
+			Assert.Equal(1, Convert.ToInt32(Row("SELECT Status FROM LearnedCourses WHERE CourseId = " + course[0])[0]));
+			return Convert.ToInt32(course[0]);
+		}
+
 		public void Dispose()
 		{
 			foreach (var p in new[] { Client, Platform })

@@ -35,6 +35,22 @@ namespace DORDANOR.Tests
 			return arrays.SelectMany(a => a.Cast<object>()).ToList();
 		}
 
+		// Sets every element of an array of any rank.
+		private static void fill(Array a, Func<object> next)
+		{
+			var idx = new int[a.Rank];
+			for (int n = 0; n < a.Length; n++)
+			{
+				int rest = n;
+				for (int d = a.Rank - 1; d >= 0; d--)
+				{
+					idx[d] = rest % a.GetLength(d);
+					rest /= a.GetLength(d);
+				}
+				a.SetValue(next(), idx);
+			}
+		}
+
 		private static void insertLearnedCourse(int userId, OptimizationRecord rec, long rev, DateTime modified)
 		{
 			Assert.True(new EntityLearnedCourse { UserId = userId, CourseId = 1, TreeNumber = 1, OptRec = OptimizationRecord.ToBytes(rec), OptRecRev = rev, Modified = modified }.Insert());
@@ -99,21 +115,6 @@ namespace DORDANOR.Tests
 			Assert.True(stored.Load(2, 1));
 			Assert.Equal(3, stored.OptRecRev);
 			Assert.Equal(values(rec), values(OptimizationRecord.FromBytes(stored.OptRec)));
-		}
-
-		private static void fill(Array a, Func<object> next)
-		{
-			var idx = new int[a.Rank];
-			for (int n = 0; n < a.Length; n++)
-			{
-				int rest = n;
-				for (int d = a.Rank - 1; d >= 0; d--)
-				{
-					idx[d] = rest % a.GetLength(d);
-					rest /= a.GetLength(d);
-				}
-				a.SetValue(next(), idx);
-			}
 		}
 
 		[Fact]

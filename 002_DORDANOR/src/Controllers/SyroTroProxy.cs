@@ -239,6 +239,8 @@ namespace DORDANOR.Controllers {
             string url = string.Format("{0}/api/users/{1}/learntCourses/{2}/reset",
                 URLZoneConfiguration.SSO_SERVICE_URL, userId, guid);
             HttpWebRequest request = createHttpRequest(url, "POST", sessionId);
+            // Mono sends a body-less POST without Content-Length, which servers refuse (411).
+            request.ContentLength = 0;
             using (HttpWebResponse response = (HttpWebResponse)request.GetResponse()) {
                 // The status string is not used; the call is only there so the response is
                 // received before disposal.

@@ -324,15 +324,14 @@ GROUP BY LC.CourseId");
 
 
         /// <summary>
-        /// Summed over all active days of the user; year, month and day are not used, and day and
-        /// courseId are left as zero.
+        /// Summed over all courses of the user on that day; courseId is left as zero.
         /// </summary>
         public JLearnStatsDetails ApiUsersCoursesLearnStatsByDay(int userId, int year, int month, int day)
         {
             JLearnStatsDetails stats = new JLearnStatsDetails();
             stats.userId = userId;
             stats.courseId = 0;
-            stats.day = 0;
+            stats.day = DateInDays.ToDays(new DateTime(year, month, day));
 
             IDatabaseProvider db = Database.GetProvider();
             db.PrepareQuery(@"SELECT
@@ -350,9 +349,11 @@ GROUP BY LC.CourseId");
   SUM(ScheduledRepetitions)
 FROM LearnedCoursesStats
 WHERE UserId = $UserId
+AND Date = $Date
 AND (LearnPagesCounter > 0 OR RepetitionPagesCounter > 0)");
 
             db.AddParam("UserId", this.userId, DbType.Int32);
+            db.AddParam("Date", stats.day, DbType.Int32);
             using (IDataReader dr = db.ExecuteReader())
             {
                 // The NULL check on the first sum means no active rows, and the stats stay at

@@ -120,8 +120,8 @@ WHERE R.UserId = $UserId
             // The limit is the largest RepetitionsPerDay over all of the user's course
             // configurations, not this course's own setting.
             jReps.limit  = sqlCommand.ExecuteInt( string.Format( @"SELECT MAX(RepetitionsPerDay) FROM LearnedCoursesConfiguration WHERE UserId = {0}", userId ) );
-            // Done repetitions are the new and old counts added together from the course stats.
-            jReps.doneReps  = sqlCommand.ExecuteInt( string.Format( @"SELECT DoneNewRepetitions + DoneOldRepetitions FROM LearnedCoursesStats WHERE UserId = {0} AND CourseId = {1}", userId, courseId ) );
+            // Done repetitions are the new and old counts added together from today's course stats.
+            jReps.doneReps  = sqlCommand.ExecuteInt( string.Format( @"SELECT DoneNewRepetitions + DoneOldRepetitions FROM LearnedCoursesStats WHERE UserId = {0} AND CourseId = {1} AND Date = {2}", userId, courseId, DateInDays.Today ) );
             
             sqlCommand.Close();
 

@@ -109,7 +109,7 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             handlers.Add("PUT", @"api/users/\d+/courses/\d+/pages/\d+\?contentType=json", put_ApiUsersPages);
             // nonSetExercises, allExercises and pageNumber are optional and must follow this
             // order. Each of the later ones may be introduced by "?" or "&".
-            handlers.Add("PUT", @"api/users/\d+/learntCourses/.+/pages/configuration(\?nonSetExercises=true|false)?((\?|&)(allExercises=true|false))?((\?|&)(pageNumber=\d+))?", put_ApiUsersLearnedCoursesPagesConfiguration);
+            handlers.Add("PUT", @"api/users/\d+/learntCourses/.+/pages/configuration(\?nonSetExercises=(true|false))?((\?|&)(allExercises=(true|false)))?((\?|&)(pageNumber=\d+))?", put_ApiUsersLearnedCoursesPagesConfiguration);
             handlers.Add("DELETE", @"api/users/\d+/notifications/\d+/disable", delete_ApiUsersNotificationsDisable);
             handlers.Add("DELETE", @"api/users/\d+/learntCourses/calendar/day/\d{4}/\d{1,2}/\d{1,2}", delete_ApiUsersLearnedCoursesCalendarDayDisable);
             // The course to remove is given by the guid query parameter, not by a path segment.
@@ -1126,11 +1126,11 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
             if (repetitionsNumber != null)
             {
-                // Each course adds "id:number," to the builder. With course 5 having 3 repetitions
-                // and course 9 having 0, the result is "{5:3,9:0}".
+                // Each course adds "\"id\":number," to the builder. With course 5 having 3
+                // repetitions and course 9 having 1, the result is {"5":3,"9":1}.
                 foreach (var jCourseRepetitionsNumber in repetitionsNumber)
                 {
-                    sReturnValue.AppendFormat("{0}:{1},", jCourseRepetitionsNumber.courseId, jCourseRepetitionsNumber.number);
+                    sReturnValue.AppendFormat("\"{0}\":{1},", jCourseRepetitionsNumber.courseId, jCourseRepetitionsNumber.number);
                 }
             }
 

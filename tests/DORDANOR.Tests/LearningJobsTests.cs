@@ -92,9 +92,11 @@ namespace DORDANOR.Tests
 				{
 					string list = program.Get("api/users/{u}/courses/" + course + "/repetitions?sortBy=" + sort);
 					Assert.Equal(2, Regex.Matches(list, "\"mode\":\"repetitions\"").Count);
-					Assert.Matches("\"drill\":(false[^}]*\"number\":" + p[1] + "|true[^}]*\"number\":" + p[2] + ")", list);
+					Assert.Matches("\"drill\":false[^}]*\"number\":" + p[1] + ",", list);
+					Assert.Matches("\"drill\":true[^}]*\"number\":" + p[2] + ",", list);
+					// the open drill comes last, but for a shuffle
+					Assert.True(sort == "shuffle" || list.IndexOf("\"number\":" + p[1]) < list.IndexOf("\"number\":" + p[2]));
 				}
-				Assert.Matches("\"drill\":false[^}]*\"number\":" + p[1] + ".*\"drill\":true[^}]*\"number\":" + p[2], program.Get("api/users/{u}/courses/" + course + "/repetitions?sortBy=interval"));
 				string reps = "api/users/{u}/courses/" + course + "/repetitions/number";
 				Assert.Equal("{\"doneReps\":0,\"limit\":0,\"number\":2}", program.Get(reps));
 				Assert.Equal("{\"" + course + "\":2}", program.Get("api/users/{u}/courses/repetitions/number?by=course"));

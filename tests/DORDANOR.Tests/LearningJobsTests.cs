@@ -94,7 +94,7 @@ namespace DORDANOR.Tests
 					Assert.Equal(2, Regex.Matches(list, "\"mode\":\"repetitions\"").Count);
 					Assert.Matches("\"drill\":false[^}]*\"number\":" + p[1] + ",", list);
 					Assert.Matches("\"drill\":true[^}]*\"number\":" + p[2] + ",", list);
-					// the open drill comes last, but for a shuffle
+					// the open drill comes last, except in a shuffle
 					Assert.True(sort == "shuffle" || list.IndexOf("\"number\":" + p[1]) < list.IndexOf("\"number\":" + p[2]));
 				}
 				string reps = "api/users/{u}/courses/" + course + "/repetitions/number";
@@ -104,7 +104,8 @@ namespace DORDANOR.Tests
 
 				Assert.Equal("{\"newInterval\":10,\"oldInterval\":3}", answer(program, course, p[2], "repetitions", 5));
 				Assert.Contains("\"oldInterval\":1}", answer(program, course, p[1], "repetitions", 0));
-				Assert.Equal("1,3", program.Row("SELECT IntervalHistory FROM Repetitions WHERE PageNumber = " + p[1])[0] + "," + program.Row("SELECT IntervalHistory FROM Repetitions WHERE PageNumber = " + p[2])[0]);
+				Assert.Equal("1", program.Row("SELECT IntervalHistory FROM Repetitions WHERE PageNumber = " + p[1])[0]);
+				Assert.Equal("3", program.Row("SELECT IntervalHistory FROM Repetitions WHERE PageNumber = " + p[2])[0]);
 				Assert.Equal("{\"doneReps\":2,\"limit\":0,\"number\":0}", program.Get(reps));
 				Assert.Equal("{}", program.Get("api/users/{u}/courses/repetitions/number?by=course"));
 			}

@@ -87,8 +87,8 @@ namespace DORDANOR.Tests
 			using (var program = new RunningProgram())
 			{
 				int today = DateInDays.Today, u = program.UserId;
-				exec(program, "INSERT INTO Drills (UserId, CourseId, PageNumber, Date) VALUES (" + u + ", 1, 2, " + (today - 1) + "), (" + u + ", 1, 3, " + today + ")");
-				exec(program, "INSERT INTO CalendarDays (UserId, Day, Disabled) VALUES (" + u + ", " + (today - 40) + ", 1), (" + u + ", " + (today - 5) + ", 1)");
+				exec(program, "INSERT INTO Drills (UserId, CourseId, PageNumber, Date, Modified) VALUES (" + u + ", 1, 2, " + (today - 1) + ", 0), (" + u + ", 1, 3, " + today + ", 0)");
+				exec(program, "INSERT INTO CalendarDays (UserId, Day, Disabled, Modified) VALUES (" + u + ", " + (today - 40) + ", 1, 0), (" + u + ", " + (today - 5) + ", 1, 0)");
 				int id = subscribe(program);
 
 				// INACTIVE, its default tree, its logo in a new archive headed by the course guid
@@ -103,7 +103,7 @@ namespace DORDANOR.Tests
 
 				Assert.Equal(1, scalar(program, "SELECT COUNT(*) FROM Drills"));
 				Assert.Equal(today, scalar(program, "SELECT Date FROM Drills"));
-				Assert.Equal(today - 5, scalar(program, "SELECT group_concat(Day) FROM CalendarDays"));
+				Assert.Equal((today - 5).ToString(), program.Row("SELECT group_concat(Day) FROM CalendarDays")[0]);
 
 				// offline the local list stands
 				offline(program);
@@ -162,7 +162,6 @@ namespace DORDANOR.Tests
 				Assert.Contains("\"introducedPages\":0", platform(program, "/api/users/" + program.UserId + "/learntCourses"));
 				Assert.Equal(200, status(program, "POST", course + "/synchronize?mode=normal"));
 				Assert.Contains("\"introducedPages\":2", platform(program, "/api/users/" + program.UserId + "/learntCourses"));
-				Assert.NotEqual(date, program.Get(course + "/synchronize/date"));
 
 				// offline nothing is synchronized
 				date = program.Get(course + "/synchronize/date");

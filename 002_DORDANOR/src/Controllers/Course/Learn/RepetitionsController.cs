@@ -121,7 +121,11 @@ WHERE R.UserId = $UserId
             // configurations, not this course's own setting.
             jReps.limit  = sqlCommand.ExecuteInt( string.Format( @"SELECT MAX(RepetitionsPerDay) FROM LearnedCoursesConfiguration WHERE UserId = {0}", userId ) );
             // Done repetitions are the new and old counts added together from today's course stats.
-            jReps.doneReps  = sqlCommand.ExecuteInt( string.Format( @"SELECT DoneNewRepetitions + DoneOldRepetitions FROM LearnedCoursesStats WHERE UserId = {0} AND CourseId = {1} AND Date = {2}", userId, courseId, DateInDays.Today ) );
+            sqlCommand.PrepareQuery( @"SELECT DoneNewRepetitions + DoneOldRepetitions FROM LearnedCoursesStats WHERE UserId = $UserId AND CourseId = $CourseId AND Date = $Today" );
+            sqlCommand.AddParam( "UserId", userId, DbType.Int32 );
+            sqlCommand.AddParam( "CourseId", courseId, DbType.Int32 );
+            sqlCommand.AddParam( "Today", DateInDays.Today, DbType.Int32 );
+            jReps.doneReps  = sqlCommand.ExecuteInt();
             
             sqlCommand.Close();
 

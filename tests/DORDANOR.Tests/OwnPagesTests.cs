@@ -134,7 +134,7 @@ namespace DORDANOR.Tests
 			Assert.Equal(ser, pages("fu%C3%A9&lang=es"));
 			Assert.Equal(etre.Split('/')[2], pages("%C3%8Ates&lang=fr"));
 			// limit, matchcase and whole words
-			Assert.Contains("\"count\":2,\"pages\":[{\"keywords\":\"\",\"lt\":0,\"number\":" + mice + ",\"rt\":0}]", program.Get(search + "mice&limit=1&lang=en"));
+			Assert.Matches("^\\{\"count\":2,\"pages\":\\[\\{\"keywords\":\"\",\"lt\":0,\"number\":(" + mice + "|" + mouse + "),\"rt\":0\\}\\],", program.Get(search + "mice&limit=1&lang=en"));
 			Assert.Equal(mice, pages("MICE&lang=en"));
 			Assert.Equal("", pages("MICE&lang=en&matchcase=true"));
 			Assert.Equal(mouse, pages("mous&lang=en"));

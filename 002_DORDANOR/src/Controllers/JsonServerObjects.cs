@@ -1210,25 +1210,6 @@ namespace DORDANOR.Controllers
         public int number;
     }
 
-    /// <summary>
-    /// Progress of a course's files download. statusCode becomes the HTTP status and is not in the
-    /// body.
-    /// </summary>
-    [DataContract]
-    public class JCourseFilesDownloadProgress
-    {
-        public HttpStatusCode statusCode;
-
-        [DataMember(Name = "done")]
-        public long done;
-
-        [DataMember(Name = "total")]
-        public long total;
-
-        [DataMember(Name = "status")]
-        public string status;
-    }
-
     [DataContract]
     public class JEnvironmentAccess
     {

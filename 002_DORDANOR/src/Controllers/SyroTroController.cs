@@ -1126,7 +1126,7 @@ namespace DORDANOR.Controllers {
 				Txt.logException(e);
 			}
 		}
-		public JCourseFilesDownloadProgress GetApiUsersCoursesDownloadProgress(Int32 userId, Int32 courseId) {
+		public JCourseSynchronizeProgress GetApiUsersCoursesDownloadProgress(Int32 userId, Int32 courseId) {
 			if(userId<=0 || courseId<=0) {
 				return null;
 			}
@@ -1137,7 +1137,7 @@ namespace DORDANOR.Controllers {
 			try {
 				var result=ctrl.Course.LearnedCourses.GetSynchronizationFilesProgress(userId, courseId);
 				if(result!=null) {
-					return new JCourseFilesDownloadProgress {
+					return new JCourseSynchronizeProgress {
 						done=result.BytesDone,
 						total=result.BytesTotal,
 						status=EnumStringConverter.ToString(result.Status),
@@ -1192,7 +1192,7 @@ namespace DORDANOR.Controllers {
 				Txt.logException(e);
 			}
 		}	
-		public JCourseFilesDownloadProgress GetApiUsersCoursesPrefetchProgress(Int32 userId, Int32 courseId) {
+		public JCourseSynchronizeProgress GetApiUsersCoursesPrefetchProgress(Int32 userId, Int32 courseId) {
 			if(userId<=0 || courseId<=0) {
 				return null;
 			}
@@ -1203,7 +1203,7 @@ namespace DORDANOR.Controllers {
 			try {
 				var result=ctrl.Course.LearnedCourses.GetApiUsersCoursesPrefetchProgress(userId, courseId);
 				if(result!=null) {
-					return new JCourseFilesDownloadProgress {
+					return new JCourseSynchronizeProgress {
 						done=result.BytesDone,
 						total=result.BytesTotal,
 						status=EnumStringConverter.ToString(result.Status),

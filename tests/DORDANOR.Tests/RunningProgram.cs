@@ -52,10 +52,14 @@ namespace DORDANOR.Tests
 			return Process.Start(psi);
 		}
 
-		/// <summary>Waits until the window has stored the signed-in session.</summary>
+		/// <summary>
+		/// Waits until the window has signed the user in, then makes the page's first call, which makes that user
+		/// the current one (the session row is stored a moment before the sign-in ends).
+		/// </summary>
 		public void SignedIn()
 		{
-			for (int i = 0; i < 300 && SessionId == null; i++)
+			int status = 0;
+			for (int i = 0; i < 300 && status != 200; i++)
 			{
 				Thread.Sleep(100);
 				object[] row = Row("SELECT Id, UserId FROM UserSessions");
@@ -63,11 +67,10 @@ namespace DORDANOR.Tests
 				{
 					SessionId = (string)row[0];
 					UserId = Convert.ToInt32(row[1]);
+					Call("GET", "api/v2/sessions", out status);
 				}
 			}
-			Assert.NotNull(SessionId);
-			// the page's first call: it makes the signed-in user the current one
-			Get("api/v2/sessions");
+			Assert.Equal(200, status);
 		}
 
 		/// <summary>The first row of a query on the client's database, or null.</summary>

@@ -183,16 +183,26 @@ namespace DORDANOR.Tests
 		{
 			MainForm window = null;
 			var shown = new System.Threading.ManualResetEvent(false);
+			Exception failure = null;
 			var ui = new System.Threading.Thread(() =>
 			{
-				window = new MainForm(f.Ctrl);
-				window.Shown += (s, e) => shown.Set();
-				f.Ctrl.View = window;
-				Application.Run(window);
+				try
+				{
+					window = new MainForm(f.Ctrl);
+					window.Shown += (s, e) => shown.Set();
+					f.Ctrl.View = window;
+					Application.Run(window);
+				}
+				catch (Exception e)
+				{
+					failure = e;
+					shown.Set();
+				}
 			});
 			ui.SetApartmentState(System.Threading.ApartmentState.STA);
 			ui.Start();
 			Assert.True(shown.WaitOne(30000));
+			Assert.Null(failure);
 			Func<FormBorderStyle> border = () => (FormBorderStyle)window.Invoke(new Func<FormBorderStyle>(() => window.FormBorderStyle));
 
 			Assert.Equal(HttpStatusCode.OK, f.Send(HttpMethod.Post, "/api/fullscreen", new ByteArrayContent(new byte[0])).StatusCode);

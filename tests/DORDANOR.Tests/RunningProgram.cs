@@ -34,11 +34,19 @@ namespace DORDANOR.Tests
 				Directory.CreateDirectory(Path.GetDirectoryName(to));
 				File.Copy(f, to);
 			}
-			Platform = start("PlatformServer.exe", "--port 0 --data \"" + data + "\"", null);
-			PlatformAddress = Platform.StandardOutput.ReadLine().Replace("listening on ", "").Trim();
-			Client = start("DORDANOR.exe", "", PlatformAddress);
-			Address = Client.StandardOutput.ReadLine().Trim();
-			SignedIn();
+			try
+			{
+				Platform = start("PlatformServer.exe", "--port 0 --data \"" + data + "\"", null);
+				PlatformAddress = Platform.StandardOutput.ReadLine().Replace("listening on ", "").Trim();
+				Client = start("DORDANOR.exe", "", PlatformAddress);
+				Address = Client.StandardOutput.ReadLine().Trim();
+				SignedIn();
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
 		}
 
 		private Process start(string exe, string args, string platform)

@@ -24,7 +24,7 @@ namespace Gecko
 		/// <summary>
 		/// The address of the page being shown.
 		/// </summary>
-		public Uri Url { get; private set; }
+		private Uri shown;
 
 		/// <summary>
 		/// Scripts passed to the browser, in order.
@@ -49,7 +49,7 @@ namespace Gecko
 			{
 				return;
 			}
-			Url = uri;
+			shown = uri;
 			if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
 			{
 				ThreadPool.QueueUserWorkItem(_ => load(uri));
@@ -106,7 +106,7 @@ namespace Gecko
 			}
 			post(() =>
 			{
-				if (Url == uri)
+				if (shown == uri)
 				{
 					page.Text = text;
 				}

@@ -87,28 +87,16 @@ namespace PlatformServer
 		[DataMember] public string language, title, shortMessage, message;
 	}
 
-	/// <summary>
-	/// data/update/update.json: the version on offer and the installer file next to it.
-	/// </summary>
-	[DataContract]
-	class UpdateOffer
-	{
-		[DataMember(Name = "version")] public string Version;
-		[DataMember(Name = "file")] public string File;
-		public byte[] Data;
-	}
-
 	[DataContract]
 	class UpdateRequest
 	{
-		[DataMember] public int user_id;
 		[DataMember] public UpdateApplication application;
 	}
 
 	[DataContract]
 	class UpdateApplication
 	{
-		[DataMember] public string type, version;
+		[DataMember] public string version;
 	}
 
 	[DataContract]

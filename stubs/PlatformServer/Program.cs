@@ -8,9 +8,11 @@
 // Sign-in: GET /authorization/application?applicationLogin=true&platform=desktop issues a session for the user of
 //          <data>/settings.json and answers 302 to the window's return address, exactly:
 //              http://127.0.0.1:<port>/sso/return?sessionId=<session id>&service=<url-escaped http://127.0.0.1:<port>>
-//          (the window takes sessionId from it for User.Login); it also sets the cookie SMSESSIONID=<session id>.
+//          (the window takes sessionId from it for User.Login and does not load it); it also sets the cookie
+//          SMSESSIONID=<session id>.
 // Test-only admin paths (the client never calls them; purchases exist only where a test set them):
-//   POST /_test/accesses[?userId=N]   body: one access (JSON), added to what GET /api/users/N/accesses answers
+//   POST /_test/accesses              body: one access (JSON), added to what GET /api/users/N/accesses answers
+//                                     for the user of settings.json
 //   POST /_test/codes?code=C          body: the code's details (JSON); C can then be read and redeemed once
 //   POST /_test/branding              body: the branding (JSON)
 //   POST /_test/notifications         body: one notification (JSON with "id"); replaces one of the same id
@@ -174,7 +176,6 @@ namespace PlatformServer
 			route("GET", "/authorization/application", NONE, login);
 			route("GET", "/authorization/error/(?<e>[^/]+)", NONE, c => send(c, 200, "text/html", "<html><body><p>Sign-in failed: " +
 				WebUtility.HtmlEncode(c.M.Groups["e"].Value) + " " + WebUtility.HtmlEncode(c.Q("msg")) + "</p></body></html>"));
-			route("GET", "/sso/return", NONE, c => send(c, 200, "text/html", "<html><body><p>Signed in.</p></body></html>"));
 			route("GET", "/api/sessions", SESSION, session);
 
 			// courses
@@ -250,7 +251,7 @@ namespace PlatformServer
 
 			// test-only admin
 			route("POST", "/_test/accesses", NONE, c => {
-				list(store.Accesses, c.Q("userId") == string.Empty ? store.Settings.UserId : int.Parse(c.Q("userId"))).Add(c.Text());
+				list(store.Accesses, store.Settings.UserId).Add(c.Text());
 				send(c, 200, "text/plain", string.Empty);
 			});
 			route("POST", "/_test/codes", NONE, c => {
@@ -268,7 +269,7 @@ namespace PlatformServer
 				send(c, 200, "text/plain", string.Empty);
 			});
 			route("POST", "/_test/update", NONE, c => {
-				store.Update = new UpdateOffer { Version = c.Q("version"), File = "setup.exe", Data = c.Body() };
+				store.Update = new UpdateOffer { Version = c.Q("version"), Data = c.Body() };
 				send(c, 200, "text/plain", string.Empty);
 			});
 			route("GET", "/_test/mails", NONE, c => send(c, 200, "application/json", Json.ToString(store.Mails)));
@@ -276,7 +277,7 @@ namespace PlatformServer
 
 		static void login(Call c)
 		{
-			var s = store.NewSession(c.Base);
+			var s = store.NewSession();
 			c.Ctx.Response.AppendHeader("Set-Cookie", "SMSESSIONID=" + s.Id + "; Path=/; HttpOnly");
 			c.Ctx.Response.RedirectLocation = c.Base + "/sso/return?sessionId=" + s.Id + "&service=" + Uri.EscapeDataString(c.Base);
 			send(c, 302, "text/plain", string.Empty);
@@ -288,7 +289,7 @@ namespace PlatformServer
 			s.Counter++;
 			send(c, 200, "application/json", Json.ToString(new JSession {
 				id = s.Id, serviceTicket = s.Ticket, userId = s.UserId, username = store.Settings.UserName, userEmail = store.Settings.UserEmail,
-				counter = s.Counter, created = unixMs(s.Created), modified = unixMs(s.Modified)
+				counter = s.Counter, created = unixMs(s.Created), modified = unixMs(s.Created)
 			}));
 		}
 
@@ -448,20 +449,16 @@ namespace PlatformServer
 
 		static void notifications(Call c)
 		{
-			var result = new List<Notification>();
-			foreach (var n in store.Notifications.Where(n => string.IsNullOrEmpty(n.platform) || c.Q("platform") == string.Empty || n.platform == c.Q("platform")))
+			var result = store.Notifications.Where(n => string.IsNullOrEmpty(n.platform) || n.platform == c.Q("platform")).ToList();
+			foreach (var n in result)
 			{
 				n.disabled = store.DisabledNotifications.Contains(c.Uid + "|" + n.id);
-				if (!n.disabled || c.Q("allowDisabled") == "true")
-				{
-					result.Add(n);
-				}
 			}
 			send(c, 200, "application/json", Json.ToString(result));
 		}
 
 		/// <summary>
-		/// Offers the update of the data (or of a test) when it is newer than the asking application.
+		/// Offers the update a test set when it is newer than the asking application.
 		/// </summary>
 		static void update(Call c)
 		{

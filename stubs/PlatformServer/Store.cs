@@ -9,9 +9,9 @@ namespace PlatformServer
 {
 	class Session
 	{
-		public string Id, Ticket, Service;
+		public string Id, Ticket;
 		public int UserId, Counter;
-		public DateTime Created, Modified;
+		public DateTime Created;
 	}
 
 	/// <summary>
@@ -42,9 +42,18 @@ namespace PlatformServer
 		public int RedeemedBy;
 	}
 
+	/// <summary>
+	/// The update a test set: its version and installer.
+	/// </summary>
+	class UpdateOffer
+	{
+		public string Version;
+		public byte[] Data;
+	}
+
 	class Store
 	{
-		public readonly string DataDir, UploadsDir;
+		public readonly string UploadsDir;
 		public readonly Settings Settings;
 		public readonly List<Course> Courses = new List<Course>();
 		public readonly Dictionary<string, Session> Sessions = new Dictionary<string, Session>();
@@ -64,23 +73,16 @@ namespace PlatformServer
 		private static readonly string[] RESET_TAGS = { "learned-course", "learned-page", "repetition", "drill" };
 
 		/// <summary>
-		/// Reads settings.json, the courses and update/update.json of the data folder; uploads/ is emptied,
-		/// as every other state lives in memory.
+		/// Reads settings.json and the courses of the data folder; uploads/ is emptied, as every other state
+		/// lives in memory.
 		/// </summary>
 		public Store(string dataDir)
 		{
-			DataDir = dataDir;
 			UploadsDir = Path.Combine(dataDir, "uploads");
 			Settings = Json.FromFile<Settings>(Path.Combine(dataDir, "settings.json"));
 			foreach (string dir in Directory.GetDirectories(Path.Combine(dataDir, "courses")).OrderBy(d => d))
 			{
 				Courses.Add(Course.Load(dir));
-			}
-			string file = Path.Combine(dataDir, "update", "update.json");
-			if (File.Exists(file))
-			{
-				Update = Json.FromFile<UpdateOffer>(file);
-				Update.Data = File.ReadAllBytes(Path.Combine(dataDir, "update", Update.File));
 			}
 			if (Directory.Exists(UploadsDir))
 			{
@@ -94,9 +96,9 @@ namespace PlatformServer
 			return Courses.FirstOrDefault(c => c.Guid == guid);
 		}
 
-		public Session NewSession(string service)
+		public Session NewSession()
 		{
-			var s = new Session { Id = Guid.NewGuid().ToString("N"), Ticket = "ST-" + Guid.NewGuid().ToString("N"), Service = service, UserId = Settings.UserId, Created = DateTime.UtcNow, Modified = DateTime.UtcNow };
+			var s = new Session { Id = Guid.NewGuid().ToString("N"), Ticket = "ST-" + Guid.NewGuid().ToString("N"), UserId = Settings.UserId, Created = DateTime.UtcNow };
 			Sessions[s.Id] = s;
 			return s;
 		}

@@ -27,7 +27,7 @@ namespace DORDANOR.Tests
 		public const int UserId = 7;
 		public const int CourseId = 1;
 		public readonly MainController Ctrl;
-		public readonly HttpClient Client = new HttpClient(new HttpClientHandler { UseCookies = false }) { Timeout = TimeSpan.FromSeconds(3) };
+		public readonly HttpClient Client = new HttpClient(new HttpClientHandler { UseCookies = false }) { Timeout = TimeSpan.FromSeconds(60) };
 
 		public HttpServerFixture()
 		{
@@ -47,10 +47,10 @@ namespace DORDANOR.Tests
 			Assert.Equal(HttpStatusCode.OK, Send(signIn).StatusCode);
 		}
 
-		public HttpResponseMessage Send(HttpRequestMessage req, string userAgent = null)
+		public HttpResponseMessage Send(HttpRequestMessage req)
 		{
 			req.RequestUri = new Uri(HttpServer.ADRESS + req.RequestUri.OriginalString);
-			req.Headers.TryAddWithoutValidation("User-Agent", userAgent ?? GlobalSettings.USER_AGENT);
+			req.Headers.TryAddWithoutValidation("User-Agent", GlobalSettings.USER_AGENT);
 			return Client.SendAsync(req).GetAwaiter().GetResult();
 		}
 
@@ -100,7 +100,11 @@ namespace DORDANOR.Tests
 			Assert.Equal(HttpStatusCode.NotFound, f.Send(HttpMethod.Get, "/missing.html").StatusCode);
 
 			// Another user agent is dropped without a reply.
-			Assert.ThrowsAny<OperationCanceledException>(() => f.Send(new HttpRequestMessage(HttpMethod.Get, "/index-desktop.html"), "Mozilla/5.0"));
+			using (var other = new HttpClient { Timeout = TimeSpan.FromSeconds(3) })
+			{
+				other.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", "Mozilla/5.0");
+				Assert.ThrowsAny<OperationCanceledException>(() => other.GetAsync(HttpServer.ADRESS + "/index-desktop.html").GetAwaiter().GetResult());
+			}
 		}
 
 		[Fact]

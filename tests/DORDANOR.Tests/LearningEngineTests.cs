@@ -67,7 +67,7 @@ namespace DORDANOR.Tests
 		}
 
 		[Fact]
-		public void NewPagesAreScheduledByGradeAndTheRecordIsStored()
+		public void AnswersAreScheduledByGradeAndTeachTheStoredRecord()
 		{
 			var ctrl = start(true);
 			var grades = new[] { ASSESS_GRADE.DONT_KNOW, ASSESS_GRADE.ALMOST, ASSESS_GRADE.KNOW };
@@ -96,41 +96,35 @@ namespace DORDANOR.Tests
 			Assert.True(intervals[0] < intervals[1] && intervals[1] < intervals[2], string.Join(",", intervals));
 			Assert.Equal(3, lc.OptRecRev);
 
+			// The page answered well: passed again its interval lengthens, failed it lapses and restarts.
+			int page = pages[2], first = intervals[2];
+			makeDue(lc, page);
+			AssessItem passed = answer(ctrl, lc, page, LEARN_MODE.REPETITONS, ASSESS_GRADE.KNOW);
+			EntityRepetition again = repetition(lc, page);
+			Assert.Equal(first, passed.Result.OldInterval);
+			Assert.True(again.Interval > first, first + " -> " + again.Interval);
+			Assert.Equal(DateInDays.Today + again.Interval, again.NextRepetition);
+			Assert.Equal(2, again.Repetitions);
+			Assert.Equal(0, again.Lapses);
+			int second = again.Interval;
+
+			makeDue(lc, page);
+			record = lc.OptRec;
+			AssessItem failed = answer(ctrl, lc, page, LEARN_MODE.REPETITONS, ASSESS_GRADE.DONT_KNOW);
+			again = repetition(lc, page);
+			Assert.Equal(second, failed.Result.OldInterval);
+			Assert.Equal(1, again.Interval);
+			Assert.Equal(DateInDays.Today + 1, again.NextRepetition);
+			Assert.Equal(1, again.Lapses);
+			Assert.Equal(3, again.Repetitions);
+			Assert.Equal(first + "," + second, again.IntervalHistory);
+			Assert.NotEqual(record, lc.OptRec);
+			record = lc.OptRec;
+
 			// A restart reads the same record back from the database.
 			LearnedCourse reloaded = start(false).Course.LearnedCourses.LcCollection.Get(lc.CourseId);
 			Assert.Equal(record, reloaded.OptRec);
-			Assert.Equal(3, reloaded.OptRecRev);
-		}
-
-		[Fact]
-		public void PassedRepetitionLengthensAndFailedOneLapses()
-		{
-			var ctrl = start(true);
-			int page = newPage(ctrl);
-			LearnedCourse lc = ctrl.Course.LearnedCourses.LcCollection.GetKnowledgeBaseCourse();
-			int first = answer(ctrl, lc, page, LEARN_MODE.NEW_MATERIAL, ASSESS_GRADE.KNOW).Result.NewInterval;
-
-			makeDue(lc, page);
-			AssessItem passed = answer(ctrl, lc, page, LEARN_MODE.REPETITONS, ASSESS_GRADE.KNOW);
-			EntityRepetition rep = repetition(lc, page);
-			Assert.Equal(first, passed.Result.OldInterval);
-			Assert.True(rep.Interval > first, first + " -> " + rep.Interval);
-			Assert.Equal(DateInDays.Today + rep.Interval, rep.NextRepetition);
-			Assert.Equal(2, rep.Repetitions);
-			Assert.Equal(0, rep.Lapses);
-			int second = rep.Interval;
-
-			makeDue(lc, page);
-			byte[] record = lc.OptRec;
-			AssessItem failed = answer(ctrl, lc, page, LEARN_MODE.REPETITONS, ASSESS_GRADE.DONT_KNOW);
-			rep = repetition(lc, page);
-			Assert.Equal(second, failed.Result.OldInterval);
-			Assert.Equal(1, rep.Interval);
-			Assert.Equal(DateInDays.Today + 1, rep.NextRepetition);
-			Assert.Equal(1, rep.Lapses);
-			Assert.Equal(3, rep.Repetitions);
-			Assert.Equal(first + "," + second, rep.IntervalHistory);
-			Assert.NotEqual(record, lc.OptRec);
+			Assert.Equal(5, reloaded.OptRecRev);
 		}
 	}
 }

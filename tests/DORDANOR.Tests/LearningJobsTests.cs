@@ -1,5 +1,4 @@
 using System;
-using System.Data.SQLite;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -12,52 +11,22 @@ namespace DORDANOR.Tests
 	{
 		private static int[] newPages(RunningProgram program, out int course, params string[] questions)
 		{
-			var pages = new int[questions.Length];
 			course = 0;
+			var pages = new int[questions.Length];
 			for (int i = 0; i < questions.Length; i++)
 			{
-				string res = program.Call("POST", "api/users/{u}/pages?contentType=json", out int status,
-					"{\"question\":\"{\\\"content\\\":\\\"" + questions[i] + "\\\"}\",\"answer\":\"{\\\"content\\\":\\\"-\\\"}\"}");
-				Assert.Equal(200, status);
-				course = int.Parse(Regex.Match(res, "\"courseId\":(\\d+)").Groups[1].Value);
-				pages[i] = int.Parse(Regex.Match(res, "\"pageNumber\":(\\d+)").Groups[1].Value);
+				pages[i] = program.NewPage(questions[i], out course);
 			}
 			return pages;
-		}
-
-		/// <summary>The page's answer to page n of the course, graded (0, 3 or 5) in the given mode.</summary>
-		private static string answer(RunningProgram program, int course, int n, string mode, int grade, int time = 1000)
-		{
-			string res = program.Call("PUT", "api/users/{u}/learntCourses/" + course + "/answer/" + n + "?mode=" + mode, out int status,
-				"{\"value\":" + grade + ",\"time\":" + time + ",\"dontAskAgain\":false,\"dontMark\":false,\"partialTime\":{\"timeToCheck\":300,\"timeToGrade\":200}}");
-			Assert.Equal(200, status);
-			return res;
-		}
-
-		private static int status(RunningProgram program, string method, string path, string body = null)
-		{
-			program.Call(method, path, out int status, body);
-			return status;
-		}
-
-		private static long number(RunningProgram program, string sql)
-		{
-			return Convert.ToInt64(program.Row(sql)[0]);
 		}
 
 		/// <summary>Moves the learning done so far the given number of days into the past.</summary>
 		private static void daysAgo(RunningProgram program, int days, string tables)
 		{
-			using (var c = new SQLiteConnection("Data Source=" + program.Database))
+			foreach (string table in tables.Split(','))
 			{
-				c.Open();
-				foreach (string table in tables.Split(','))
-				{
-					string set = table == "Repetitions" ? "LastRepetition = LastRepetition - $d, NextRepetition = NextRepetition - $d" : "Date = Date - $d";
-					var cmd = new SQLiteCommand("UPDATE " + table + " SET " + set, c);
-					cmd.Parameters.AddWithValue("$d", days);
-					cmd.ExecuteNonQuery();
-				}
+				string set = table == "Repetitions" ? "LastRepetition = LastRepetition - {0}, NextRepetition = NextRepetition - {0}" : "Date = Date - {0}";
+				program.Exec("UPDATE " + table + " SET " + string.Format(set, days));
 			}
 		}
 
@@ -72,16 +41,16 @@ namespace DORDANOR.Tests
 			using (var program = new RunningProgram())
 			{
 				int[] p = newPages(program, out int course, "dog", "cat", "bird");
-				Assert.Equal("{\"newInterval\":5,\"oldInterval\":0}", answer(program, course, p[0], "new_material", 5));
-				Assert.Equal("{\"newInterval\":1,\"oldInterval\":0}", answer(program, course, p[1], "new_material", 0));
-				Assert.Equal("{\"newInterval\":3,\"oldInterval\":0}", answer(program, course, p[2], "new_material", 3));
-				Assert.Equal(3, number(program, "SELECT COUNT(*) FROM LearnedPages JOIN Repetitions USING (UserId, CourseId, PageNumber)"));
-				Assert.Equal(2, number(program, "SELECT COUNT(*) FROM Drills WHERE NOT Done"));
-				Assert.Equal("{\"newInterval\":0,\"oldInterval\":0}", answer(program, course, p[1], "drills", 5));
-				Assert.Equal(1, number(program, "SELECT Counter FROM Drills WHERE Done AND PageNumber = " + p[1]));
+				Assert.Equal("{\"newInterval\":5,\"oldInterval\":0}", program.Answer(course, p[0], "new_material", 5));
+				Assert.Equal("{\"newInterval\":1,\"oldInterval\":0}", program.Answer(course, p[1], "new_material", 0));
+				Assert.Equal("{\"newInterval\":3,\"oldInterval\":0}", program.Answer(course, p[2], "new_material", 3));
+				Assert.Equal(3, program.Number("SELECT COUNT(*) FROM LearnedPages JOIN Repetitions USING (UserId, CourseId, PageNumber)"));
+				Assert.Equal(2, program.Number("SELECT COUNT(*) FROM Drills WHERE NOT Done"));
+				Assert.Equal("{\"newInterval\":0,\"oldInterval\":0}", program.Answer(course, p[1], "drills", 5));
+				Assert.Equal(1, program.Number("SELECT Counter FROM Drills WHERE Done AND PageNumber = " + p[1]));
 				string learnt = "learntCourses/" + course + "/answer/";
-				Assert.Equal(404, status(program, "PUT", "api/users/{u}/" + learnt + "0?mode=new_material", "{}"));
-				Assert.Equal(500, status(program, "PUT", "api/users/7/" + learnt + p[0] + "?mode=new_material", "{}"));
+				Assert.Equal(404, program.Status("PUT", "api/users/{u}/" + learnt + "0?mode=new_material", "{}"));
+				Assert.Equal(500, program.Status("PUT", "api/users/7/" + learnt + p[0] + "?mode=new_material", "{}"));
 
 				// three days later: cat is overdue, bird due today with a drill open, dog not due yet
 				daysAgo(program, 3, "LearnedPages,Repetitions,LearnedCoursesStats");
@@ -100,10 +69,10 @@ namespace DORDANOR.Tests
 				string reps = "api/users/{u}/courses/" + course + "/repetitions/number";
 				Assert.Equal("{\"doneReps\":0,\"limit\":0,\"number\":2}", program.Get(reps));
 				Assert.Equal("{\"" + course + "\":2}", program.Get("api/users/{u}/courses/repetitions/number?by=course"));
-				Assert.Equal(404, status(program, "GET", "api/users/{u}/courses/0/repetitions/number"));
+				Assert.Equal(404, program.Status("GET", "api/users/{u}/courses/0/repetitions/number"));
 
-				Assert.Equal("{\"newInterval\":10,\"oldInterval\":3}", answer(program, course, p[2], "repetitions", 5));
-				Assert.Contains("\"oldInterval\":1}", answer(program, course, p[1], "repetitions", 0));
+				Assert.Equal("{\"newInterval\":10,\"oldInterval\":3}", program.Answer(course, p[2], "repetitions", 5));
+				Assert.Contains("\"oldInterval\":1}", program.Answer(course, p[1], "repetitions", 0));
 				Assert.Equal("1", program.Row("SELECT IntervalHistory FROM Repetitions WHERE PageNumber = " + p[1])[0]);
 				Assert.Equal("3", program.Row("SELECT IntervalHistory FROM Repetitions WHERE PageNumber = " + p[2])[0]);
 				Assert.Equal("{\"doneReps\":2,\"limit\":0,\"number\":0}", program.Get(reps));
@@ -119,26 +88,26 @@ namespace DORDANOR.Tests
 				int[] p = newPages(program, out int course, "dog", "cat");
 				string conf = "api/users/{u}/learntCourses/", user = ",\"userId\":" + program.UserId + "}";
 				Assert.Equal("{\"courseId\":" + course + ",\"pagesPerDay\":30,\"repetitionsPerDay\":0" + user, program.Get(conf + course + "/configuration"));
-				Assert.Equal(200, status(program, "POST", conf + "configuration/pages", "{\"courseId\":" + course + ",\"pagesPerDay\":12" + user));
-				Assert.Equal(200, status(program, "POST", conf + "configuration/pages", "{\"courseId\":0,\"pagesPerDay\":99" + user));
-				Assert.Equal(200, status(program, "PUT", conf + "configuration/repetitions", "{\"repetitionsPerDay\":7}"));
+				Assert.Equal(200, program.Status("POST", conf + "configuration/pages", "{\"courseId\":" + course + ",\"pagesPerDay\":12" + user));
+				Assert.Equal(200, program.Status("POST", conf + "configuration/pages", "{\"courseId\":0,\"pagesPerDay\":99" + user));
+				Assert.Equal(200, program.Status("PUT", conf + "configuration/repetitions", "{\"repetitionsPerDay\":7}"));
 				Assert.Equal("{\"courseId\":" + course + ",\"pagesPerDay\":12,\"repetitionsPerDay\":7" + user, program.Get(conf + course + "/configuration"));
 				Assert.Equal("{\"courseId\":0,\"pagesPerDay\":30,\"repetitionsPerDay\":7" + user, program.Get(conf + "configuration"));
-				Assert.Equal(1, number(program, "SELECT COUNT(*) FROM LearnedCoursesConfiguration"));
-				Assert.Equal(500, status(program, "GET", "api/users/7/learntCourses/configuration"));
+				Assert.Equal(1, program.Number("SELECT COUNT(*) FROM LearnedCoursesConfiguration"));
+				Assert.Equal(500, program.Status("GET", "api/users/7/learntCourses/configuration"));
 
 				// each page its own exercises, then all exercises one setting that drops the pages' own
 				string pages = conf + "memocards_" + program.UserId + "/pages/configuration";
 				foreach (int n in p)
 				{
-					Assert.Equal(200, status(program, "PUT", pages + "?pageNumber=" + n, "{\"configuration\":\"page " + n + "\"}"));
+					Assert.Equal(200, program.Status("PUT", pages + "?pageNumber=" + n, "{\"configuration\":\"page " + n + "\"}"));
 				}
-				Assert.Equal(200, status(program, "PUT", pages + "?pageNumber=" + p[0], "{\"configuration\":\"\"}"));
+				Assert.Equal(200, program.Status("PUT", pages + "?pageNumber=" + p[0], "{\"configuration\":\"\"}"));
 				Assert.Equal("page " + p[0], program.Row("SELECT ExerciseConfiguration FROM LearnedPagesConfiguration WHERE NOT Removed AND PageNumber = " + p[0])[0]);
-				Assert.Equal(2, number(program, "SELECT COUNT(*) FROM LearnedPagesConfiguration WHERE NOT Removed"));
-				Assert.Equal(200, status(program, "PUT", pages + "?nonSetExercises=false&allExercises=true", "{\"configuration\":\"all\"}"));
+				Assert.Equal(2, program.Number("SELECT COUNT(*) FROM LearnedPagesConfiguration WHERE NOT Removed"));
+				Assert.Equal(200, program.Status("PUT", pages + "?nonSetExercises=false&allExercises=true", "{\"configuration\":\"all\"}"));
 				Assert.Equal("all", program.Row("SELECT ExercisesConfiguration FROM LearnedCoursesConfiguration WHERE CourseId = " + course)[0]);
-				Assert.Equal(2, number(program, "SELECT COUNT(*) FROM LearnedPagesConfiguration WHERE Removed"));
+				Assert.Equal(2, program.Number("SELECT COUNT(*) FROM LearnedPagesConfiguration WHERE Removed"));
 			}
 		}
 
@@ -148,12 +117,12 @@ namespace DORDANOR.Tests
 			using (var program = new RunningProgram())
 			{
 				int[] p = newPages(program, out int course, "dog", "cat", "bird");
-				answer(program, course, p[0], "new_material", 5);
-				answer(program, course, p[1], "new_material", 0);
-				answer(program, course, p[2], "new_material", 3);
+				program.Answer(course, p[0], "new_material", 5);
+				program.Answer(course, p[1], "new_material", 0);
+				program.Answer(course, p[2], "new_material", 3);
 				foreach (int n in p)
 				{
-					DateTime due = new DateTime(1970, 1, 1).AddDays(number(program, "SELECT NextRepetition FROM Repetitions WHERE PageNumber = " + n));
+					DateTime due = new DateTime(1970, 1, 1).AddDays(program.Number("SELECT NextRepetition FROM Repetitions WHERE PageNumber = " + n));
 					Assert.Contains("{\"count\":1,\"courseId\":" + course + ",\"day\":" + due.Day + ",\"month\":" + due.Month + ",",
 						program.Get("api/users/{u}/courses/calendar/" + date(due, "/")));
 				}
@@ -165,13 +134,13 @@ namespace DORDANOR.Tests
 				string off = "{\"date\":\"" + tomorrow.ToString("dd-MM-yyyy") + "\",\"disabled\":", next = "{\"date\":\"" + after.ToString("dd-MM-yyyy") + "\",\"disabled\":false,\"repetitions\":";
 				Assert.Contains(off + "false,\"repetitions\":1}", planned(tomorrow));
 				Assert.Contains(next + "0}", planned(after));
-				Assert.Equal(200, status(program, "DELETE", "api/users/{u}/" + day));
-				Assert.Equal(200, status(program, "DELETE", "api/users/0/" + day));
+				Assert.Equal(200, program.Status("DELETE", "api/users/{u}/" + day));
+				Assert.Equal(200, program.Status("DELETE", "api/users/0/" + day));
 				Assert.Equal("1", program.Row("SELECT GROUP_CONCAT(Disabled) FROM CalendarDays")[0]);
 				Assert.Contains(off + "true,\"repetitions\":0}", planned(tomorrow));
 				Assert.Contains(next + "1}", planned(after));
-				Assert.Equal(500, status(program, "PUT", "api/users/7/" + day));
-				Assert.Equal(200, status(program, "PUT", "api/users/{u}/" + day));
+				Assert.Equal(500, program.Status("PUT", "api/users/7/" + day));
+				Assert.Equal(200, program.Status("PUT", "api/users/{u}/" + day));
 				Assert.Equal("0", program.Row("SELECT GROUP_CONCAT(Disabled) FROM CalendarDays")[0]);
 				Assert.Contains(off + "false,\"repetitions\":1}", planned(tomorrow));
 			}
@@ -183,10 +152,10 @@ namespace DORDANOR.Tests
 			using (var program = new RunningProgram())
 			{
 				int[] p = newPages(program, out int course, "dog", "cat", "bird");
-				answer(program, course, p[0], "new_material", 5, 1000);
+				program.Answer(course, p[0], "new_material", 5, 1000);
 				daysAgo(program, 1, "LearnedCoursesStats");
-				answer(program, course, p[1], "new_material", 0, 2000);
-				answer(program, course, p[2], "new_material", 3, 4000);
+				program.Answer(course, p[1], "new_material", 0, 2000);
+				program.Answer(course, p[2], "new_material", 3, 4000);
 
 				DateTime today = DateTime.Today, yesterday = today.AddDays(-1);
 				string stats = "api/users/{u}/learnStats", todays = stats + "/" + date(today, "/");
@@ -201,8 +170,8 @@ namespace DORDANOR.Tests
 				Assert.Contains("\"learnPagesCounter\":1,\"learnPagesTime\":1000", program.Get("api/users/{u}/courses/" + course + "/learnStats/" + date(yesterday, "/")));
 				Assert.Equal("{\"" + course + "\":{\"doneNewPages\":2,\"doneNewRepetitions\":0,\"doneOldRepetitions\":0,\"leftRepetitions\":0,\"scheduledRepetitions\":0}}",
 					program.Get("api/users/{u}/learntCourses/stats"));
-				Assert.Equal(404, status(program, "GET", "api/users/0/learnStats"));
-				Assert.Equal(500, status(program, "GET", "api/users/7/learnStats/" + date(today, "/")));
+				Assert.Equal(404, program.Status("GET", "api/users/0/learnStats"));
+				Assert.Equal(500, program.Status("GET", "api/users/7/learnStats/" + date(today, "/")));
 			}
 		}
 	}

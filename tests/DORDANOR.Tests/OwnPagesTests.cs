@@ -16,26 +16,13 @@ namespace DORDANOR.Tests
 		public OwnPagesTests(RunningProgram program)
 		{
 			this.program = program;
-			// the page asks for the session first, which switches the program to its user
-			program.Get("api/v2/sessions");
-		}
-
-		private static string page(string question)
-		{
-			return "{\"question\":\"{\\\"content\\\":\\\"" + question + "\\\"}\",\"answer\":\"{\\\"content\\\":\\\"answer\\\"}\"}";
 		}
 
 		/// <summary>A new own page; returns "courseId/pages/number".</summary>
 		private string newPage(string question)
 		{
-			string res = program.Call("POST", "api/users/{u}/pages?contentType=json", out int status, page(question));
-			Assert.Equal(200, status);
-			return value(res, "courseId") + "/pages/" + value(res, "pageNumber");
-		}
-
-		private static string value(string json, string name)
-		{
-			return Regex.Match(json, "\"" + name + "\":(\\d+)").Groups[1].Value;
+			int number = program.NewPage(question, out int course);
+			return course + "/pages/" + number;
 		}
 
 		private int upload(string path, string field, string fieldValue, string fileName)
@@ -47,17 +34,6 @@ namespace DORDANOR.Tests
 			return status;
 		}
 
-		private int status(string method, string path, string body = null)
-		{
-			program.Call(method, path, out int status, body);
-			return status;
-		}
-
-		private long row(string sql)
-		{
-			return Convert.ToInt64(program.Row(sql)[0]);
-		}
-
 		[Fact]
 		public void OwnPagesAreMadeEditedGivenFilesAndDeleted()
 		{
@@ -66,11 +42,11 @@ namespace DORDANOR.Tests
 			Assert.Equal(course, second.Split('/')[0]);
 			Assert.Equal("memocards_" + program.UserId, program.Row("SELECT Guid FROM Courses WHERE Type = 4 AND Id = " + course)[0]);
 			Assert.Equal("{\"content\":\"second question\"}", program.Row("SELECT Question FROM PagesContent WHERE CourseId = " + course + " AND PageNumber = " + second.Split('/')[2])[0]);
-			Assert.Equal(404, status("POST", "api/users/{u}/pages?contentType=json", ""));
+			Assert.Equal(404, program.Status("POST", "api/users/{u}/pages?contentType=json", ""));
 
-			Assert.Equal(200, status("PUT", "api/users/{u}/courses/" + first + "?contentType=json", page("edited question")));
+			Assert.Equal(200, program.Status("PUT", "api/users/{u}/courses/" + first + "?contentType=json", RunningProgram.PageJson("edited question")));
 			Assert.Equal("{\"content\":\"edited question\"}", program.Row("SELECT Question FROM PagesContent WHERE CourseId = " + course + " AND PageNumber = " + number)[0]);
-			Assert.Equal(404, status("PUT", "api/users/{u}/courses/" + course + "/pages/0?contentType=json", page("lost")));
+			Assert.Equal(404, program.Status("PUT", "api/users/{u}/courses/" + course + "/pages/0?contentType=json", RunningProgram.PageJson("lost")));
 
 			string files = "api/users/{u}/courses/" + first + "/files";
 			Assert.Equal(200, upload(files, "fileId", number + "img", "picture.png"));
@@ -79,43 +55,43 @@ namespace DORDANOR.Tests
 			string list = program.Get(files);
 			Assert.Contains("\"media\\/" + number + "img.png\"", list);
 			Assert.Contains("\"media\\/" + number + "snd.mp3\"", list);
-			Assert.Equal(204, status("DELETE", files + "?fileName=" + number + "img.png"));
+			Assert.Equal(204, program.Status("DELETE", files + "?fileName=" + number + "img.png"));
 			Assert.DoesNotContain("img.png", program.Get(files));
-			Assert.Equal(1, row("SELECT Removed FROM SynchronizationFiles WHERE Url = 'media/" + number + "img.png'"));
+			Assert.Equal(1, program.Number("SELECT Removed FROM SynchronizationFiles WHERE Url = 'media/" + number + "img.png'"));
 
-			Assert.Equal(200, status("DELETE", "api/users/{u}/courses/" + first));
-			Assert.Equal(1, row("SELECT Disabled FROM Pages WHERE CourseId = " + course + " AND Number = " + number));
-			Assert.Equal(1, row("SELECT Removed FROM SynchronizationFiles WHERE Url = 'media/" + number + "snd.mp3'"));
-			Assert.Equal(0, row("SELECT Disabled FROM Pages WHERE CourseId = " + course + " AND Number = " + second.Split('/')[2]));
-			Assert.Equal(404, status("DELETE", "api/users/{u}/courses/" + course + "/pages/0"));
+			Assert.Equal(200, program.Status("DELETE", "api/users/{u}/courses/" + first));
+			Assert.Equal(1, program.Number("SELECT Disabled FROM Pages WHERE CourseId = " + course + " AND Number = " + number));
+			Assert.Equal(1, program.Number("SELECT Removed FROM SynchronizationFiles WHERE Url = 'media/" + number + "snd.mp3'"));
+			Assert.Equal(0, program.Number("SELECT Disabled FROM Pages WHERE CourseId = " + course + " AND Number = " + second.Split('/')[2]));
+			Assert.Equal(404, program.Status("DELETE", "api/users/{u}/courses/" + course + "/pages/0"));
 		}
 
 		[Fact]
 		public void NotesAreWrittenGivenMediaAndRemoved()
 		{
 			string notes = "api/users/{u}/courses/" + newPage("noted question") + "/notes";
-			Assert.Equal(204, status("GET", notes));
-			Assert.Equal(404, status("POST", notes, "{\"content\":\"\"}"));
+			Assert.Equal(204, program.Status("GET", notes));
+			Assert.Equal(404, program.Status("POST", notes, "{\"content\":\"\"}"));
 
-			string id = value(program.Call("POST", notes, out int code, "{\"content\":\"my note\"}"), "id");
+			string id = RunningProgram.Value(program.Call("POST", notes, out int code, "{\"content\":\"my note\"}"), "id");
 			Assert.Equal(200, code);
 			Assert.Equal("my note", program.Row("SELECT Content FROM Notes WHERE Id = " + id)[0]);
-			Assert.Equal("1", value(program.Call("PUT", notes + "?newMedia=true", out code, "{\"content\":\"edited note\"}"), "newMediaId"));
+			Assert.Equal("1", RunningProgram.Value(program.Call("PUT", notes + "?newMedia=true", out code, "{\"content\":\"edited note\"}"), "newMediaId"));
 			Assert.Equal(200, upload(notes + "/media", "number", "1", "voice.mp3"));
 			Assert.Equal(200, upload(notes + "/media", "number", "2", "picture.png"));
 			string note = program.Get(notes);
 			Assert.Contains("\"content\":\"edited note\"", note);
 			Assert.Equal(2, Regex.Matches(note, "\"number\":[12],\"path\":\"media\\\\/\\d+\\\\/media\\\\/notes\\\\/").Count);
-			Assert.Equal("3", value(program.Call("PUT", notes + "?newMedia=true", out code, "{\"content\":\"edited note\"}"), "newMediaId"));
+			Assert.Equal("3", RunningProgram.Value(program.Call("PUT", notes + "?newMedia=true", out code, "{\"content\":\"edited note\"}"), "newMediaId"));
 
-			Assert.Equal(200, status("DELETE", notes + "/media/1"));
+			Assert.Equal(200, program.Status("DELETE", notes + "/media/1"));
 			note = program.Get(notes);
 			Assert.DoesNotContain("\"number\":1", note);
 			Assert.Contains("\"number\":2", note);
-			Assert.Equal(200, status("DELETE", notes));
-			Assert.Equal(204, status("GET", notes));
-			Assert.Equal(1, row("SELECT Removed FROM Notes WHERE Id = " + id));
-			Assert.Equal(2, row("SELECT COUNT(*) FROM SynchronizationFiles WHERE Url LIKE 'media/notes/%' AND Removed"));
+			Assert.Equal(200, program.Status("DELETE", notes));
+			Assert.Equal(204, program.Status("GET", notes));
+			Assert.Equal(1, program.Number("SELECT Removed FROM Notes WHERE Id = " + id));
+			Assert.Equal(2, program.Number("SELECT COUNT(*) FROM SynchronizationFiles WHERE Url LIKE 'media/notes/%' AND Removed"));
 		}
 
 		[Fact]
@@ -139,7 +115,7 @@ namespace DORDANOR.Tests
 			Assert.Equal("", pages("MICE&lang=en&matchcase=true"));
 			Assert.Equal(mouse, pages("mous&lang=en"));
 			Assert.Equal("", pages("mous&lang=en&matchcase=false&wholewords=true"));
-			Assert.Equal(204, status("GET", "api/users/{u}/courses/0/pages/search?q=mice"));
+			Assert.Equal(204, program.Status("GET", "api/users/{u}/courses/0/pages/search?q=mice"));
 		}
 	}
 }

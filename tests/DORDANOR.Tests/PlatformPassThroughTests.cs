@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Text;
-using System.Threading;
 using Xunit;
 
 namespace DORDANOR.Tests
@@ -15,20 +13,9 @@ namespace DORDANOR.Tests
 	{
 		private const string ACCESSES = "api/users/{u}/accesses?platform=desktop";
 
-		// A call to the stand-in itself (its test-only paths, or its API as another device of the user); asserts 200.
-		private static string platform(RunningProgram program, string method, string path, string body = "")
-		{
-			using (var web = new WebClient { Encoding = Encoding.UTF8 })
-			{
-				web.Headers[HttpRequestHeader.Cookie] = "SMSESSIONID=" + program.SessionId;
-				return method == "GET" ? web.DownloadString(program.PlatformAddress + path) : web.UploadString(program.PlatformAddress + path, method, body);
-			}
-		}
-
 		private static void offline(RunningProgram program)
 		{
-			program.Platform.Kill();
-			program.Platform.WaitForExit();
+			program.Offline();
 			Assert.Contains("false", program.Get("api/platform-status"));
 		}
 
@@ -41,8 +28,8 @@ namespace DORDANOR.Tests
 				program.Call("GET", ACCESSES, out int status);
 				Assert.Equal(404, status);
 				Assert.Equal("[]", program.Get(ACCESSES + "&refresh=true"));
-				const string bought = "{\"guid\":\"6f1c2a3e-0b5d-4c1e-9a7f-2d3b4c5e6f70\",\"access\":\"full\"}";
-				platform(program, "POST", "/_test/accesses", bought);
+				const string bought = "{\"guid\":\"" + RunningProgram.CourseGuid + "\",\"access\":\"full\"}";
+				program.CallPlatform("POST", "/_test/accesses", bought);
 				Assert.Equal("[]", program.Get(ACCESSES));
 				Assert.Equal("[" + bought + "]", program.Get(ACCESSES + "&refresh=true&restore=false"));
 				string stored = (string)program.Row("SELECT CoursesAccessData FROM OnlineServiceData WHERE UserId = " + program.UserId)[0];
@@ -56,7 +43,7 @@ namespace DORDANOR.Tests
 				program.Call("POST", "api/v2/users/{u}/codes?code=NO-SUCH-CODE", out status, "{}");
 				Assert.Equal(404, status);
 				const string gift = "{\"guid\":\"gift-course\",\"access\":\"full\"}";
-				platform(program, "POST", "/_test/codes?code=GIFT-2024", gift);
+				program.CallPlatform("POST", "/_test/codes?code=GIFT-2024", gift);
 				Assert.Equal(gift, program.Get("api/users/{u}/codes?code=GIFT-2024"));
 				program.Call("POST", "api/v2/users/{u}/codes?code=GIFT-2024", out status, "{}");
 				Assert.Equal(200, status);
@@ -79,12 +66,12 @@ namespace DORDANOR.Tests
 				program.Call("GET", "api/users/{u}/branding", out int status);
 				Assert.Equal(204, status);
 				const string branding = "{\"brandName\":\"Night School\",\"logo\":\"night.png\",\"colors\":{\"main\":\"#102030\"}}";
-				platform(program, "POST", "/_test/branding", branding);
+				program.CallPlatform("POST", "/_test/branding", branding);
 				Assert.Equal(branding, program.Get("api/users/{u}/branding"));
 
 				// Notifications are stored locally; a disable is kept locally and sent to the platform.
-				platform(program, "POST", "/_test/notifications", "{\"id\":5,\"type\":\"info\",\"platform\":\"PC\",\"validFrom\":\"2024-05-01T10:00:00+02:00\",\"validTo\":\"2030-01-01T00:00:00+00:00\",\"content\":[{\"language\":\"en\",\"title\":\"Hello\",\"shortMessage\":\"s\",\"message\":\"m\"}]}");
-				platform(program, "POST", "/_test/notifications", "{\"id\":6,\"type\":\"promo\",\"platform\":\"PC\",\"validFrom\":\"2024-05-01T10:00:00+00:00\",\"validTo\":\"2030-01-01T00:00:00+00:00\",\"content\":[]}");
+				program.CallPlatform("POST", "/_test/notifications", "{\"id\":5,\"type\":\"info\",\"platform\":\"PC\",\"validFrom\":\"2024-05-01T10:00:00+02:00\",\"validTo\":\"2030-01-01T00:00:00+00:00\",\"content\":[{\"language\":\"en\",\"title\":\"Hello\",\"shortMessage\":\"s\",\"message\":\"m\"}]}");
+				program.CallPlatform("POST", "/_test/notifications", "{\"id\":6,\"type\":\"promo\",\"platform\":\"PC\",\"validFrom\":\"2024-05-01T10:00:00+00:00\",\"validTo\":\"2030-01-01T00:00:00+00:00\",\"content\":[]}");
 				string list = program.Get("api/users/{u}/notifications");
 				Assert.Contains("\"id\":5", list);
 				Assert.Contains("\"title\":\"Hello\"", list);
@@ -93,7 +80,7 @@ namespace DORDANOR.Tests
 				program.Call("DELETE", "api/users/{u}/notifications/5/disable", out status);
 				Assert.Equal(200, status);
 				Assert.Equal(new object[] { 5L, true }, program.Row("SELECT Id, Synchronized FROM OnlineNotifications WHERE Disabled = 1"));
-				Assert.Contains("\"disabled\":true,\"id\":5", platform(program, "GET", "/api/users/" + program.UserId + "/notifications?platform=PC&allowDisabled=true"));
+				Assert.Contains("\"disabled\":true,\"id\":5", program.CallPlatform("GET", "/api/users/" + program.UserId + "/notifications?platform=PC&allowDisabled=true"));
 
 				// Agreements go to the CPZ service; without a language nothing is asked.
 				string agreements = "apicpz/agreements?userId={u}&platform=desktop&language=en";
@@ -112,7 +99,7 @@ namespace DORDANOR.Tests
 				Assert.Equal(200, status);
 				program.Call("POST", "api/users/{u}/mails?type=feedback", out status, " ");
 				Assert.Equal(200, status);
-				string mails = platform(program, "GET", "/_test/mails");
+				string mails = program.CallPlatform("GET", "/_test/mails");
 				Assert.Contains("\"body\":\"{\\\"message\\\":\\\"Nice course\\\"}\",\"brandName\":\"\",\"type\":\"feedback\"", mails);
 				Assert.Contains("\"brandName\":\"Night School\",\"type\":\"partnerFeedback\"", mails);
 				Assert.Equal(2, mails.Split(new[] { "\"body\"" }, StringSplitOptions.None).Length - 1);
@@ -135,10 +122,9 @@ namespace DORDANOR.Tests
 			using (var program = new RunningProgram())
 			{
 				// Repetitions another device of the user uploaded, on two days.
-				const string guid = "6f1c2a3e-0b5d-4c1e-9a7f-2d3b4c5e6f70";
 				string history = "<repetition-history page-number=\"{0}\" repetition-date=\"{1}\" time-to-check=\"3\" time-to-grade=\"2\" first-learn=\"{2}\"/>";
-				platform(program, "PUT", "/api/users/" + program.UserId + "/courses/" + guid + "/synchronizables?platform=desktop&device=phone",
-					"<synchronization><course course-id=\"" + guid + "\">" + string.Format(history, 2, "2024-05-02T09:00:00", "true")
+				program.CallPlatform("PUT", "/api/users/" + program.UserId + "/courses/" + RunningProgram.CourseGuid + "/synchronizables?platform=desktop&device=phone",
+					"<synchronization><course course-id=\"" + RunningProgram.CourseGuid + "\">" + string.Format(history, 2, "2024-05-02T09:00:00", "true")
 					+ string.Format(history, 3, "2024-05-02T10:00:00", "false") + string.Format(history, 2, "2024-05-03T09:00:00", "false") + "</course></synchronization>");
 
 				string all = program.Get("api/v2/users/{u}/learnStats");
@@ -156,42 +142,20 @@ namespace DORDANOR.Tests
 			}
 		}
 
-		// The update progress once the update check has ended.
-		private static string updateProgress(RunningProgram program)
-		{
-			string body = program.Get("api/update/progress");
-			for (int i = 0; i < 300 && !body.Contains("completed"); i++)
-			{
-				Thread.Sleep(100);
-				body = program.Get("api/update/progress");
-			}
-			return body;
-		}
-
 		[Fact]
 		public void UpdateIsDownloadedOnlyWhenThePlatformOffersANewerVersion()
 		{
-			// Where the client downloads the installer (the system's temp folder).
-			string download = Path.Combine(Path.GetTempPath(), "syrotro_com_application_update.dordanor");
-			File.Delete(download);
-			try
+			using (var program = new RunningProgram())
 			{
-				using (var program = new RunningProgram())
-				{
-					Assert.Equal("{\"done\":0,\"status\":\"completed\",\"total\":0}", updateProgress(program));
-				}
-				using (var program = new RunningProgram())
-				{
-					string installer = new string('x', 6000);
-					platform(program, "POST", "/_test/update?version=9.9.9", installer);
-					Assert.Equal("{\"done\":6000,\"status\":\"completed\",\"total\":6000}", updateProgress(program));
-					// Mono does not start an installer without exec rights, so the client keeps the download.
-					Assert.Equal(installer, File.ReadAllText(download));
-				}
+				Assert.Equal("{\"done\":0,\"status\":\"completed\",\"total\":0}", program.Completed("api/update/progress"));
 			}
-			finally
+			using (var program = new RunningProgram())
 			{
-				File.Delete(download);
+				string installer = new string('x', 6000);
+				program.CallPlatform("POST", "/_test/update?version=9.9.9", installer);
+				Assert.Equal("{\"done\":6000,\"status\":\"completed\",\"total\":6000}", program.Completed("api/update/progress"));
+				// Mono does not start an installer without exec rights, so the client keeps the download in its temp folder.
+				Assert.Equal(installer, File.ReadAllText(Path.Combine(program.Config, "syrotro_com_application_update.dordanor")));
 			}
 		}
 	}

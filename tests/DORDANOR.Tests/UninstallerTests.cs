@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using DORDANOR.Model.Databases.Entities;
 using DORDANOR.Model.Databases.SQLiteProvider;
@@ -32,9 +31,7 @@ namespace DORDANOR.Tests
 
 		private static void runUninstaller(string config, params string[] args)
 		{
-			var psi = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WeldeVanUninstaller.exe") + " " + string.Join(" ", args)) { UseShellExecute = false };
-			psi.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
-			using (var p = Process.Start(psi))
+			using (var p = RunningProgram.Mono("WeldeVanUninstaller.exe", string.Join(" ", args), config))
 			{
 				Assert.True(p.WaitForExit(60000));
 			}

@@ -1,5 +1,6 @@
 using DORDANOR.Utils.Tools;
 using DORDANOR.Utils.Converters;
+using DORDANOR.Utils.Security;
 
 using DORDANOR.Model.Databases;
 

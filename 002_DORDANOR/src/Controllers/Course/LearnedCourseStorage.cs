@@ -675,7 +675,7 @@ namespace DORDANOR.Controllers.Course
 		/// <param name="guid">Course guide.</param>
 		public string CreateEmpty(string guid)
 		{
-			// the default folder is made on first use; nothing else creates it
+			// The default folder is made on first use; nothing else creates it.
 			Directory.CreateDirectory(GlobalSettings.UserCoursesPath);
 			return this.CreateEmpty(guid, GlobalSettings.UserCoursesPath);
 		}

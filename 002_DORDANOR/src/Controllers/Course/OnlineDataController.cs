@@ -2,6 +2,7 @@ using System.Security.Cryptography;
 
 using DORDANOR.Utils.Security.Cryptography;
 using DORDANOR.Model.Databases.Entities;
+using DORDANOR.Utils.Security.Cryptography;
 using DORDANOR.Utils.Converters;
 
 

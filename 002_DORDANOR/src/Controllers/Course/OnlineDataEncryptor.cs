@@ -3,9 +3,11 @@ using System.Text;
 using System.IO;
 
 using System.Security.Cryptography;
+using System.Text;
 
 using DORDANOR.Utils.Security.Cryptography;
 using DORDANOR.Model.Databases.Entities;
+using DORDANOR.Utils.Security.Cryptography;
 using DORDANOR.Utils.Converters;
 
 using DORDANOR.data;

@@ -1,6 +1,7 @@
 using DORDANOR.Model.Databases;
 using DORDANOR.Utils.Converters;
 using DORDANOR.Utils.Network;
+using DORDANOR.Utils.Security;
 using DORDANOR.Utils.Tools;
 using DORDANOR.View.Gui.Forms;
 using DORDANOR.data.course.items;

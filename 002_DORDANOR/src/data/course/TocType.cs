@@ -9,9 +9,9 @@ namespace DORDANOR.data.course
                 case TOC_TYPE.GRAMMAR:              return "grammar";
                 case TOC_TYPE.VOCABULARY:           return "vocabulary";
                 case TOC_TYPE.MOVIES:               return "movies";
-                case TOC_TYPE.CATEGORY:       return "category-order";
-                case TOC_TYPE.FREQUENCY:      return "frequency-order";
-                case TOC_TYPE.ALPHABETIC:     return @"alphabetic-order";
+                case TOC_TYPE.CATEGORY:             return "category-order";
+                case TOC_TYPE.FREQUENCY:            return "frequency-order";
+                case TOC_TYPE.ALPHABETIC:           return @"alphabetic-order";
                 default:                            return @"regular";
             }
         }

@@ -115,7 +115,7 @@ WHERE R.UserId = $UserId
             sqlCommand.AddParam( "TreeNumber", lc.TreeNumber, DbType.Int32 );
 
             JRepetitionsNumber jReps = new JRepetitionsNumber();
-            // Runs the prepared count; the two calls below pass their own SQL text.
+            // Runs the prepared count; the limit below passes its own SQL text.
             jReps.number = sqlCommand.ExecuteInt();
             // The limit is the largest RepetitionsPerDay over all of the user's course
             // configurations, not this course's own setting.

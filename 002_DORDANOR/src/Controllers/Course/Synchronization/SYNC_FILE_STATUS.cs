@@ -1,3 +1,4 @@
+using DORDANOR.Utils.Security;
 using System.Net.Http;
 using DORDANOR.Model.Databases;
 using DORDANOR.Utils.Converters;

@@ -1,4 +1,5 @@
 using DORDANOR.Utils.Converters;
+using DORDANOR.Utils.Security;
 using System.Net.Http;
 
 namespace DORDANOR.Controllers.Course.Synchronization {

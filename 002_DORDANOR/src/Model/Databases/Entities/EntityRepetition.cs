@@ -398,7 +398,7 @@ namespace DORDANOR.Model.Databases.Entities
             db.AddParam("Lapses",               lapses,                 DbType.Int16);
             db.AddParam("Repetitions",          repetitions,            DbType.Int16);
             db.AddParam("RepetitionsCategory",  repetitionsCategory,    DbType.Int16);
-            db.AddParam("IntervalHistory",      intervalHistory, DbType.String);
+            db.AddParam("IntervalHistory",      intervalHistory,        DbType.String);
             db.AddParam("Dismissed",            dismissed,              DbType.Boolean);
             db.AddParam("Modified",             modified,               DbType.DateTime);
             int numRecords = db.ExecuteNonQuery();
@@ -443,7 +443,7 @@ namespace DORDANOR.Model.Databases.Entities
             db.AddParam("Lapses",               lapses,                 DbType.Int16);
             db.AddParam("Repetitions",          repetitions,            DbType.Int16);
             db.AddParam("RepetitionsCategory",  repetitionsCategory,    DbType.Int16);
-            db.AddParam("IntervalHistory",      intervalHistory, DbType.String);
+            db.AddParam("IntervalHistory",      intervalHistory,        DbType.String);
             db.AddParam("Dismissed",            dismissed,              DbType.Boolean);
             db.AddParam("Modified",             modified,               DbType.DateTime);
             int numRecords = db.ExecuteNonQuery();

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using DORDANOR.Utils.Converters;
+using DORDANOR.Views.Gui.Windows.config.courses;
 using DORDANOR.Model.Databases;
 using DORDANOR.Controllers.Course;
 using DORDANOR.View.Gui.Forms;

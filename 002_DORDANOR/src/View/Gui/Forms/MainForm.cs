@@ -50,7 +50,7 @@ namespace DORDANOR.View.Gui.Forms
 		{
 			var query = HttpUtility.ParseQueryString(e.Uri.Query);
 			var sessionId = query["sessionId"];
-			if (string.IsNullOrEmpty(sessionId) || e.Uri.AbsoluteUri.StartsWith(HttpServer.ADRESS))
+			if (string.IsNullOrEmpty(sessionId) || e.Uri.AbsoluteUri.StartsWith(HttpServer.ADRESS + "/"))
 			{
 				return;
 			}

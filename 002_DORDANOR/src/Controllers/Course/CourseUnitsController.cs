@@ -86,6 +86,7 @@ namespace DORDANOR.Controllers.Course {
                     previous = unit;
                 }
             }
+            db.Close();
             return root.children;
         }
 

@@ -117,7 +117,7 @@ namespace DORDANOR.Controllers.Course
 				// on the local time zone.
 				c.createDate = (long)UnixTimeStamp.ToUnixTimeStamp(lc.CreateDate.ToUniversalTime());
 			}
-			return new List<JUserCourse>() { c };
+			return lc != null ? new List<JUserCourse>() { c } : new List<JUserCourse>();
 		}
 
 		#region IDisposable

@@ -452,10 +452,8 @@ namespace DORDANOR.Controllers.Course
 				//tell the syncher to remore the attached page files
 				foreach (var attachedFile in getPageFiles(courseId, pageNum))
 				{
-					// Paths look like "media/<page><mediaId>.<ext>"; \d+ is greedy but must leave
-					// one char for (.+), so a mediaId that begins with a digit can be read back
-					// shortened.
-					var match = Regex.Match(attachedFile.Path, @"^media/\d+(.+)\.");
+					// Paths look like "media/<page><mediaId>.<ext>".
+					var match = Regex.Match(attachedFile.Path, @"^media/" + pageNum + @"(.+)\.");
 					var mediaId = match.Success ? match.Groups[1].Value : string.Empty;
 
 					var syncRecord = new EntitySynchronizationFile();
@@ -568,7 +566,7 @@ namespace DORDANOR.Controllers.Course
 			}
 
 			//extact mediaId from fileName
-			var match = Regex.Match(fileName, @"\d+(.+)\.");
+			var match = Regex.Match(fileName, @"(?<!\d)" + pageNum + @"(.+)\.");
 			var mediaId = match.Success ? match.Groups[1].Value : string.Empty;
 
 			var url = string.Format("media/{0}{1}{2}", pageNum, mediaId, Path.GetExtension(fileName));

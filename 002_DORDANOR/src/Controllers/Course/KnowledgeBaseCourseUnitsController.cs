@@ -80,6 +80,7 @@ namespace DORDANOR.Controllers.Course
             // it.
             root.rt = int.MaxValue;
             root.pagesNumber = units.Count;
+            root.introducedNumber = units.Count(x => x.introduced);
 
             var chapter = new JCourseUnit();
             chapter.courseId = courseId;

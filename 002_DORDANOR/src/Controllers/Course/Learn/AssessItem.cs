@@ -59,9 +59,8 @@ namespace DORDANOR.Controllers.Course.Learn
         }
 
         /// <summary>
-        /// Runs the mode's handler inside one transaction. On any exception the work is rolled back
-        /// and only logged, so the caller gets the item back with whatever Result fields were set
-        /// before the failure and no error signal.
+        /// Runs the mode's handler inside one transaction. On any exception the work is rolled back,
+        /// logged and the exception is passed on to the caller.
         /// </summary>
         public void Assess()
         {
@@ -89,6 +88,7 @@ namespace DORDANOR.Controllers.Course.Learn
             {
                 data.Txt.logException(ex);
                 db.RollbackTransaction();
+                throw;
             }
             finally
             {

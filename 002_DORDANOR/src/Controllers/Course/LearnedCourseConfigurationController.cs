@@ -3,6 +3,7 @@ using DORDANOR.data.course;
 using DORDANOR.Model.Databases;
 using DORDANOR.Model.Databases.Entities;
 using System;
+using System.Data;
 
 namespace DORDANOR.Controllers.Course
 {
@@ -19,9 +20,12 @@ namespace DORDANOR.Controllers.Course
         public JLearnedCourseConfiguration GetApiUsersLearnedCoursesConfiguration(int userId)
         {
             // The userId parameter is ignored; the result uses this controller's current user,
-            // course 0, and the highest limit over all stored configurations.
-            int maxRepetitions = Database.GetProvider().ExecuteInt(
-                @"SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration");
+            // course 0, and the highest limit over that user's stored configurations.
+            IDatabaseProvider provider = Database.GetProvider();
+            provider.PrepareQuery(
+                @"SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration WHERE UserId = $UserId");
+            provider.AddParam("UserId", this.userId, DbType.Int32);
+            int maxRepetitions = provider.ExecuteInt();
 
             JLearnedCourseConfiguration conf = new JLearnedCourseConfiguration()
             {
@@ -43,11 +47,14 @@ namespace DORDANOR.Controllers.Course
             EntityLearnedCourseConfiguration entity = new EntityLearnedCourseConfiguration();
 
             // A missing configuration is created and stored on read, defaulting to 30 pages and
-            // the current highest repetitions limit.
+            // the user's current highest repetitions limit.
             if (!entity.Load(userId, courseId))
             {
-                int maxRepetitions = Database.GetProvider().ExecuteInt(
-                @"SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration");
+                IDatabaseProvider provider = Database.GetProvider();
+                provider.PrepareQuery(
+                @"SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration WHERE UserId = $UserId");
+                provider.AddParam("UserId", userId, DbType.Int32);
+                int maxRepetitions = provider.ExecuteInt();
 
                 entity.UserId = userId;
                 entity.CourseId = courseId;

@@ -192,9 +192,11 @@ ORDER BY R.CourseId "
 
             IDatabaseProvider sqlCommand = Database.GetProvider();
 
-            // IFNULL turns an empty configuration table into 0, and 0 means no LIMIT clause is
+            // IFNULL turns a user without configuration rows into 0, and 0 means no LIMIT clause is
             // added.
-            int repsLimit = sqlCommand.ExecuteInt( "SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration" );
+            sqlCommand.PrepareQuery( "SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration WHERE UserId = $UserId" );
+            sqlCommand.AddParam( "UserId", userId, DbType.Int32 );
+            int repsLimit = sqlCommand.ExecuteInt();
 
             // Ascending order puts rows that are not due first, so any LIMIT cuts due repetitions
             // before today's extra rows.
@@ -272,7 +274,9 @@ ORDER BY IsRepetition, IsDrill, D.Counter, " + (sortBy == "interval" || sortBy =
 
             IDatabaseProvider sqlCommand = Database.GetProvider();
 
-            int repsLimit = sqlCommand.ExecuteInt( "SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration" );
+            sqlCommand.PrepareQuery( "SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration WHERE UserId = $UserId" );
+            sqlCommand.AddParam( "UserId", userId, DbType.Int32 );
+            int repsLimit = sqlCommand.ExecuteInt();
 
             sqlCommand.PrepareQuery(
                     @"SELECT P.CourseId, P.Number, P.Name, P.Level, 

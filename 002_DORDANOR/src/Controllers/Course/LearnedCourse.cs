@@ -281,11 +281,11 @@ namespace DORDANOR.Controllers.Course
             return this.Equals(obj as LearnedCourse);
         }
         /// <summary>
-        /// The hash is taken from Guid, while equality uses ids. A null Guid throws here.
+        /// The hash is taken from the course id, matching equality.
         /// </summary>
         public override int GetHashCode()
         {
-            return eCourse.Guid.GetHashCode();
+            return CourseId.GetHashCode();
         }
         #endregion
 

@@ -85,7 +85,7 @@ namespace DORDANOR.Controllers.Course
             JPageNewNoteRes res = new JPageNewNoteRes()
             {
                 id = entity.Id,
-                newMediaId = newMedia ? 1 : 0
+                newMediaId = newMedia ? getNextMediaNumber(entity.CourseId, entity.PageNumber) : 0
             };
 
             return res;

@@ -129,9 +129,9 @@ namespace DORDANOR.Controllers.Course
 				//tell the syncher to remore the attached page files
 				foreach (var attachedFile in getPageFiles(courseId, pageNum))
 				{
-					// \d+ also takes the five-digit padded page prefix, e.g. "media/00007abc.png"
+					// \d{5} takes the five-digit padded page prefix, e.g. "media/00007abc.png"
 					// gives "abc".
-					var match = Regex.Match(attachedFile.Path, @"^media/\d+(.+)\.");
+					var match = Regex.Match(attachedFile.Path, @"^media/\d{5}(.+)\.");
 					var mediaId = match.Success ? match.Groups[1].Value : string.Empty;
 
 					var syncRecord = new EntitySynchronizationFile();
@@ -239,7 +239,7 @@ namespace DORDANOR.Controllers.Course
 			}
 
 			//extact mediaId from fileName
-			var match = Regex.Match(fileName, @"\d+(.+)\.");
+			var match = Regex.Match(fileName, @"\d{5}(.+)\.");
 			// Not anchored at "media/", so a full path or a bare name both work; the page digits
 			// in the name are ignored in favour of pageNum.
 			var mediaId = match.Success ? match.Groups[1].Value : string.Empty;

@@ -141,6 +141,7 @@ namespace DORDANOR.Controllers.Course
                 bool isValidated = new StorageFileValidator().Validate(downloadPath, ctx);
                 if (!isValidated)
                 {
+                    File.Delete(downloadPath);
                     throw new Exception("File validation error: validated file is not match.");
                 }
                 return isValidated;

@@ -23,13 +23,13 @@ namespace DORDANOR.Controllers.Course
             lock (locker)
             {
                 StorageDownloadTask item = new StorageDownloadTask(ctx, method);
-                // Contains compares by course id through Equals. Find compares LearnedCourse by
-                // reference, so it finds the same entry only when the course object is shared.
+                // Contains compares by course id through Equals. Find compares by course id as
+                // well, so it finds the same entry.
                 if (tasks.Contains(item))
                 {
                     // A download for this course that is still running wins, and the new request
                     // is dropped. A finished entry is replaced.
-                    if (tasks.Find(t => t.Ctx.LearnedCourse == item.Ctx.LearnedCourse).IsRunning)
+                    if (tasks.Find(t => t.Ctx.LearnedCourse.CourseId == item.Ctx.LearnedCourse.CourseId).IsRunning)
                     {
                         return;
                     }

@@ -87,7 +87,9 @@ namespace DORDANOR.Controllers.Course.Synchronization {
             query.AddParam("UserId", lCourse.UserId, DbType.Int32);
             query.AddParam("CourseId", lCourse.CourseId, DbType.Int32);
             query.AddParam("Modified", lCourse.Synchronized, DbType.DateTime);
-            return query.ExecuteScalar() != null;
+            bool changed = query.ExecuteScalar() != null;
+            query.Close();
+            return changed;
         }
 
         #endregion

@@ -117,7 +117,9 @@ namespace DORDANOR.Controllers.Course.Synchronization {
 
             // The query yields a row only when a condition holds; with no local changes it returns
             // no row, so ExecuteScalar gives null and the result is false.
-            return provider.ExecuteScalar() != null;
+            bool changed = provider.ExecuteScalar() != null;
+            provider.Close();
+            return changed;
         }
 
         /// <summary>

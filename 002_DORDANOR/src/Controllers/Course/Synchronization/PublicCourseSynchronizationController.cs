@@ -118,7 +118,9 @@ namespace DORDANOR.Controllers.Course.Synchronization {
 
             // The query returns no row when nothing changed; ExecuteScalar then gives null and the
             // result is false.
-            return provider.ExecuteScalar() != null;
+            bool changed = provider.ExecuteScalar() != null;
+            provider.Close();
+            return changed;
         }
 
         /// <summary>

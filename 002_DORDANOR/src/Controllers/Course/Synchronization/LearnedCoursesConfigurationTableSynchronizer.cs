@@ -1,6 +1,7 @@
 using DORDANOR.Model.Databases;
 using DORDANOR.Model.Databases.Entities;
 using System;
+using System.Data;
 
 namespace DORDANOR.Controllers.Course.Synchronization
 {
@@ -41,9 +42,12 @@ namespace DORDANOR.Controllers.Course.Synchronization
                     entity.Insert();
                 }
 
-                // This statement has no WHERE clause, so it sets RepetitionsPerDay on every row of
-                // the table, across all courses and users.
-                Database.GetProvider().ExecuteNonQuery(string.Format("UPDATE LearnedCoursesConfiguration SET RepetitionsPerDay = {0}", lcc.RepetitionsPerDay));
+                // RepetitionsPerDay is one setting of the user, so it is set on every course row
+                // of this user.
+                IDatabaseProvider provider = Database.GetProvider();
+                provider.PrepareQuery(string.Format("UPDATE LearnedCoursesConfiguration SET RepetitionsPerDay = {0} WHERE UserId = $UserId", lcc.RepetitionsPerDay));
+                provider.AddParam("UserId", lc.UserId, DbType.Int32);
+                provider.ExecuteNonQuery();
             }
         }
     }

@@ -73,7 +73,7 @@ namespace DORDANOR.Controllers.Course.Synchronization
 
                 // A server clear date converted to local time and newer than the last sync means
                 // learning progress was reset elsewhere, so it is reset locally too.
-                DateTime remoteClearDate = remoteCourseInfo?.ClearDate > DateTime.MinValue ? remoteCourseInfo.ClearDate.Add(offset) : DateTime.MinValue;
+                DateTime remoteClearDate = remoteCourseInfo?.ClearDate > DateTime.MinValue ? remoteCourseInfo.ClearDate.Subtract(offset) : DateTime.MinValue;
                 if (remoteClearDate > lc.Synchronized) 
                 {
                     ctrl.Course.LearnedCourses.Learn.Progress.Reset(lc, remoteClearDate);

@@ -71,8 +71,8 @@ namespace DORDANOR.Controllers.Course.Synchronization
                 progress.StepsDone++;
 
                 // A ClearDate of MinValue means the server never cleared progress; it is kept as
-                // MinValue so that adding a negative offset cannot underflow.
-                DateTime clearDate = cInfo.ClearDate > DateTime.MinValue ? cInfo.ClearDate.Add(offset) : DateTime.MinValue;
+                // MinValue so that subtracting a positive offset cannot underflow.
+                DateTime clearDate = cInfo.ClearDate > DateTime.MinValue ? cInfo.ClearDate.Subtract(offset) : DateTime.MinValue;
                 // The reset runs only when the server cleared progress after the last successful
                 // sync, so a clear already handled is not applied again.
                 if (clearDate > lc.Synchronized)

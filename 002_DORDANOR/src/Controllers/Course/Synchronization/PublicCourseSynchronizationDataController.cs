@@ -68,8 +68,8 @@ namespace DORDANOR.Controllers.Course.Synchronization
                 progress.StepsDone++;
 
                 // MinValue means no clear from the server; it is not shifted, which would
-                // underflow for a negative offset.
-                DateTime clearDate = cInfo.ClearDate > DateTime.MinValue ? cInfo.ClearDate.Add(offset) : DateTime.MinValue;
+                // underflow for a positive offset.
+                DateTime clearDate = cInfo.ClearDate > DateTime.MinValue ? cInfo.ClearDate.Subtract(offset) : DateTime.MinValue;
                 if (clearDate > lc.Synchronized)
                 {
                     // Progress cleared on the server after the last sync is wiped locally too,

@@ -70,7 +70,7 @@ namespace DORDANOR.Controllers.Course.Synchronization
                             );
 
                         // The call blocks on the async request. A failure or cancellation surfaces
-                        // as an AggregateException, which is swallowed, so statusCode stays OK.
+                        // as an AggregateException; on cancellation statusCode stays OK, otherwise it reports failure.
                         using (var task = httpClient.PutAsync(url, multipartFormDataContent, cancell))
                         {
                             try
@@ -78,7 +78,10 @@ namespace DORDANOR.Controllers.Course.Synchronization
                                 task.Wait();
                                 statusCode = task.Result.StatusCode;
                             }
-                            catch (AggregateException) { }
+                            catch (AggregateException)
+                            {
+                                if (!cancell.IsCancellationRequested) { statusCode = HttpStatusCode.ServiceUnavailable; }
+                            }
                         }
                     }
                 }// using (handler)

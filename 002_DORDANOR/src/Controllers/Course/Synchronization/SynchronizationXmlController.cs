@@ -307,10 +307,11 @@ namespace DORDANOR.Controllers.Course.Synchronization {
         }
 
         /// <summary>
-        /// Only the first matching row is turned into a tag. Any further changed page
-        /// configurations are not included in the result.
+        /// Every matching row is turned into a tag, one XML line per changed page
+        /// configuration.
         /// </summary>
         public string GenerateLearnedPageConfigurationTags(int courseId, DateTime from, TimeSpan offset) {
+            StringBuilder sbTags = new StringBuilder();
             IDatabaseProvider dbProvider = Database.GetProvider();
             dbProvider.PrepareQuery(
                 @"SELECT PageNumber, ExerciseConfiguration, Removed, Modified
@@ -323,7 +324,7 @@ namespace DORDANOR.Controllers.Course.Synchronization {
             dbProvider.AddParam("Modified", from, DbType.DateTime);
 
             using (IDataReader reader = dbProvider.ExecuteReader()) {
-                if (reader.Read()) {
+                while (reader.Read()) {
                     XmlTagLearnedPageConfiguration tag = new XmlTagLearnedPageConfiguration {
                         PageNumber = reader.GetInt32(0),
                         ExerciseConfiguration = reader.GetString(1),
@@ -331,10 +332,10 @@ namespace DORDANOR.Controllers.Course.Synchronization {
                         Modified = reader.GetDateTime(3).Add(offset)
                     };
 
-                    return tag.ToXml();
+                    sbTags.AppendLine(tag.ToXml());
                 }
             }
-            return string.Empty;
+            return sbTags.ToString();
         }
 
         /// <summary>

@@ -187,7 +187,7 @@ namespace DORDANOR.Controllers.Course.Synchronization {
             return string.Format("<drill page-number=\"{0}\" modified=\"{1}\" date=\"{2}\" " +
                                  "done=\"{3}\" counter=\"{4}\" />",
                 this.pageNumber, this.modified.ToString(DATE_TIME_FORMAT),
-                DateInDays.FromDays(this.date).ToString(DATE_FORMAT),
+                DateInDays.FromDays(this.date).ToString(DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture),
                 this.done ? "true" : "false", this.counter);
         }
 
@@ -430,7 +430,7 @@ namespace DORDANOR.Controllers.Course.Synchronization {
         /// <returns>An XML string.</returns>
         public override string ToXml() {
             return string.Format("<learned-page page-number=\"{0}\" date=\"{1}\" modified=\"{2}\" />",
-                this.pageNumber, DateInDays.FromDays(this.date).ToString(DATE_FORMAT),
+                this.pageNumber, DateInDays.FromDays(this.date).ToString(DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture),
                 this.modified.ToString(DATE_TIME_FORMAT));
         }
 
@@ -1142,7 +1142,7 @@ namespace DORDANOR.Controllers.Course.Synchronization {
                                  "a-factor=\"{5}\" u-factor=\"{6}\" estimated-fi=\"{7}\" expected-fi=\"{8}\" normalized-grade=\"{9}\" " +
                                  "repetitions-category=\"{10}\" first-grade=\"{11}\" last-grade=\"{12}\" lapses=\"{13}\" repetitions=\"{14}\" " +
                                  "interval-history =\"{15}\" />", 
-                this.pageNumber, this.modified.ToString(DATE_TIME_FORMAT), DateInDays.FromDays(this.lastRepetition).ToString(DATE_FORMAT),
+                this.pageNumber, this.modified.ToString(DATE_TIME_FORMAT), DateInDays.FromDays(this.lastRepetition).ToString(DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture),
                 this.interval, this.dismissed? "true" : "false", this.aFactor.ToString(System.Globalization.CultureInfo.InvariantCulture), 
                 this.uFactor.ToString(System.Globalization.CultureInfo.InvariantCulture), this.estimatedFI.ToString(System.Globalization.CultureInfo.InvariantCulture), 
                 this.expectedFI.ToString(System.Globalization.CultureInfo.InvariantCulture), this.normalizedGrade.ToString(System.Globalization.CultureInfo.InvariantCulture), 

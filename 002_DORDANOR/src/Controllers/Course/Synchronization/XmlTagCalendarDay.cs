@@ -92,7 +92,7 @@ namespace DORDANOR.Controllers.Course.Synchronization
 		public override string ToXml()
 		{
 			return string.Format("<calendar-day date=\"{0}\" disabled=\"{1}\" modified=\"{2}\" />",
-				DateInDays.FromDays(date).ToString(DATE_FORMAT),
+				DateInDays.FromDays(date).ToString(DATE_FORMAT, CultureInfo.InvariantCulture),
 				disabled ? "true" : "false",
 				modified.ToString(DATE_TIME_FORMAT));
 		}

@@ -82,7 +82,7 @@ namespace DORDANOR.Controllers.Course.Synchronization
 
 			att = reader.GetAttribute("removed");
 			if (att != null)
-				removed = XmlConvert.ToBoolean(att);
+				removed = XmlConvert.ToBoolean(att.ToLowerInvariant());
 
 			// This moves the reader into the element, so the caller's next Read continues from
 			// inside it. A missing child leaves an empty string.
@@ -105,8 +105,8 @@ namespace DORDANOR.Controllers.Course.Synchronization
 					// Tag 'learned-page-configuration'
 					writer.WriteStartElement("learned-page-configuration");
 					writer.WriteAttributeString("page-number", pageNumber.ToString());
-					// bool.ToString gives "True" or "False", which XmlConvert.ToBoolean reads back
-					// on Parse.
+					// bool.ToString gives "True" or "False", which Parse lowers before XmlConvert.ToBoolean
+					// reads it back.
 					writer.WriteAttributeString("removed", this.removed.ToString());
 					writer.WriteAttributeString("modified", this.modified.ToString(DATE_TIME_FORMAT));
 					// Tag 'exercise-config'

@@ -135,7 +135,7 @@ namespace DORDANOR.Controllers
 					ACCES_SERVER_URL            = "https://app.world-service.example";
 					UPDATE_SERVER_URL           = "https://app.world-service.example/api/applications/pc?platform=smcom-pc";
 					SYNCHRONIZATION_SERVER_URL  = "https://app.world-service.example";
-					SYNCHRONIZATION_DOWNLOAD_SERVER_URL = "http://sync.world-service.example";
+					SYNCHRONIZATION_DOWNLOAD_SERVER_URL = "https://sync.world-service.example";
 					ENVIRONMENT_ECOMMERCE_URL   = "https://www.world-service.example/{lang}";
 					ENVIRONMENT_SOUNDS_URL      = "https://app.world-service.example/media/sounds";
 					ENVIRONMENT_SM_URL          = "https://www.world-service.example";
@@ -167,7 +167,7 @@ namespace DORDANOR.Controllers
 					ACCES_SERVER_URL            = "https://app.east-service.example";
 					UPDATE_SERVER_URL           = "https://app.east-service.example/api/applications/pc?platform=smcom-pc";
 					SYNCHRONIZATION_SERVER_URL  = "https://app.east-service.example";
-					SYNCHRONIZATION_DOWNLOAD_SERVER_URL = "http://app.east-service.example";
+					SYNCHRONIZATION_DOWNLOAD_SERVER_URL = "https://app.east-service.example";
 					ENVIRONMENT_ECOMMERCE_URL   = "https://www.east-service.example/{lang}";
 					ENVIRONMENT_SOUNDS_URL      = "https://app.east-service.example/media/sounds";
 					ENVIRONMENT_SM_URL          = "https://www.east-service.example";

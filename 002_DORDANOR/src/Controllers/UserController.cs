@@ -57,6 +57,10 @@ namespace DORDANOR.Controllers
 				// загружаем пользователя
 				current.Load(eus.Id);
 			}
+			else
+			{
+				current = new UserSession(null);
+			}
 		}
 
 		/// <summary>

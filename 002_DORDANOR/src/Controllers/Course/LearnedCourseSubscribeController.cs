@@ -259,8 +259,8 @@ namespace DORDANOR.Controllers.Course {
                 entityCourse.CreateDate = !string.IsNullOrEmpty(json.createDate) ? DateTime.Parse(json.createDate) : DateTime.Now;
                 entityCourse.SubscribeDate = DateTime.Now;
                 entityCourse.Insert();
-                // The new id is read back by guid because Insert is not shown returning it. If no
-                // row is found, Id keeps its default value and the child rows use it.
+                // The new id is read back by guid. If no row is found, Id keeps the value Insert
+                // gave it and the child rows use it.
                 db.PrepareQuery("SELECT Id FROM Courses WHERE Guid = $Guid");
                 db.AddParam("Guid", entityCourse.Guid, DbType.String);
                 using(IDataReader reader = db.ExecuteReader()) {

@@ -561,7 +561,7 @@ namespace DORDANOR.Model.Databases.Entities
 		public override bool Insert()
 		{
 			// Insert does not check IsValid; the id is not written, so the database assigns it,
-			// and this object's id is not refreshed afterward.
+			// and this object's id is read back afterward.
 			if (!changed)
 				return false;
 				
@@ -605,8 +605,10 @@ namespace DORDANOR.Model.Databases.Entities
 			provider.AddParam("DefaultExerciseConfiguration", defaultExerciseConfiguration, DbType.String);
 			
 			int result = provider.ExecuteNonQuery();
-			if (result > 0)
+			if (result > 0) {
 				changed = false;
+				this.id = provider.ExecuteInt("SELECT last_insert_rowid()");
+			}
 			
 			return (result > 0);
 		}
@@ -722,9 +724,8 @@ namespace DORDANOR.Model.Databases.Entities
 		/// <returns>Hash code value.</returns>
 		public override int GetHashCode()
 		{
-			// The hash uses the Guid while Equals uses the id, so equal courses with different
-			// Guids hash differently and dictionaries or hash sets may miss them.
-			return this.guid.GetHashCode();
+			// The hash uses the id, matching Equals.
+			return this.id.GetHashCode();
 		}
 	}
 }

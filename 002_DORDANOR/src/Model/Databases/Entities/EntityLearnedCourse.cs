@@ -273,9 +273,8 @@ namespace DORDANOR.Model.Databases.Entities
 				var valueTmp = value != null ? value.Trim() : string.Empty;
 				if (valueTmp == synchronizedTimeZone)
 					return;
-				// The comparison uses the trimmed value but the untrimmed value is stored, so a
-				// null assignment stores null rather than an empty string.
-				synchronizedTimeZone = value;
+				// The trimmed value is stored, so a null assignment stores an empty string.
+				synchronizedTimeZone = valueTmp;
 				changed = true;
 			}
 		}

@@ -49,14 +49,19 @@ namespace DORDANOR.Model.Databases.SQLiteProvider
 		private static void checkAndUpdateDatabase()
 		{
 			// Any failure reading the version, such as a new empty file with no Version table,
-			// leaves 0 and triggers a full rebuild. An existing file whose Version read throws is
-			// rebuilt too, and every table is dropped.
+			// leaves 0 and triggers a full rebuild. A failure while the Version table exists is
+			// rethrown, so an existing database is not rebuilt.
 			var dbVersion = 0;
 			try
 			{
 				dbVersion = getDbVersion();
 			}
-			catch{}
+			catch
+			{
+				if (hasVersionTable()) {
+					throw;
+				}
+			}
 
 			// Already current: no transaction is opened and the connection is left as it is.
 			if (dbVersion == CURRENT_VERSION) {
@@ -584,6 +589,11 @@ namespace DORDANOR.Model.Databases.SQLiteProvider
 		private static bool isFirstRun()
 		{
 			return ((IDatabaseProvider)SQLite.GetInstance()).ExecuteInt("SELECT EXISTS(SELECT 1 FROM UserSessions LIMIT 1)") == 0;
+		}
+
+		private static bool hasVersionTable()
+		{
+			return ((IDatabaseProvider)SQLite.GetInstance()).ExecuteInt("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'Version'") > 0;
 		}
 		/// <summary>
 		/// Example: row (1, 3) gives 1003. An empty Version table returns 0, and a missing one

@@ -54,6 +54,8 @@ namespace DORDANOR.Tests
 
 				// three days later: cat is overdue, bird due today with a drill open, dog not due yet
 				daysAgo(program, 3, "LearnedPages,Repetitions,LearnedCoursesStats");
+				// another user of this machine allows one repetition a day
+				program.Exec("INSERT INTO LearnedCoursesConfiguration (UserId, CourseId, RepetitionsPerDay, Modified) VALUES (7, " + course + ", 1, '2024-01-01')");
 				string all = program.Get("api/users/{u}/courses/repetitions");
 				Assert.Equal(2, Regex.Matches(all, "\"mode\":\"repetitions\"").Count);
 				Assert.DoesNotContain("\"number\":" + p[0], all);

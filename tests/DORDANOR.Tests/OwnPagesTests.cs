@@ -58,6 +58,10 @@ namespace DORDANOR.Tests
 			Assert.Equal(204, program.Status("DELETE", files + "?fileName=" + number + "img.png"));
 			Assert.DoesNotContain("img.png", program.Get(files));
 			Assert.Equal(1, program.Number("SELECT Removed FROM SynchronizationFiles WHERE Url = 'media/" + number + "img.png'"));
+			// a file id that begins with a digit other than the page's
+			string digitId = "0123456789".First(d => !number.Contains(d)) + "pic";
+			Assert.Equal(200, upload(files, "fileId", number + digitId, "photo.png"));
+			Assert.Equal(204, program.Status("DELETE", files + "?fileName=" + number + digitId + ".png"));
 
 			Assert.Equal(200, program.Status("DELETE", "api/users/{u}/courses/" + first));
 			Assert.Equal(1, program.Number("SELECT Disabled FROM Pages WHERE CourseId = " + course + " AND Number = " + number));

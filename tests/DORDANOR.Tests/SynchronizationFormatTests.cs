@@ -57,7 +57,7 @@ namespace DORDANOR.Tests
 		}
 
 		[Fact]
-		public void LearnedCourseOptimizationRecordGoesThroughSynchronizationXml()
+		public void LearnedCourseRecordAndConfigurationsGoThroughSynchronizationXml()
 		{
 			SQLiteDbSchema.Init(Path.Combine(TestDatabase.NewFolder(), "UserData.dat"), null);
 			Assert.True(new EntityCourse { Guid = "course-a", Path = "/c/course.bin", Type = COURSE_TYPE.REGULAR }.Insert());
@@ -77,6 +77,11 @@ namespace DORDANOR.Tests
 			// User 1 learned on this machine; user 2's row is older and carries an older record.
 			insertLearnedCourse(1, rec, 3, new DateTime(2024, 5, 1, 10, 0, 0));
 			insertLearnedCourse(2, new OptimizationRecord(), 0, new DateTime(2024, 1, 1));
+			// User 1 also set two pages' exercises and the repetitions of a day; user 3 keeps a setting of its own.
+			foreach (int page in new[] { 1, 2 })
+				Assert.True(new EntityLearnedPageConfiguration { UserId = 1, CourseId = 1, PageNumber = page, ExerciseConfiguration = "page " + page, Modified = new DateTime(2024, 5, 1) }.Insert());
+			Assert.True(new EntityLearnedCourseConfiguration { UserId = 1, CourseId = 1, RepetitionsPerDay = 50, Modified = new DateTime(2024, 5, 1) }.Insert());
+			Assert.True(new EntityLearnedCourseConfiguration { UserId = 3, CourseId = 1, RepetitionsPerDay = 7, Modified = new DateTime(2024, 1, 1) }.Insert());
 
 			using (var ctrl = new MainController())
 			using (var sync = new Sync(ctrl))
@@ -115,6 +120,17 @@ namespace DORDANOR.Tests
 			Assert.True(stored.Load(2, 1));
 			Assert.Equal(3, stored.OptRecRev);
 			Assert.Equal(values(rec), values(OptimizationRecord.FromBytes(stored.OptRec)));
+			foreach (int page in new[] { 1, 2 })
+			{
+				var pageConfiguration = new EntityLearnedPageConfiguration();
+				Assert.True(pageConfiguration.Load(2, 1, page));
+				Assert.Equal("page " + page, pageConfiguration.ExerciseConfiguration);
+			}
+			var configuration = new EntityLearnedCourseConfiguration();
+			Assert.True(configuration.Load(2, 1));
+			Assert.Equal(50, configuration.RepetitionsPerDay);
+			Assert.True(configuration.Load(3, 1));
+			Assert.Equal(7, configuration.RepetitionsPerDay);
 		}
 
 		[Fact]

@@ -1,155 +1,182 @@
-using DORDANOR.data;
-using DORDANOR.data.course;
-using System;
-using System.Collections.Generic;
+namespace DORDANOR.Controllers.Course.Synchronization {
+    using System;
+    using System.Data;
 
-namespace DORDANOR.Controllers.Course.Synchronization
-{
+    using Model.Core;
+    using Model.Databases.Entities;
+
     /// <summary>
-    /// Course summary used while syncing. Identity is the Guid alone.
+    /// PrivateCourseSynchronizationController class.
     /// </summary>
-    [System.Diagnostics.DebuggerDisplay("Guid = {Guid}, Title = {Title}")]
-    public class SynchronizationCourseInfo : IEquatable<SynchronizationCourseInfo>
-    {
-        private string guid;
-        private string title;
-        private string titlePrefix;
-        private string titleSubtitle;
-        private COURSE_TYPE type;
-        private bool own;
-        private DateTime clearDate;
-
-        public string Guid
-        {
-            get { return guid; }
-            // Each string setter trims its value and turns null into an empty string, so the
-            // getters never return null.
-            set { guid = value?.Trim() ?? string.Empty; }
-        }
-        public string Title
-        {
-            get { return title; }
-            set { title = value?.Trim() ?? string.Empty; }
-        }
-        public string TitlePrefix
-        {
-            get { return titlePrefix; }
-            set { titlePrefix = value?.Trim() ?? string.Empty; }
-        }
-        public string TitleSubtitle
-        {
-            get { return titleSubtitle; }
-            set { titleSubtitle = value?.Trim() ?? string.Empty; }
-        }
-        public COURSE_TYPE Type
-        {
-            get { return type; }
-            set { type = value; }
-        }
-        public bool Own
-        {
-            get { return own; }
-            set { own = value; }
-        }
-        public DateTime ClearDate
-        {
-            get { return clearDate; }
-            set { clearDate = value; }
-        }
+    public sealed class PrivateCourseSynchronizationController : CourseSynchronizationController, IDisposable {
         /// <summary>
-        /// A base course is never private, even if the user owns it.
+        /// Data Controller.
         /// </summary>
-        public bool IsPrivate { get { return own && type != COURSE_TYPE.BASE; } }
-        public bool IsKnowledgeBase { get { return type == COURSE_TYPE.BASE; } }
+        private PrivateCourseSynchronizationDataController dataCtrl;
 
-        public SynchronizationCourseInfo()
-        {
-            guid = string.Empty;
-            own = false;
-            title = string.Empty;
-            titlePrefix = string.Empty;
-            titleSubtitle = string.Empty;
-            // MinValue means no clear date has been recorded.
-            clearDate = DateTime.MinValue;
-            type = COURSE_TYPE.REGULAR;
+        /// <summary>
+        /// Initializes a new instance of the <see cref="PrivateCourseSynchronizationController"/> class.
+        /// </summary>
+        /// <param name="ctrl">Owner MainController.</param>
+        public PrivateCourseSynchronizationController(MainController ctrl) : base(ctrl) {
+            // The data controller is built once per synchronization controller and is released
+            // only by Dispose.
+            this.dataCtrl = new PrivateCourseSynchronizationDataController(ctrl);
         }
-#region IEquatable
-        public bool Equals(SynchronizationCourseInfo info)
-        {
-            if(info == null)
-            {
+
+        /// <summary>
+        /// Switch User object.
+        /// </summary>
+        /// <param name="userId">User identifier.</param>
+        public override void SwitchUser(int userId) {
+            // The base user switch runs first so the data controller follows the same user; the
+            // two must not be left on different users.
+            base.SwitchUser(userId);
+
+            this.dataCtrl.SwitchUser(userId);
+        }
+
+        /// <summary>
+        /// Synchronizes Course content.
+        /// </summary>
+        /// <param name="courseId">Course identifier.</param>
+        /// <param name="mode">Synchronization mode.</param>
+        /// <returns>Synchronization progress object.</returns>
+        public override SynchronizationProgress Synchronize(int courseId, SYNC_MODE mode) {
+            // Synchronize is the blocking form of SynchronizeAsync: it starts the same work, then
+            // waits for it on this thread before reading progress.
+            this.dataCtrl.StartSynchronizingContent(courseId, mode);
+            this.dataCtrl.WaitSynchronizingContent(courseId);
+
+            // Progress is read after the wait, so it reflects the finished run rather than a
+            // snapshot taken while it was still running.
+            return this.dataCtrl.GetSynchronizationProgress(courseId);
+        }
+
+        /// <summary>
+        /// Synchronizes Course content asynchronously.
+        /// </summary>
+        /// <param name="courseId">Course identifier.</param>
+        /// <param name="mode">Synchronization mode.</param>
+        public override void SynchronizeAsync(int courseId, SYNC_MODE mode) {
+            // Returns as soon as the work has started; callers poll GetSynchronizationProgress for
+            // the outcome.
+            this.dataCtrl.StartSynchronizingContent(courseId, mode);
+        }
+
+        /// <summary>
+        /// Gets content synchronization progress for specific Course.
+        /// </summary>
+        /// <param name="courseId">Course identifier.</param>
+        /// <returns>Synchronization progress object.</returns>
+        public override SynchronizationProgress GetSynchronizationProgress(int courseId) {
+            return this.dataCtrl.GetSynchronizationProgress(courseId);
+        }
+
+        /// <summary>
+        /// Indicates whether content synchronization is required for specific Course.
+        /// </summary>
+        /// <param name="courseId">Course identifier.</param>
+        /// <returns>True if synchronization required, otherwise False.</returns>
+        public override bool IsSynchronizationRequired(int courseId) {
+            // Only an active course that the current user is learning can need synchronization; a
+            // missing or inactive course returns false without any remote or database access.
+            LearnedCourse course = this.ctrl.Course.LearnedCourses.LcCollection.Get(courseId);
+            if (course == null || course.Status != COURSE_STATUS.ACTIVE)
                 return false;
-            }
-            if(object.ReferenceEquals(this, info))
-            {
+
+            // A remote date of DateTime.MinValue forces synchronization, as does a remote change
+            // newer than the last sync.
+            DateTime modified = this.ctrl.OnlineData.LearnedCourses.GetRemoteCourseModifiedDate(course.Guid);
+            // A change of local time zone since the last sync also forces it, because stored local
+            // times would no longer compare correctly.
+            if (modified == DateTime.MinValue || modified > course.Synchronized || course.SynchronizedTimeZone != TimeZoneInfo.Local.Id)
                 return true;
-            }
-            return guid == info.guid;
+
+            // When nothing remote has changed, any local row modified after the last sync time
+            // still requires synchronization.
+            var provider = Model.Databases.Database.GetProvider();
+            // Each EXISTS stops at its first match, and OR ends at the first table that has one.
+            // SynchronizationFiles is filtered by course only and CalendarDays by user only, so a
+            // calendar change in any course marks this course too.
+            provider.PrepareQuery("SELECT 1 " +
+                                  "WHERE " +
+                                  "  EXISTS(SELECT 1 FROM LearnedCourses WHERE UserId = $UserId AND CourseId = $CourseId AND Modified > $Modified LIMIT 1) OR " +
+                                  "  EXISTS(SELECT 1 FROM LearnedPages WHERE UserId = $UserId AND CourseId = $CourseId AND Modified > $Modified LIMIT 1) OR " +
+                                  "  EXISTS(SELECT 1 FROM Repetitions WHERE UserId = $UserId AND CourseId = $CourseId AND Modified > $Modified LIMIT 1) OR " +
+                                  "  EXISTS(SELECT 1 FROM Drills WHERE UserId = $UserId AND CourseId = $CourseId AND Modified > $Modified LIMIT 1) OR " +
+                                  "  EXISTS(SELECT 1 FROM Notes WHERE UserId = $UserId AND CourseId = $CourseId AND Modified > $Modified LIMIT 1) OR " +
+                                  "  EXISTS(SELECT 1 FROM SynchronizationFiles WHERE CourseId = $CourseId AND (Added OR Removed) AND Modified > $Modified LIMIT 1) OR " +
+                                  "  EXISTS(SELECT 1 FROM CalendarDays WHERE UserId = $UserId AND Modified > $Modified LIMIT 1) ");
+
+            provider.AddParam("UserId", course.UserId, DbType.Int32);
+            provider.AddParam("CourseId", course.CourseId, DbType.Int32);
+            // The same last-sync time is compared against every table, so all Modified columns
+            // must use the same clock as course.Synchronized.
+            provider.AddParam("Modified", course.Synchronized, DbType.DateTime);
+
+            // The query yields a row only when a condition holds; with no local changes it returns
+            // no row, so ExecuteScalar gives null and the result is false.
+            bool changed = provider.ExecuteScalar() != null;
+            provider.Close();
+            return changed;
         }
-        public override bool Equals(object obj)
-        {
-            return this.Equals(obj as SynchronizationCourseInfo);
-        }
+
         /// <summary>
-        /// Hashing Guid agrees with the Guid-only equality. Guid is never null, since the
-        /// constructor and the setter both prevent it.
+        /// Synchronizes Course files.
         /// </summary>
-        public override int GetHashCode()
+        /// <param name="courseId">Course identifier.</param>
+        /// <returns>Synchronization progress object.</returns>
+        public override SynchronizationFilesProgress SynchronizeFiles(int courseId)
         {
-            return Guid.GetHashCode();
-        }
-#endregion
-    }
-    /// <summary>
-    /// Keyed by Guid. Adding a duplicate Guid keeps the first entry and drops the later one. This
-    /// collection has no locking.
-    /// </summary>
-    public class SynchronizationCourseInfoCollection : IEnumerable<SynchronizationCourseInfo>
-    {
-        Dictionary<string, SynchronizationCourseInfo> dic;
-        public int Count { get { return dic.Count; } }
+            // File synchronization follows the same start, wait, then read-progress order as
+            // content synchronization.
+            this.dataCtrl.StartSynchronizingFiles(courseId);
+            this.dataCtrl.WaitSynchronizingFiles(courseId);
 
-        public SynchronizationCourseInfoCollection()
-        {
-            dic = new Dictionary<string, SynchronizationCourseInfo>();
+            return this.dataCtrl.GetSynchronizationFilesProgress(courseId);
         }
 
-        public SynchronizationCourseInfo Get(string guid)
-        {
-            if (string.IsNullOrEmpty(guid) || !dic.ContainsKey(guid))
-            {
-                return null;
-            }
-            return dic[guid];
-        }
-        public void Add(SynchronizationCourseInfo info)
-        {
-            if (info != null)
-            {
-                if (!dic.ContainsKey(info.Guid))
-                {
-                    dic.Add(info.Guid, info);
-                }
-            }
-        }
-        public bool Remove(SynchronizationCourseInfo info)
-        {
-            return info == null ? false : dic.Remove(info.Guid);
-        }
-        public void Clear()
-        {
-            dic.Clear();
+        /// <summary>
+        /// Synchronizes Course files asynchronously.
+        /// </summary>
+        /// <param name="courseId">Course identifier.</param>
+        public override void SynchronizeFilesAsync(int courseId) {
+            this.dataCtrl.StartSynchronizingFiles(courseId);
         }
 
-        #region IEnumerable
-        public IEnumerator<SynchronizationCourseInfo> GetEnumerator()
-        {
-            return dic.Values.GetEnumerator();
+        /// <summary>
+        /// Indicates whether files synchronization is required for specific Course.
+        /// </summary>
+        /// <param name="courseId">Course identifier.</param>
+        /// <returns>True if synchronization required, otherwise False.</returns>
+        public override bool IsSynchronizationFilesRequired(int courseId) {
+            return this.dataCtrl.IsSynchronizationFilesRequired(courseId);
         }
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
+
+        /// <summary>
+        /// Stops files synchronization if it's in progress.
+        /// </summary>
+        /// <param name="courseId">Course identifier.</param>
+        public override void StopSynchronizingFiles(int courseId) {
+            this.dataCtrl.StopSynchronizingFiles(courseId);
         }
-        #endregion
+
+        /// <summary>
+        /// Gets files synchronization progress for specific Course.
+        /// </summary>
+        /// <param name="courseId">Course identifier.</param>
+        /// <returns>Synchronization progress object.</returns>
+        public override SynchronizationFilesProgress GetSynchronizationFilesProgress(int courseId) {
+            return this.dataCtrl.GetSynchronizationFilesProgress(courseId);
+        }
+
+        /// <summary>
+        /// Performs object deallocation.
+        /// </summary>
+        public void Dispose() {
+            // The null-conditional guards against a data controller that was never created.
+            this.dataCtrl?.Dispose();
+        }
     }
 }

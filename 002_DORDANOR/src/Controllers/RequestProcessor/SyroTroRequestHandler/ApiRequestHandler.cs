@@ -230,9 +230,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int iStatusCode;
             var platform = vars["platform"] ?? string.Empty;
             // Missing platform and userLang parameters are passed as empty strings, not as null.
-            var iSSUserLang = vars["userLang"] ?? string.Empty;
+            var strUserLang = vars["userLang"] ?? string.Empty;
             var json = readFromRequest(req);
-            smCtrl.PostApiAgreements(json, platform, iSSUserLang, out iStatusCode);
+            smCtrl.PostApiAgreements(json, platform, strUserLang, out iStatusCode);
             
             res.StatusCode = iStatusCode;
             return true;
@@ -627,9 +627,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
         {
             // The controller is called even when the body fails to parse to an object. Only
             // afterwards does a null result turn the status into 400.
-            var oLearntJCourse = Json.FromString<JLearnedCourseConfigurationPages>(readFromRequest(req));
-            smCtrl.PostApiUsersLearnedCoursesConfigurationPages(oLearntJCourse);
-            res.StatusCode = oLearntJCourse != null ? 200 : 400;
+            var oConfigurationPages = Json.FromString<JLearnedCourseConfigurationPages>(readFromRequest(req));
+            smCtrl.PostApiUsersLearnedCoursesConfigurationPages(oConfigurationPages);
+            res.StatusCode = oConfigurationPages != null ? 200 : 400;
             return true;
         }
 
@@ -647,17 +647,17 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
         {
             var iUserId = 0;
             int.TryParse(getUrlSegmentValue(req.Url, 3), out iUserId);
-            var iTreeId = 0;
-            int.TryParse(getUrlSegmentValue(req.Url, 5), out iTreeId);
-            var iExercisesCount = 0;
-            // For api/users/42/learntCourses/7/answer/3, segment 5 is the tree id 7 and segment 7
-            // is the exercise count 3.
-            int.TryParse(getUrlSegmentValue(req.Url, 7), out iExercisesCount);
+            var iCourseId = 0;
+            int.TryParse(getUrlSegmentValue(req.Url, 5), out iCourseId);
+            var iPageNum = 0;
+            // For api/users/42/learntCourses/7/answer/3, segment 5 is the course id 7 and segment 7
+            // is the page number 3.
+            int.TryParse(getUrlSegmentValue(req.Url, 7), out iPageNum);
             var vars = parseQueryString(req);
             var mode = vars["mode"] ?? string.Empty;
             var input = readFromRequest(req);
             var oAnswerReq = Json.FromString<JLearnAnswerReq>(input);
-            JLearnAnswerRes ans = smCtrl.PutApiUsersLearnedCoursesAnswer(iUserId, iTreeId, iExercisesCount, mode, oAnswerReq);
+            JLearnAnswerRes ans = smCtrl.PutApiUsersLearnedCoursesAnswer(iUserId, iCourseId, iPageNum, mode, oAnswerReq);
             // A null answer gives 404 with no body.
             res.StatusCode = ans != null ? 200 : 404;
             writeToResponse(res, ans);
@@ -686,11 +686,11 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 3), out iUserId);
             // The guid segment is passed as raw text without validation.
             var guid = getUrlSegmentValue(req.Url, 5);
-            short elementInt = 0;
+            short treeNumber = 0;
             // short.TryParse leaves 0 for values outside -32768..32767, for example 40000.
-            short.TryParse(getUrlSegmentValue(req.Url, 7), out elementInt);
+            short.TryParse(getUrlSegmentValue(req.Url, 7), out treeNumber);
 
-            smCtrl.PutApiUsersLearnedCoursesTrees(iUserId, guid, elementInt);
+            smCtrl.PutApiUsersLearnedCoursesTrees(iUserId, guid, treeNumber);
             res.StatusCode = 200;
             return true;
         }
@@ -732,10 +732,10 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             // For api/users/42/learntCourses/abc/reset, segment 5 is the string "abc". It is never
             // parsed as a number.
             const int iCoursesSegment = 5;
-            var courseId = getUrlSegmentValue(req.Url, iCoursesSegment);
+            var strCourseGuid = getUrlSegmentValue(req.Url, iCoursesSegment);
 
             int statusCode = 200;
-            var result = smCtrl.PostApiUsersLearnedCoursesReset(out statusCode, iUserId, courseId);
+            var result = smCtrl.PostApiUsersLearnedCoursesReset(out statusCode, iUserId, strCourseGuid);
             // With a null result the status is 500, even when the controller reported a different
             // status.
             res.StatusCode = result != null ? statusCode : 500;
@@ -920,7 +920,7 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
         {
             var iUserId = 0;
             int.TryParse(getUrlSegmentValue(req.Url, 3), out iUserId);
-            var strTreeGuid = getUrlSegmentValue(req.Url, 5);
+            var strCourseGuid = getUrlSegmentValue(req.Url, 5);
             var vars = parseQueryString(req);
             var iLoadPageNumber = 0;
             // A missing pageNumber gives 0.
@@ -932,7 +932,7 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             var oPageConfiguration = Json.FromString<JPageConfiguration>(input);
 
             // A body that fails to parse passes a null configuration. The response is still 200.
-            smCtrl.PutApiUsersLearnedCoursesPagesConfiguration(iUserId, strTreeGuid, iLoadPageNumber, bAllExercises, bNonSetExercises, oPageConfiguration != null ? oPageConfiguration.configuration : null);
+            smCtrl.PutApiUsersLearnedCoursesPagesConfiguration(iUserId, strCourseGuid, iLoadPageNumber, bAllExercises, bNonSetExercises, oPageConfiguration != null ? oPageConfiguration.configuration : null);
             res.StatusCode = 200;
             return true;
         }
@@ -1016,11 +1016,11 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             int.TryParse(getUrlSegmentValue(req.Url, 5), out iCourseId);
             var iPageId = 0;
             int.TryParse(getUrlSegmentValue(req.Url, 7), out iPageId);
-            var iMediaType = 0;
+            var iMediaNumber = 0;
             // For .../pages/15/notes/media/2, segment 10 is the media number 2.
-            int.TryParse(getUrlSegmentValue(req.Url, 10), out iMediaType);
+            int.TryParse(getUrlSegmentValue(req.Url, 10), out iMediaNumber);
 
-            var result = smCtrl.DeleteApiUsersCoursesPagesNoteMedia(iUserId, iCourseId, iPageId, iMediaType);
+            var result = smCtrl.DeleteApiUsersCoursesPagesNoteMedia(iUserId, iCourseId, iPageId, iMediaNumber);
 
             res.StatusCode = result ? 200 : 404;
             return true;
@@ -1042,12 +1042,12 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             // When parsing fails the controller is not called, and the response is 404.
             if (parser.Success)
             {
-                var iMediaType = 0;
+                var iMediaNumber = 0;
                 // The media number comes from the multipart "number" field. If it is missing or
                 // not numeric it becomes 0.
-                int.TryParse(parser.Parameters["number"], out iMediaType);
+                int.TryParse(parser.Parameters["number"], out iMediaNumber);
 
-                success = smCtrl.PutApiUsersCoursesPagesNoteMedia(iUserId, iCourseId, iPageId, iMediaType, parser.Filename, parser.FileContents);
+                success = smCtrl.PutApiUsersCoursesPagesNoteMedia(iUserId, iCourseId, iPageId, iMediaNumber, parser.Filename, parser.FileContents);
             }
             
             res.StatusCode = success ? 200 : 404;
@@ -1200,12 +1200,12 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
 
         private bool get_ApiUsersCoursesMoviesMovie(System.Net.HttpListenerRequest req, System.Net.HttpListenerResponse res)
         {
-            var iUserId = 0;
-            int.TryParse(getUrlSegmentValue(req.Url, 3), out iUserId);
+            var iCourseId = 0;
+            int.TryParse(getUrlSegmentValue(req.Url, 3), out iCourseId);
             var iMovieId = 0;
             int.TryParse(getUrlSegmentValue(req.Url, 5), out iMovieId);
 
-            var oMovie = smCtrl.GetApiUsersCoursesMoviesMovie(iUserId, iMovieId);
+            var oMovie = smCtrl.GetApiUsersCoursesMoviesMovie(iCourseId, iMovieId);
 
             res.StatusCode = oMovie != null ? 200 : 404;
             writeToResponse(res, oMovie);

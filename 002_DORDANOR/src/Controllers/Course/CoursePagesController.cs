@@ -413,39 +413,39 @@ namespace DORDANOR.Controllers.Course
                 /* configure for current page */
                 if (pageNumber > 0 && !allExercises && !nonSetExercises)
                 {
-                    var config1 = new EntityLearnedPageConfiguration();
-                    bool exists = config1.Load(userId, courseId, pageNumber);
+                    var pageConfiguration = new EntityLearnedPageConfiguration();
+                    bool exists = pageConfiguration.Load(userId, courseId, pageNumber);
 
-                    config1.UserId = userId;
-                    config1.CourseId = courseId;
-                    config1.PageNumber = pageNumber;
-                    config1.ExerciseConfiguration = config;
-                    config1.Modified = DateTime.Now;
+                    pageConfiguration.UserId = userId;
+                    pageConfiguration.CourseId = courseId;
+                    pageConfiguration.PageNumber = pageNumber;
+                    pageConfiguration.ExerciseConfiguration = config;
+                    pageConfiguration.Modified = DateTime.Now;
 
                     if (exists)
-                        config1.Update();
+                        pageConfiguration.Update();
                     else
-                        config1.Insert();
+                        pageConfiguration.Insert();
                 }
                 /* configure for all exercises */
                 else if (allExercises)
                 {
-                    var config2 = new EntityLearnedCourseConfiguration();
-                    bool exists = config2.Load(userId, courseId);
+                    var courseConfiguration = new EntityLearnedCourseConfiguration();
+                    bool exists = courseConfiguration.Load(userId, courseId);
 
-                    config2.UserId = userId;
-                    config2.CourseId = courseId;
+                    courseConfiguration.UserId = userId;
+                    courseConfiguration.CourseId = courseId;
                     // New course settings default to 30 pages per day and 0 repetitions; existing
                     // limits are kept.
-                    config2.PagesPerDay = exists ? config2.PagesPerDay : 30;
-                    config2.RepetitionsPerDay = exists ? config2.RepetitionsPerDay : 0;
-                    config2.ExercisesConfiguration = config;
-                    config2.Modified = DateTime.Now;
+                    courseConfiguration.PagesPerDay = exists ? courseConfiguration.PagesPerDay : 30;
+                    courseConfiguration.RepetitionsPerDay = exists ? courseConfiguration.RepetitionsPerDay : 0;
+                    courseConfiguration.ExercisesConfiguration = config;
+                    courseConfiguration.Modified = DateTime.Now;
 
                     if (exists)
-                        config2.Update();
+                        courseConfiguration.Update();
                     else
-                        config2.Insert();
+                        courseConfiguration.Insert();
 
                     /* remove any overiding course exercises */
                     provider.ExecuteNonQuery(
@@ -456,32 +456,32 @@ namespace DORDANOR.Controllers.Course
                 /* configure for non-set exercises */
                 else if (nonSetExercises)
                 {
-                    var config2 = new EntityLearnedCourseConfiguration();
-                    bool exists = config2.Load(userId, courseId);
+                    var courseConfiguration = new EntityLearnedCourseConfiguration();
+                    bool exists = courseConfiguration.Load(userId, courseId);
 
-                    config2.UserId = userId;
-                    config2.CourseId = courseId;
-                    config2.PagesPerDay = exists ? config2.PagesPerDay : 30;
-                    config2.RepetitionsPerDay = exists ? config2.RepetitionsPerDay : 0;
-                    config2.ExercisesConfiguration = config;
-                    config2.Modified = DateTime.Now;
+                    courseConfiguration.UserId = userId;
+                    courseConfiguration.CourseId = courseId;
+                    courseConfiguration.PagesPerDay = exists ? courseConfiguration.PagesPerDay : 30;
+                    courseConfiguration.RepetitionsPerDay = exists ? courseConfiguration.RepetitionsPerDay : 0;
+                    courseConfiguration.ExercisesConfiguration = config;
+                    courseConfiguration.Modified = DateTime.Now;
 
                     if (exists)
-                        config2.Update();
+                        courseConfiguration.Update();
                     else
-                        config2.Insert();
+                        courseConfiguration.Insert();
 
                     /* remove any overiding page exercises */
-                    var config1 = new EntityLearnedPageConfiguration();
+                    var pageConfiguration = new EntityLearnedPageConfiguration();
                     // Only the given page's override is removed, leaving other pages' overrides
                     // active.
-                    if (config1.Load(userId, courseId, pageNumber))
+                    if (pageConfiguration.Load(userId, courseId, pageNumber))
                     {
-                        if (!config1.Removed)
+                        if (!pageConfiguration.Removed)
                         {
-                            config1.Removed = true;
-                            config1.Modified = DateTime.Now;
-                            config1.Update();
+                            pageConfiguration.Removed = true;
+                            pageConfiguration.Modified = DateTime.Now;
+                            pageConfiguration.Update();
                         }
                     }
                 }

@@ -113,10 +113,10 @@ namespace DORDANOR.Controllers.Course
                 this.userId = userId;
                 dic.Clear();
 
-                EntityLearnedCourseCollection clcx = new EntityLearnedCourseCollection(this.userId);
-                clcx.Load();
+                EntityLearnedCourseCollection learnedCourseRows = new EntityLearnedCourseCollection(this.userId);
+                learnedCourseRows.Load();
 
-                foreach (EntityLearnedCourse elc in clcx)
+                foreach (EntityLearnedCourse elc in learnedCourseRows)
                 {
                     // A learned row whose course is not in the cached course list is skipped
                     // rather than loaded with an empty course.

@@ -28,10 +28,10 @@ namespace DORDANOR.Controllers.Course
             var response = SyroTroProxy.GetApiUsersBranding(session.UserId, session.SessionId);
             if (response != string.Empty)
             {
-                var isOnline = data.Load(session.UserId);
+                var stored = data.Load(session.UserId);
                 data.UserId = session.UserId;
                 data.ApplicationBrandingData = response;
-                if (isOnline)
+                if (stored)
                     data.Update();
                 else
                     data.Insert();

@@ -30,10 +30,10 @@ namespace DORDANOR.Controllers.Course
             var response = SyroTroProxy.GetApiUsersAccesses(session.UserId, session.SessionId);
             if (response != string.Empty)
             {
-                var isOnline = data.Load(session.UserId);
+                var stored = data.Load(session.UserId);
                 data.UserId = session.UserId;
                 data.CoursesAccessData = OnlineDataEncryptor.EncryptData(response);
-                if (isOnline)
+                if (stored)
                     data.Update();
                 else
                     data.Insert();

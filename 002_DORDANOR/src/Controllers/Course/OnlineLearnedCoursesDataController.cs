@@ -33,10 +33,10 @@ namespace DORDANOR.Controllers.Course
             var response = SyroTroProxy.GetApiUsersLearnedCourses(session.UserId, session.SessionId);
             if (response != string.Empty)
             {
-                var isOnline = data.Load(session.UserId);
+                var stored = data.Load(session.UserId);
                 data.UserId = session.UserId;
                 data.LearnedCoursesData = response;
-                if (isOnline)
+                if (stored)
                     data.Update();
                 else
                     data.Insert();

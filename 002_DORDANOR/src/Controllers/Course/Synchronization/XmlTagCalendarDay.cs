@@ -71,17 +71,17 @@ namespace DORDANOR.Controllers.Course.Synchronization
 			att = reader.GetAttribute("date");
 			if (att != null)
 			{
-				DateTime dateInDays;
+				DateTime parsedDate;
 				if (!DateTime.TryParseExact(
 						att,
 						XmlTag.DATE_FORMAT, CultureInfo.InvariantCulture,
 						DateTimeStyles.None,
-						out dateInDays))
+						out parsedDate))
 				{
-					dateInDays = DateInDays.ZeroDate;
+					parsedDate = DateInDays.ZeroDate;
 				}
 
-				date = DateInDays.ToDays(dateInDays);
+				date = DateInDays.ToDays(parsedDate);
 			}
 		}
 

@@ -72,10 +72,10 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler {
         protected bool streamCourseFileToResponse(int courseId, string fullPath, HttpListenerRequest req, HttpListenerResponse res) {
             if (courseId <= 0 || String.IsNullOrEmpty(fullPath)) { return false; }
         
-            int offset, rangeFrom, rangeTo;
-            // The Range header's third number, when present, lands in offset; the last-byte number
-            // in rangeTo is parsed, but the reply below always runs to the end of the file.
-            parseRangeHeader(req.Headers["Range"], out rangeFrom, out rangeTo, out offset);
+            int rangeTotal, rangeFrom, rangeTo;
+            // The Range header's third number, when present, lands in rangeTotal; the last-byte
+            // number in rangeTo is parsed, but the reply below always runs to the end of the file.
+            parseRangeHeader(req.Headers["Range"], out rangeFrom, out rangeTo, out rangeTotal);
 
             long fileLength = smCtrl.GetCourseFileLength(courseId, fullPath);
             // Example: a file of 22459272 bytes requested from 46389 gives 22412883 bytes to send,
@@ -110,8 +110,8 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler {
         }
 
         protected bool streamResourceFileToResponse(string fullPath, HttpListenerRequest req, HttpListenerResponse res) {
-            int offset, rangeFrom, rangeTo;
-            parseRangeHeader(req.Headers["Range"], out rangeFrom, out rangeTo, out offset);
+            int rangeTotal, rangeFrom, rangeTo;
+            parseRangeHeader(req.Headers["Range"], out rangeFrom, out rangeTo, out rangeTotal);
 
             long fileLength = smCtrl.GetResourceFileLength(fullPath);
             long bytesTotal = fileLength - rangeFrom; //exclude skipped bytes in the range header

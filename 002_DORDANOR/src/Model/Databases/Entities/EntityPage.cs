@@ -25,11 +25,11 @@ namespace DORDANOR.Model.Databases.Entities
 			set {
 				// Negative ids are stored as zero, and zero is what IsValid, Delete and Load treat
 				// as an unset key, so a setter can never leave a negative id behind.
-				var value2_0 = (value > 0) ? value : 0;
+				var valueTmp = (value > 0) ? value : 0;
 				// The changed flag is raised only on a real difference, so assigning the current
 				// value again does not make Update or Insert run.
-				if (value2_0 != courseId) {
-					courseId = value2_0;
+				if (valueTmp != courseId) {
+					courseId = valueTmp;
 					changed = true;
 				}
 			}
@@ -45,9 +45,9 @@ namespace DORDANOR.Model.Databases.Entities
 			set {
 				// Same clamp as CourseId: a page number below 1 becomes 0, which makes the entity
 				// invalid for Insert and Update.
-				var value2_0 = (value > 0) ? value : 0;
-				if (value2_0 != number) {
-					number = value2_0;
+				var valueTmp = (value > 0) ? value : 0;
+				if (valueTmp != number) {
+					number = valueTmp;
 					changed = true;
 				}
 			}
@@ -108,9 +108,9 @@ namespace DORDANOR.Model.Databases.Entities
 			set {
 				// Names are trimmed before comparing, so assigning "Intro " over "Intro" leaves
 				// the entity unchanged.
-				var value2_0 = (value != null) ? value.Trim() : string.Empty;
-				if (value2_0 != name) {
-					name = value2_0;
+				var valueTmp = (value != null) ? value.Trim() : string.Empty;
+				if (valueTmp != name) {
+					name = valueTmp;
 					changed = true;
 				}
 			}
@@ -124,9 +124,9 @@ namespace DORDANOR.Model.Databases.Entities
 		{
 			get { return keywords; }
 			set {
-				var value2_0 = (value != null) ? value.Trim() : string.Empty;
-				if (value2_0 != keywords) {
-					keywords = value2_0;
+				var valueTmp = (value != null) ? value.Trim() : string.Empty;
+				if (valueTmp != keywords) {
+					keywords = valueTmp;
 					changed = true;
 				}
 			}
@@ -142,9 +142,9 @@ namespace DORDANOR.Model.Databases.Entities
 			set {
 				// Zero means no editor holds the lock; negative ids are folded into that same
 				// state.
-				var value2_0 = (value > 0) ? value : 0;
-				if (value2_0 != lockedBy) {
-					lockedBy = value2_0;
+				var valueTmp = (value > 0) ? value : 0;
+				if (valueTmp != lockedBy) {
+					lockedBy = valueTmp;
 					changed = true;
 				}
 			}

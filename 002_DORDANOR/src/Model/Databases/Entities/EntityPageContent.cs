@@ -22,11 +22,11 @@ namespace DORDANOR.Model.Databases.Entities
 			get { return courseId; }
 			set {
 				// Ids below 1 are stored as 0, the value IsValid and Delete read as having no key.
-				var value2_0 = (value > 0) ? value : 0;
+				var valueTmp = (value > 0) ? value : 0;
 				// Only a real difference raises the changed flag, so Update and Insert skip writes
 				// when the same value is assigned again.
-				if (value2_0 != courseId) {
-					courseId = value2_0;
+				if (valueTmp != courseId) {
+					courseId = valueTmp;
 					changed = true;
 				}
 			}
@@ -42,9 +42,9 @@ namespace DORDANOR.Model.Databases.Entities
 			set {
 				// The page number is clamped the same way; zero marks this content as not tied to
 				// any page yet.
-				var value2_0 = (value > 0) ? value : 0;
-				if (value2_0 != pageNumber) {
-					pageNumber = value2_0;
+				var valueTmp = (value > 0) ? value : 0;
+				if (valueTmp != pageNumber) {
+					pageNumber = valueTmp;
 					changed = true;
 				}
 			}
@@ -60,9 +60,9 @@ namespace DORDANOR.Model.Databases.Entities
 			set {
 				// Every text field is trimmed and null becomes empty, so surrounding whitespace
 				// alone never counts as a change and stored texts are never null.
-				var value2_0 = (value != null) ? value.Trim() : string.Empty;
-				if (value2_0 != lessonTitle) {
-					lessonTitle = value2_0;
+				var valueTmp = (value != null) ? value.Trim() : string.Empty;
+				if (valueTmp != lessonTitle) {
+					lessonTitle = valueTmp;
 					changed = true;
 				}
 			}
@@ -76,9 +76,9 @@ namespace DORDANOR.Model.Databases.Entities
 		{
 			get { return chapterTitle; }
 			set {
-				var value2_0 = (value != null) ? value.Trim() : string.Empty;
-				if (value2_0 != chapterTitle) {
-					chapterTitle = value2_0;
+				var valueTmp = (value != null) ? value.Trim() : string.Empty;
+				if (valueTmp != chapterTitle) {
+					chapterTitle = valueTmp;
 					changed = true;
 				}
 			}
@@ -92,9 +92,9 @@ namespace DORDANOR.Model.Databases.Entities
 		{
 			get { return questionTitle; }
 			set {
-				var value2_0 = (value != null) ? value.Trim() : string.Empty;
-				if (value2_0 != questionTitle) {
-					questionTitle = value2_0;
+				var valueTmp = (value != null) ? value.Trim() : string.Empty;
+				if (valueTmp != questionTitle) {
+					questionTitle = valueTmp;
 					changed = true;
 				}
 			}
@@ -108,9 +108,9 @@ namespace DORDANOR.Model.Databases.Entities
 		{
 			get { return questionTitleEn; }
 			set {
-				var value2_0 = (value != null) ? value.Trim() : string.Empty;
-				if (value2_0 != questionTitleEn) {
-					questionTitleEn = value2_0;
+				var valueTmp = (value != null) ? value.Trim() : string.Empty;
+				if (valueTmp != questionTitleEn) {
+					questionTitleEn = valueTmp;
 					changed = true;
 				}
 			}
@@ -124,9 +124,9 @@ namespace DORDANOR.Model.Databases.Entities
 		{
 			get { return question; }
 			set {
-				var value2_0 = (value != null) ? value.Trim() : string.Empty;
-				if (value2_0 != question) {
-					question = value2_0;
+				var valueTmp = (value != null) ? value.Trim() : string.Empty;
+				if (valueTmp != question) {
+					question = valueTmp;
 					changed = true;
 				}
 			}
@@ -140,9 +140,9 @@ namespace DORDANOR.Model.Databases.Entities
 		{
 			get { return questionEn; }
 			set {
-				var value2_0 = (value != null) ? value.Trim() : string.Empty;
-				if (value2_0 != questionEn) {
-					questionEn = value2_0;
+				var valueTmp = (value != null) ? value.Trim() : string.Empty;
+				if (valueTmp != questionEn) {
+					questionEn = valueTmp;
 					changed = true;
 				}
 			}
@@ -156,9 +156,9 @@ namespace DORDANOR.Model.Databases.Entities
 		{
 			get { return answer; }
 			set {
-				var value2_0 = (value != null) ? value.Trim() : string.Empty;
-				if (value2_0 != answer) {
-					answer = value2_0;
+				var valueTmp = (value != null) ? value.Trim() : string.Empty;
+				if (valueTmp != answer) {
+					answer = valueTmp;
 					changed = true;
 				}
 			}
@@ -172,9 +172,9 @@ namespace DORDANOR.Model.Databases.Entities
 		{
 			get { return answerEn; }
 			set {
-				var value2_0 = (value != null) ? value.Trim() : string.Empty;
-				if (value2_0 != answerEn) {
-					answerEn = value2_0;
+				var valueTmp = (value != null) ? value.Trim() : string.Empty;
+				if (valueTmp != answerEn) {
+					answerEn = valueTmp;
 					changed = true;
 				}
 			}

@@ -15,7 +15,6 @@ namespace DORDANOR.Controllers.Course
 {
 	/// <summary>
 	/// Course opened file storage.
-	/// <para>(ph2_t2.arch)</para>
 	/// </summary>
 	public class LearnedCourseStorage : IEquatable<LearnedCourseStorage>
 	{

@@ -80,8 +80,7 @@ namespace DORDANOR.Controllers {
         /// </summary>
         private string generateSignature(string reqJson) {
             OpenSSL openSSL = new OpenSSL(GlobalSettings.PRIVATE_KEY);
-            string sign = openSSL.Sign(reqJson);
-            return sign;
+            return openSSL.Sign(reqJson);
         }
     }
 }

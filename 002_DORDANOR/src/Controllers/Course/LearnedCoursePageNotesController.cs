@@ -222,7 +222,7 @@ namespace DORDANOR.Controllers.Course
             entityFile.Type         = COURSE_FILE_TYPE.NOTE_MEDIA;
             entityFile.PageNumber   = pageNum;
             entityFile.Hash         = md5Hash;
-            entityFile.Length       = (int)bytes.Length;
+            entityFile.Length       = bytes.Length;
             entityFile.MediaId      = number.ToString();
             entityFile.Removed      = false;
             // Added and Removed are kept opposite so synchronization sees the file as new;

@@ -17,15 +17,23 @@ namespace DORDANOR.Controllers.Course
             this.userId = userId;
         }
 
+        /// <summary>
+        /// The highest repetitions limit over the user's stored configurations, 0 when there is none.
+        /// </summary>
+        private static int getMaxRepetitionsPerDay(int userId)
+        {
+            IDatabaseProvider provider = Database.GetProvider();
+            provider.PrepareQuery(
+                @"SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration WHERE UserId = $UserId");
+            provider.AddParam("UserId", userId, DbType.Int32);
+            return provider.ExecuteInt();
+        }
+
         public JLearnedCourseConfiguration GetApiUsersLearnedCoursesConfiguration(int userId)
         {
             // The userId parameter is ignored; the result uses this controller's current user,
             // course 0, and the highest limit over that user's stored configurations.
-            IDatabaseProvider provider = Database.GetProvider();
-            provider.PrepareQuery(
-                @"SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration WHERE UserId = $UserId");
-            provider.AddParam("UserId", this.userId, DbType.Int32);
-            int maxRepetitions = provider.ExecuteInt();
+            int maxRepetitions = getMaxRepetitionsPerDay(this.userId);
 
             JLearnedCourseConfiguration conf = new JLearnedCourseConfiguration()
             {
@@ -50,11 +58,7 @@ namespace DORDANOR.Controllers.Course
             // the user's current highest repetitions limit.
             if (!entity.Load(userId, courseId))
             {
-                IDatabaseProvider provider = Database.GetProvider();
-                provider.PrepareQuery(
-                @"SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration WHERE UserId = $UserId");
-                provider.AddParam("UserId", userId, DbType.Int32);
-                int maxRepetitions = provider.ExecuteInt();
+                int maxRepetitions = getMaxRepetitionsPerDay(userId);
 
                 entity.UserId = userId;
                 entity.CourseId = courseId;

@@ -179,6 +179,16 @@ ORDER BY R.CourseId "
         }
 
         /// <summary>
+        /// The largest RepetitionsPerDay over the user's course configurations, 0 when the user
+        /// has none.
+        /// </summary>
+        private int getRepetitionsLimit( IDatabaseProvider sqlCommand ) {
+            sqlCommand.PrepareQuery( "SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration WHERE UserId = $UserId" );
+            sqlCommand.AddParam( "UserId", userId, DbType.Int32 );
+            return sqlCommand.ExecuteInt();
+        }
+
+        /// <summary>
         /// sortBy "interval" or "shuffle" orders by interval first and then tree position; any
         /// other value orders by tree position first. Returns null when the course is not learned.
         /// </summary>
@@ -194,9 +204,7 @@ ORDER BY R.CourseId "
 
             // IFNULL turns a user without configuration rows into 0, and 0 means no LIMIT clause is
             // added.
-            sqlCommand.PrepareQuery( "SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration WHERE UserId = $UserId" );
-            sqlCommand.AddParam( "UserId", userId, DbType.Int32 );
-            int repsLimit = sqlCommand.ExecuteInt();
+            int repsLimit = getRepetitionsLimit( sqlCommand );
 
             // Ascending order puts rows that are not due first, so any LIMIT cuts due repetitions
             // before today's extra rows.
@@ -274,9 +282,7 @@ ORDER BY IsRepetition, IsDrill, D.Counter, " + (sortBy == "interval" || sortBy =
 
             IDatabaseProvider sqlCommand = Database.GetProvider();
 
-            sqlCommand.PrepareQuery( "SELECT IFNULL(MAX(RepetitionsPerDay), 0) FROM LearnedCoursesConfiguration WHERE UserId = $UserId" );
-            sqlCommand.AddParam( "UserId", userId, DbType.Int32 );
-            int repsLimit = sqlCommand.ExecuteInt();
+            int repsLimit = getRepetitionsLimit( sqlCommand );
 
             sqlCommand.PrepareQuery(
                     @"SELECT P.CourseId, P.Number, P.Name, P.Level, 

@@ -102,7 +102,7 @@ namespace DORDANOR.Tests
 		public void SearchFindsStemsOfEachLanguage()
 		{
 			string mouse = newPage("The mouse ate the cheese").Split('/')[2], mice = newPage("Mice eat grain").Split('/')[2];
-			string sein = newPage("Ich will sein Haus sehen").Split('/')[2], ser = newPage("Quiero ser libre").Split('/')[2], etre = newPage("Je veux être libre");
+			string sein = newPage("Ich will sein Haus sehen").Split('/')[2], schnell = newPage("Ein schneller Zug").Split('/')[2], ser = newPage("Quiero ser libre").Split('/')[2], etre = newPage("Je veux être libre");
 			string search = "api/users/{u}/courses/" + etre.Split('/')[0] + "/pages/search?q=";
 			Func<string, string> pages = q => string.Join(",", Regex.Matches(program.Get(search + q), "\"number\":(\\d+)").Cast<Match>().Select(m => m.Groups[1].Value));
 
@@ -111,6 +111,7 @@ namespace DORDANOR.Tests
 			Assert.Equal(mice + "," + mouse, pages("mice&lang=en"));
 			Assert.Equal(mice, pages("mice"));
 			Assert.Equal(sein, pages("ist&lang=de"));
+			Assert.Equal(schnell + "," + schnell, pages("schnellsten&lang=de") + "," + pages("schnellste&lang=de"));
 			Assert.Equal(ser, pages("fu%C3%A9&lang=es"));
 			Assert.Equal(etre.Split('/')[2], pages("%C3%8Ates&lang=fr"));
 			// limit, matchcase and whole words

@@ -92,13 +92,15 @@ namespace DORDANOR.Controllers.Course.Search
 
                 // Verb endings are rewritten to an infinitive: "spielt" becomes "spiel", then
                 // "spielen". "sst", "iten" and "eten" are skipped so that "st" and "ten" do not
-                // cut into stems such as "muss" or "arbeiten".
+                // cut into stems such as "muss" or "arbeiten". Superlatives such as "schnellsten" and
+                // "schnellste" skip "ten" and "te" and are cut with the adjective endings below.
+                bool superlative = (w.Length > 7 && w.EndsWith("sten")) || (w.Length > 6 && w.EndsWith("ste"));
                 sucess = replaceEn("est");
                 if (!sucess && !w.EndsWith("sst")) { sucess = replaceEn("st"); }
                 if (!sucess) { sucess = replaceEn("et"); }
-                if (!sucess && !w.EndsWith("iten") && !w.EndsWith("eten")) { sucess = replaceEn("ten"); }
+                if (!sucess && !superlative && !w.EndsWith("iten") && !w.EndsWith("eten")) { sucess = replaceEn("ten"); }
                 if (!sucess) { sucess = replaceEn("ete"); }
-                if (!sucess) { sucess = replaceEn("te"); }
+                if (!sucess && !superlative) { sucess = replaceEn("te"); }
                 if (!sucess) { sucess = replaceEn("t"); }
 
                 if (irregulars.ContainsKey(w))

@@ -62,6 +62,10 @@ namespace DORDANOR.Tests
 			string digitId = "0123456789".First(d => !number.Contains(d)) + "pic";
 			Assert.Equal(200, upload(files, "fileId", number + digitId, "photo.png"));
 			Assert.Equal(204, program.Status("DELETE", files + "?fileName=" + number + digitId + ".png"));
+			// a file id that holds the page number again, and an upload without a file id
+			Assert.Equal(200, upload(files, "fileId", number + "v" + number, "copy.png"));
+			Assert.Contains("\"media\\/" + number + "v" + number + ".png\"", program.Get(files));
+			Assert.Equal(400, upload(files, "number", "1", "idless.png"));
 
 			Assert.Equal(200, program.Status("DELETE", "api/users/{u}/courses/" + first));
 			Assert.Equal(1, program.Number("SELECT Disabled FROM Pages WHERE CourseId = " + course + " AND Number = " + number));

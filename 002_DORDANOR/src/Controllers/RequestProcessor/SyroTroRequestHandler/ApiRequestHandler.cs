@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Runtime.Serialization.Json;
 using System.Text;
+using System.Text.RegularExpressions;
 using DORDANOR.Model;
 using DORDANOR.Utils;
 using DORDANOR.Utils.Converters;
@@ -1068,8 +1069,9 @@ namespace DORDANOR.Controllers.RequestProcessor.SyroTroRequestHandler
             var parser = new HttpMultipartParser(req.InputStream, "file");
             if (parser.Success)
             {
-                // Id of the file has the pageid attached to it to ensure its uniqueness
-                var fileId = parser.Parameters["fileId"].Replace(iPageId.ToString(), String.Empty);
+                // Id of the file has the pageid put in front of it to ensure its uniqueness; only
+                // that prefix is taken off, and a missing id is refused by the controller
+                var fileId = Regex.Replace(parser.Parameters["fileId"] ?? String.Empty, "^" + iPageId, String.Empty);
                 
                 success = smCtrl.PutApiUsersCoursesPagesFiles(iUserId, iCourseId, iPageId, fileId, parser.Filename, parser.FileContents);
             }
